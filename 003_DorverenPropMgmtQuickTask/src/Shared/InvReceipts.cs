@@ -1,0 +1,193 @@
+using Android.Widget;
+using Dorveren.IPM.QuickTask.DataAccess;
+using Dorveren.PropMgmt.QuickTask.Model;
+using Dorveren.PropMgmt.QuickTask.Shared;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Json;
+
+namespace Dorveren.PropMgmt.QuickTask.Shared
+{
+    /// <summary>
+    /// Turns server JSON into inventory receipt records and sets defaults for a new receipt;
+    /// Dispose holds no resources.
+    /// </summary>
+    public class InvReceipts : IDisposable
+    {
+        public InvReceipts()
+        {
+        }
+
+        /// <summary>
+        /// For "A" it fills in defaults for a new receipt; for "E" or "V" it only records the key;
+        /// any other mode changes nothing.
+        /// </summary>
+        public void InitializeInvReceipt(string IRKeyGUID, CurrInvReceiptDetails CurrentData, string AddEditView = "", bool ValueInventory = true, bool TrackJobs = true, bool IsSimplifiedSetup = false)
+        {
+            switch (AddEditView)
+            {
+                case "A":
+                    // The date is the device's local date, written as month/day/year with the
+                    // current culture's separator.
+                    CurrentData.AccountingDate = DateTime.Now.ToString("MM/dd/yyyy");
+                    CurrentData.FormMode = "add";
+                    CurrentData.ValueInventory = ValueInventory;
+                    CurrentData.TrackJobs = TrackJobs;
+                    CurrentData.IsSimplifiedSetup = IsSimplifiedSetup;
+                    // When inventory is not valued the batch key is set to the all-zero GUID
+                    // string rather than left unset.
+                    if (!CurrentData.ValueInventory)
+                        CurrentData.BatchKey = Guid.Empty.ToString();
+                    break;
+                case "E":
+                case "V":
+                    CurrentData.Key = IRKeyGUID;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Fills the given settings object from the response; a missing key or a wrong type makes
+        /// the cast throw.
+        /// </summary>
+        public InventorySettings GetInvSettings(string sResponseMessage, InventorySettings InvSettings)
+        {            
+            JsonValue json = JsonValue.Parse(sResponseMessage);
+            InvSettings.TrackJobs = (bool)json["TrackJobs"];
+            InvSettings.ValueInventory = (bool)json["ValueInventory"];
+            InvSettings.IsSimplifiedSetup = (bool)json["IsSimplifiedSetup"];
+            return InvSettings;
+        }
+
+        /// <summary>
+        /// Appends to the list passed in; a null list means every element is skipped and null is
+        /// returned.
+        /// </summary>
+        public List<InvReceipt> GetInvReceiptsList(string sResponseMessage, List<InvReceipt> InvReceipts)
+        {
+            JsonValue json = JsonValue.Parse(sResponseMessage);
+            foreach (JsonValue IR in json)
+            {
+                if (InvReceipts != null)
+                {
+                    InvReceipts.Add(new InvReceipt
+                    {
+                        InventoryID = (IR["InventoryID"]).ToString(),
+                        DocumentID = (string)IR["DocumentID"],
+                        VendorID = (string)IR["VendorID"],
+                        AccountingDate = (string)IR["AccountingDate"],
+                        TotalAmount = (float)IR["TotalAmount"],
+                        POID = (string)IR["POID"],
+                        AllowDelete = (string)IR["AllowDelete"],
+                        Key = (string)IR["Key"]
+                    });
+                }
+            }
+            return InvReceipts;
+        }
+
+        /// <summary>
+        /// Copies a receipt header and its detail lines into the given record; every cast key must
+        /// be present with a matching type.
+        /// </summary>
+        public CurrInvReceiptDetails GetIRDetails(CurrInvReceiptDetails CurrentData, JsonValue obj)
+        {
+            CurrentData.DocumentID = (string)obj["DocumentID"];
+            CurrentData.AccountingDate = (string)obj["AccountingDate"];
+            CurrentData.VendorID = (string)obj["VendorID"];
+            CurrentData.VendorKey = (string)obj["VendorKey"];
+            CurrentData.VendorName = (string)obj["VendorName"];
+            CurrentData.TotalAmount = (decimal)obj["TotalAmount"];
+            CurrentData.ProrateAmount = (decimal)obj["ProrateAmount"];
+            CurrentData.Key = (string)obj["Key"];
+            CurrentData.TransType = (string)obj["TransType"];
+            CurrentData.AllowQtyReceivedToExceedOrdered = (bool)obj["AllowQtyReceivedToExceedOrdered"];
+            CurrentData.AllowOverrideUnitCostAtReceiving = (bool)obj["AllowOverrideUnitCostAtReceiving"];
+            CurrentData.BatchApproved = (bool)obj["BatchApproved"];
+            CurrentData.BatchKey = (string)obj["BatchKey"];
+            CurrentData.BatchID = (string)obj["BatchID"];
+            CurrentData.DetailLineItems1For1 = (bool)obj["DetailLineItems1For1"];
+            CurrentData.mode = (string)obj["mode"];
+            CurrentData.PhysicalCount = (string)obj["PhysicalCount"];
+            CurrentData.POComment = (string)obj["POComment"];
+            CurrentData.POID = (string)obj["POID"];
+            CurrentData.TrackJobs = (bool)obj["TrackJobs"];
+            CurrentData.ValueInventory = (bool)obj["ValueInventory"];
+            // Simplified setup is true only when the label is exactly "Company", case included.
+            CurrentData.IsSimplifiedSetup = (string)obj["EntityCompanyLabel"] == "Company" ? true : false;
+            CurrentData.ViewOnly = (bool)obj["ViewOnly"];
+            CurrentData.FormMode = (string)obj["FormMode"];
+            CurrentData.InventoryID = (int)obj["InventoryID"];
+
+            // A missing "ReceiptDetails" keeps the previous detail list; a present one replaces
+            // it.
+            if (obj["ReceiptDetails"] != null)
+            {
+                CurrentData.ReceiptDetails = new List<ReceiptWHItem>();
+
+                for (int i = 0; i < obj["ReceiptDetails"].Count; i++)
+                {
+                    ReceiptWHItem item = new ReceiptWHItem
+                    {
+                        WarehouseID = (string)obj["ReceiptDetails"][i]["WarehouseID"],
+                        ItemID = (string)obj["ReceiptDetails"][i]["ItemID"],
+                        WarehouseItemKey = (string)obj["ReceiptDetails"][i]["WarehouseItemKey"],
+                        InventorySeqNoValue = (int)obj["ReceiptDetails"][i]["InventorySeqNoValue"],
+                        QuantityEntered = (decimal)obj["ReceiptDetails"][i]["QuantityEntered"],
+                        Deleted = (bool?)obj["ReceiptDetails"][i]["Deleted"],
+                        AllJobs = (bool?)obj["ReceiptDetails"][i]["AllJobs"],
+                        DetailLineItems1For1 = (bool)obj["ReceiptDetails"][i]["DetailLineItems1For1"],
+                        DropShip = (bool)obj["ReceiptDetails"][i]["DropShip"],
+                        JobRelated = (string)obj["ReceiptDetails"][i]["JobRelated"],
+                        Job = (string)obj["ReceiptDetails"][i]["Job"],
+                        JobActivityEstimateKey = (string)obj["ReceiptDetails"][i]["JobActivityEstimateKey"],
+                        JobKey = (string)obj["ReceiptDetails"][i]["JobKey"],
+                        LineTotal = (decimal)obj["ReceiptDetails"][i]["LineTotal"],
+                        MissingGLData = (bool?)obj["ReceiptDetails"][i]["MissingGLData"],
+                        PoLineKey = (string)obj["ReceiptDetails"][i]["PoLineKey"],
+                        PropertyID = (string)obj["ReceiptDetails"][i]["PropertyID"],
+                        PropertyKey = (string)obj["ReceiptDetails"][i]["PropertyKey"],
+                        Cost = (string)obj["ReceiptDetails"][i]["Cost"],
+                        CostLevel = (string)obj["ReceiptDetails"][i]["CostLevel"],
+                        CostTypeCategory = (string)obj["ReceiptDetails"][i]["CostTypeCategory"],
+                        Phase = (string)obj["ReceiptDetails"][i]["Phase"],
+                        ExpenseCode = (string)obj["ReceiptDetails"][i]["ExpenseCode"],
+                        ExpenseCodePO = (string)obj["ReceiptDetails"][i]["ExpenseCodePO"],
+                        QuantityOnHand = (decimal)obj["ReceiptDetails"][i]["QuantityOnHand"],
+                        QuantityOrdered = (decimal)obj["ReceiptDetails"][i]["QuantityOrdered"],
+                        QuantityRemaining = (decimal)obj["ReceiptDetails"][i]["QuantityRemaining"],
+                        ReserveNeededDate = (string)obj["ReceiptDetails"][i]["ReserveNeededDate"],
+                        SalesTaxCode = (string)obj["ReceiptDetails"][i]["SalesTaxCode"],
+                        SalesTaxCodePO = (string)obj["ReceiptDetails"][i]["SalesTaxCodePO"],
+                        SalesTaxKey = (string)obj["ReceiptDetails"][i]["SalesTaxKey"],
+                        TaxAmtValue = (decimal)obj["ReceiptDetails"][i]["TaxAmtValue"],
+                        Type = (string)obj["ReceiptDetails"][i]["Type"],
+                        UnitCost = (decimal)obj["ReceiptDetails"][i]["UnitCost"],
+                        UOM = (string)obj["ReceiptDetails"][i]["UOM"],
+                        WarehouseAccrueTax = (bool?)obj["ReceiptDetails"][i]["WarehouseAccrueTax"],
+                        WarehouseAccrueTaxAsIs = (bool?)obj["ReceiptDetails"][i]["WarehouseAccrueTaxAsIs"]
+                    };
+                    // Rounds the line total to two places using banker's rounding, so 1.005
+                    // becomes 1.00 and 1.015 becomes 1.02.
+                    item.LineTotal = Math.Round(item.LineTotal ?? 0, 2);
+                    // Tax percent is read only when present, so a missing or null value stays null
+                    // instead of failing the decimal cast.
+                    if (obj["ReceiptDetails"][i]["TaxPct"] == null)
+                        item.TaxPct = null;
+                    else
+                        item.TaxPct = (decimal)obj["ReceiptDetails"][i]["TaxPct"];
+
+                    CurrentData.ReceiptDetails.Add(item);
+                    item = null;
+                }
+            }
+            return CurrentData;
+        }
+
+        public void Dispose()
+        {
+
+        }
+    }
+}
