@@ -12,7 +12,13 @@ namespace Dorveren.PropMgmt.QuickTask.Model
         TypePlusExpectReadyDate,
         TypePlusMarketRent,
         TypePlusID,
-        ID
+        ID,
+        VacDays = TypePlusDaysVacant,
+        ExpMkrdy = TypePlusExpectReadyDate,
+        MktRent = TypePlusMarketRent,
+        TypeUnit = TypePlusID,
+        Unit = ID,
+        UnitNumOrder = ID
     }
     /// <summary>
     /// Profile settings held as short-named strings.

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Dorveren.PropMgmt.QuickTask.DataAccess;
 using Dorveren.PropMgmt.QuickTask.Model;
 using Dorveren.PropMgmt.QuickTask.Shared;
 
@@ -105,7 +104,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 this.llBusyView.Visibility = ViewStates.Gone;
                 bool gotologin = false;
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, out gotologin), this, false).DismissEvent += (sender, e) =>
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this, false).DismissEvent += (sender, e) =>
                 {
                     if (gotologin)
                     {
@@ -134,7 +133,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             WO_AssignedTo.Click += this.AssignedToLookUp;
             // The assignee lookup is hidden, with its divider, when the web API version is below
             // 2.
-            if (GlobalDataStorage.AmsiWebAPIVersion < 2)
+            if (GlobalDataStorage.PeldevioWebAPIVersion < 2)
             {
                 WO_AssignedTo.Visibility = ViewStates.Gone;
                 FindViewById<View>(Resource.Id.viewassignto).Visibility = ViewStates.Gone;

@@ -432,7 +432,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     default:
                         break;
                 }
-                var request = await XPlatCommon.PELDEVIOWebRequest("GET", "Unit", jsonstring, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
+                var request = XPlatCommon.PELDEVIOWebRequest("GET", "Unit", jsonstring, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
 
                 var response = (HttpWebResponse)await request.GetResponseAsync();
 

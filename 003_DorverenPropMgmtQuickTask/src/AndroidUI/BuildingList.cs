@@ -27,7 +27,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// Shared with the fetch methods, which empty it before refilling; item clicks index into
         /// it, so it must match the adapter's rows.
         /// </summary>
-        List<Building> Bldgs = new List<Building>();
+        List<Model.Building> Bldgs = new List<Model.Building>();
         string PropertyId;
         /// <summary>
         /// Holds the "CalledFrom" extra; only the value "manage" switches on the segmented action
@@ -210,11 +210,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// Retrieves http web response from amsi api and converts it to list of buildings
         /// </summary>
         /// <returns>Task<List<Building>></returns>
-        public async System.Threading.Tasks.Task<List<Building>> GetBuildingsList()
+        public async System.Threading.Tasks.Task<List<Model.Building>> GetBuildingsList()
         {
             try
             {
-                HttpWebResponse response = (HttpWebResponse) await  XPlatCommon.AMSIWebRequest("GET", "Building", "PropertyId="
+                HttpWebResponse response = (HttpWebResponse) await  XPlatCommon.PELDEVIOWebRequest("GET", "Building", "PropertyId="
                     + System.Uri.EscapeDataString(PropertyId), "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
 
                 // An invalid session shows a message and returns null; the login redirect waits
@@ -263,7 +263,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         /// <param name="responsemessage"></param>
         /// <returns>List<Building></returns>
-        List<Building> HandleResponseIONAPI(string responsemessage)
+        List<Model.Building> HandleResponseIONAPI(string responsemessage)
         {
             var ResponseMessage = responsemessage;
             try
@@ -312,7 +312,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// Retrieves http web response from ion api and converts it to list of buildings
         /// </summary>
         /// <returns>Task<List<Building>></returns>
-        public async System.Threading.Tasks.Task<List<Building>> GetBuildingsListIONAPI()
+        public async System.Threading.Tasks.Task<List<Model.Building>> GetBuildingsListIONAPI()
         {
             try
             {
@@ -355,12 +355,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
     /// Adapter over the shared list; row id equals position, so ids change whenever the list
     /// changes.
     /// </summary>
-    public class BuildingListAdapter : BaseAdapter<Building>
+    public class BuildingListAdapter : BaseAdapter<Model.Building>
     {
         //a reference to the activity calling this adapter
         Activity context = null;
-        public List<Building> Buildinglist;
-        public BuildingListAdapter(Activity context, List<Building> allbuildings)
+        public List<Model.Building> Buildinglist;
+        public BuildingListAdapter(Activity context, List<Model.Building> allbuildings)
         {
             this.context = context;
             this.Buildinglist = allbuildings;
@@ -375,7 +375,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             return position;
         }
 
-        public override Building this[int position]
+        public override Model.Building this[int position]
         {
             get { return Buildinglist[position]; }
         }

@@ -456,7 +456,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             var loginActivity = new Intent(ctxt, typeof(Login));
             if (message != "")
             {
-                loginActivity.PutExtra("message", message);
+                loginActivity.PutExtra("authMessage", message);
             }
 
             loginActivity.AddFlags(ActivityFlags.ClearTop);

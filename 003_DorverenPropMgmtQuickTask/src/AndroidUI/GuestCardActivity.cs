@@ -1006,6 +1006,56 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             StartActivityForResult(GuestContactScreen, GUESTCONTACT_EDIT_REQUEST);
         }
 
+        private void DefaultInFields()
+        {
+            // Fills the form from the loaded card, the reverse of FieldTextChanged.
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtroommate1title, CurrentData.Roommates[0].OccuSalutaion, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtroommate1firstname, CurrentData.Roommates[0].OccuFirstName, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtroommate1mi, CurrentData.Roommates[0].OccuMiddleName, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtroommate1lastname, CurrentData.Roommates[0].OccuLastName, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtPhoneNo1, CurrentData.Address.Phone1No, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtPhoneNo2, CurrentData.Address.Phone2No, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtFax, CurrentData.Address.Fax, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtEmail, CurrentData.Address.Email, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtAddress1, CurrentData.Address.AddrLine2, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtAddress2, CurrentData.Address.AddrLine3, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtAddress3, CurrentData.Address.AddrLine4, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtZipCode, CurrentData.Address.ZipCode, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtCity, CurrentData.Address.City, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtState, CurrentData.Address.State, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtCountry, CurrentData.Address.Country, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtNotes, CurrentData.Address.Notes, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtAptShown, CurrentData.AptShown, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtRequirements, CurrentData.Requirements, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtUniversity, CurrentData.School, "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtHomeZipCode, CurrentData.HomeZipCode, "edittext");
+            // An unset term (0) is shown empty, which FieldTextChanged stores back as 0.
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtDesiredTerm, CurrentData.TermDesired == 0 ? "" : CurrentData.TermDesired.ToString(), "edittext");
+            CommonFunctions.SetFieldValue(this, Resource.Id.swQualified, CurrentData.Qualified ? "Y" : "N", "switch");
+            // The lookup labels show the same values OnLookupItemSelected shows for a choice.
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblpreferredcontact, CurrentData.Address.PreferredContactValue, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblguestptype, CurrentData.UnitType, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblguestpsubtype, CurrentData.UnitSubType, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtguestactiontaken, CurrentData.GuestActionValue, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblcurrentcommunity, CurrentData.CommunityValue, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblpricerange, CurrentData.RangeValue, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblmktgsource, CurrentData.MarketingSource, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtmovingreason, CurrentData.MovingValue, "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblclass, CurrentData.ClassStanding, "textview");
+            // An empty or null date leaves its label as it is in the layout.
+            if ((CurrentData.DateNeeded ?? "") != "")
+                UpdateDate(DATE_NEEDED);
+            if ((CurrentData.FollowupDate ?? "") != "")
+                UpdateDate(FOLLOW_UP_DATE);
+            if ((CurrentData.GuestActionDate ?? "") != "")
+                UpdateDate(ACTION_TAKEN_DATE);
+            if ((CurrentData.AppointmentDate ?? "") != "")
+            {
+                UpdateDate(NEXTAPPT_DATE);
+                UpdateNextApptTime();
+            }
+        }
+
         private void FieldTextChanged(string field, string sendertextvalue)
         {
             if (field != null)

@@ -9,7 +9,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Dorveren.PropMgmt.QuickTask.AndroidUI.QuickTaskMobileProxy;
 using Dorveren.PropMgmt.QuickTask.Model;
 using Dorveren.PropMgmt.QuickTask.Shared;
 using Newtonsoft.Json;
@@ -217,7 +216,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     this.llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, out gotologin), this, false).DismissEvent += (sender, e) =>
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this, false).DismissEvent += (sender, e) =>
                 {
                     if (gotologin)
                     {
@@ -233,7 +232,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             try
             {
                 // The property id is URL-escaped because it goes into the query string.
-                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.AMSIWebRequest("GET", "Guest/GetGuestCards", "PropertyId=" + Uri.EscapeDataString(this.PropertyId), 
+                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "Guest/GetGuestCards", "PropertyId=" + Uri.EscapeDataString(this.PropertyId), 
                     "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
                 if (CommonFunctions.SessionIsNotValid(response))
                 {
@@ -266,7 +265,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     this.llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, out gotologin), this, false).DismissEvent += (sender, e) =>
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this, false).DismissEvent += (sender, e) =>
                 {
                     if (gotologin)
                     {
@@ -297,7 +296,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     this.llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, out gotologin), this, false).DismissEvent += (sender, e) =>
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this, false).DismissEvent += (sender, e) =>
                 {
                     if (gotologin)
                     {

@@ -9,7 +9,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Dorveren.PropMgmt.QuickTask.DataAccess;
 
 namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 {

@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Dorveren.PropMgmt.QuickTask.DataAccess;
 using Dorveren.PropMgmt.QuickTask.Model;
 using Dorveren.PropMgmt.QuickTask.Shared;
 

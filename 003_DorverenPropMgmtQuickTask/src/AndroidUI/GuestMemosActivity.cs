@@ -229,7 +229,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
                 return false;
             }
         }
@@ -253,7 +253,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
                 return true;
             }
             finally
@@ -291,7 +291,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
                 return false;
             }
         }
@@ -310,7 +310,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
                 return true;
             }
             finally
@@ -424,7 +424,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     llBusyView.Visibility = ViewStates.Gone;
                 }
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
 
                 CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += (sender, e) =>
                 {
@@ -491,7 +491,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     llBusyView.Visibility = ViewStates.Gone;
                 }
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
 
                 CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += (sender, e) =>
                 {
@@ -537,7 +537,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     llBusyView.Visibility = ViewStates.Gone;
                 }
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
 
                 CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += (sender, e) =>
                 {

@@ -103,7 +103,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 gotologin = false;
                 // gotologin is set by GetErrorMessage before the dialog closes, so the dismiss
                 // handler reads the value that was decided for this error.
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, out gotologin), this, false).DismissEvent += (sender, e) =>
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this, false).DismissEvent += (sender, e) =>
                 {
                     if (gotologin)
                     {

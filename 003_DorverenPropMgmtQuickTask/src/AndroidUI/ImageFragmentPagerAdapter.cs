@@ -44,7 +44,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			Bundle arguments = new Bundle();
 			// The label is one-based. For example, position 0 of 3 images reads "Image 1 of 3.".
 			arguments.PutString("current_page", string.Format("Image {0} of {1}.", position + 1, thisWOImages.Count));
-			arguments.PutString("imageguid", ((Guid)thisWOImages[position].ImageGUID).ToString());
+			arguments.PutString("imageguid", thisWOImages[position].ImageGUID);
 			frag.Arguments = arguments;
 
 			return frag;

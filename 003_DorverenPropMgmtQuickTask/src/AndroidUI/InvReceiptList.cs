@@ -210,7 +210,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception e)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
                 return false;
             }
 
@@ -237,7 +237,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 HttpWebRequest req = null;
 
-                req = XPlatCommon.AMSIWebRequest("POST", "InvReceipt", "action=delete", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
+                req = XPlatCommon.PELDEVIOWebRequest("POST", "InvReceipt", "action=delete", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
 
 
                 using (var streamWriter = new StreamWriter(req.GetRequestStream()))
@@ -268,7 +268,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception e)
             {
                 bool gotologin = false;
-                sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
                 return false;
             }
         }
@@ -357,7 +357,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                 llBusyView.Visibility = ViewStates.Gone;
                             }
 
-                            sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                            sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
 
                             CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += delegate
                             {
@@ -395,7 +395,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
 
                 CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += delegate
                 {
@@ -426,7 +426,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
 
-                sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
 
                 return false;
             }
@@ -450,7 +450,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 if (CalledFrom == "Line") sTitle = "Receive";
                 else if (CalledFrom == "New") sTitle = "Receive";
 
-                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.AMSIWebRequest("GET", "InvSettingsApi", "configOnly=true", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
+                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "InvSettingsApi", "configOnly=true", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
                 if (CommonFunctions.SessionIsNotValid(response))
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += delegate
@@ -476,7 +476,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     llBusyView.Visibility = ViewStates.Gone;
                 }
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(e, out gotologin), this, false).DismissEvent += delegate
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(e, ref gotologin), this, false).DismissEvent += delegate
                 {
                     if ((gotologin == true))
                         CommonFunctions.RedirectToLogin(this);
@@ -508,7 +508,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
 
-                sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
                 return false;
             }
             finally
@@ -621,7 +621,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                 llBusyView.Visibility = ViewStates.Gone;
                             }
 
-                            sMessage = CommonFunctions.GetErrorMessage(e, out gotologin);
+                            sMessage = CommonFunctions.GetErrorMessage(e, ref gotologin);
 
                             CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += delegate
                             {
@@ -658,7 +658,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                sMessage = CommonFunctions.GetErrorMessage(ex, out gotologin);
+                sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
 
                 CommonFunctions.ShowMessage(sMessage, this, false).DismissEvent += delegate
                 {
@@ -679,7 +679,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 if (CalledFrom == "Line") sTitle = "Receive";
                 else if (CalledFrom == "New") sTitle = "Receive";
 
-                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.AMSIWebRequest("GET", "InvReceipt", "", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
+                HttpWebResponse response = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "InvReceipt", "", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
                 if (CommonFunctions.SessionIsNotValid(response))
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += delegate
@@ -710,7 +710,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     llBusyView.Visibility = ViewStates.Gone;
                 }
 
-                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(e, out gotologin), this, false).DismissEvent += delegate
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(e, ref gotologin), this, false).DismissEvent += delegate
                 {
                     if ((gotologin == true))
                         CommonFunctions.RedirectToLogin(this);

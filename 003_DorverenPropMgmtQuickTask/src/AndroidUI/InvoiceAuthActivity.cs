@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Dorveren.PropMgmt.QuickTask.DataAccess;
 using Dorveren.PropMgmt.QuickTask.Model;
 using Dorveren.PropMgmt.QuickTask.Shared;
 
@@ -622,7 +621,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 string xmediaType = "application/json";
 
 
-                var httpRes = (HttpWebResponse)await XPlatCommon.AMSIWebRequest(httpMethod, xpath, xparam, xmediaType, CommonFunctions.GetCookies(),CommonFunctions.AMSIURL(this)).GetResponseAsync();
+                var httpRes = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest(httpMethod, xpath, xparam, xmediaType, CommonFunctions.GetCookies(),CommonFunctions.AMSIURL(this)).GetResponseAsync();
 
                 if (CommonFunctions.SessionIsNotValid(httpRes))
                 {
@@ -691,7 +690,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 string sResult = new StreamReader(ms).ReadToEnd();
 
                 HttpWebRequest httpWebRequest = null;
-                httpWebRequest = XPlatCommon.AMSIWebRequest("POST", "InvoiceApi", "action=authorize", "application/json", CommonFunctions.GetCookies(),CommonFunctions.AMSIURL(this));
+                httpWebRequest = XPlatCommon.PELDEVIOWebRequest("POST", "InvoiceApi", "action=authorize", "application/json", CommonFunctions.GetCookies(),CommonFunctions.AMSIURL(this));
 
                 // The body must be written and the stream closed before GetResponseAsync, or the
                 // request is sent incomplete.

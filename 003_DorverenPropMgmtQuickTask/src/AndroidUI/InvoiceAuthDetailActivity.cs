@@ -147,7 +147,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 sWhere = "invoiceguid=" + System.Uri.EscapeDataString(InvoiceGUID);
 
                 HttpWebResponse resp;
-                HttpWebRequest httpWebRequest = XPlatCommon.AMSIWebRequest("GET", "InvoiceApi", sWhere, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
+                HttpWebRequest httpWebRequest = XPlatCommon.PELDEVIOWebRequest("GET", "InvoiceApi", sWhere, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
 
                 resp = (HttpWebResponse)(await httpWebRequest.GetResponseAsync());
                 // Stops here on a dead session so no invoice parsing is tried on the response.

@@ -251,7 +251,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 HttpWebRequest myHttpWebRequest;               
 
                 myHttpWebRequest =
-                    XPlatCommon.AMSIWebRequest("GET", //GET or POST
+                    XPlatCommon.PELDEVIOWebRequest("GET", //GET or POST
                         "Location",
                         "PropertyId=" + Uri.EscapeDataString(this.PropertyId),
                         "application/json",

@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using static Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon;
 using System.Linq;
 using Android.Graphics;
-using static Dorveren.PropMgmt.QuickTask.Shared.Enums;
 
 namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 {

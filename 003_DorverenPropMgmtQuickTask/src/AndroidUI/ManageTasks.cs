@@ -339,10 +339,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 
 
-            Intent intent = new Intent(this, typeof(TaskToManage));
-            intent.PutExtra("WOHeaderGUID", WOheaderGuid);
-            intent.PutExtra("WODetailGUID", WOdetailGuid);
-            intent.PutExtra("empguid", strempguid);
+            Intent intent = new Intent(this, typeof(CloseTask));
+            intent.PutExtra("woheaderkey", WOheaderGuid);
+            intent.PutExtra("wodetailkey", WOdetailGuid);
+            intent.PutExtra("employeekey", strempguid);
             intent.AddFlags(ActivityFlags.ClearTop);
             this.StartActivity(intent);
         }

@@ -481,7 +481,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
 
         /// <summary>
-        /// Hook for subclasses, run for mm_gettoqt. That item is hidden in OnCreateOptionsMenu.
+        /// Hook for subclasses, run for mm_gettoqt (hidden in OnCreateOptionsMenu) and for the
+        /// right-hand item each screen shows from mainmenu. SearchView items are not routed here.
         /// </summary>
         public virtual void QTRightItemClicked()
         {
@@ -599,6 +600,18 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     }
 
                 case (Resource.Id.mm_gettoqt):
+                case (Resource.Id.menuActionRefresh):
+                case (Resource.Id.action_logout):
+                case (Resource.Id.action_add):
+                case (Resource.Id.mnuRight):
+                case (Resource.Id.menu_qtright):
+                case (Resource.Id.menu_right):
+                case (Resource.Id.notes_id):
+                case (Resource.Id.menu_release):
+                case (Resource.Id.quicktaskAdd):
+                case (Resource.Id.action_overflow):
+                case (Resource.Id.quicktasknavmenu_right):
+                case (Resource.Id.action_settings):
                     {
                         QTRightItemClicked();
                         return true;

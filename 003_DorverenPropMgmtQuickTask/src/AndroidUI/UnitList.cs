@@ -207,7 +207,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     Units.RemoveAll(x => { return true; });
                 }
-                Units =  new Shared.Units(GlobalDataStorage.AmsiWebAPIVersion).GetUnitsList(ResponseMessage, Units, false);
+                Units =  new Shared.Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(ResponseMessage, Units, false);
                 // The cache and Units point to the same list after a fetch; filtering later builds
                 // new lists and leaves the cache whole.
                 CachedUnits = Units;
@@ -239,7 +239,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             try
             {
                 // BldgId is joined to the query without escaping, unlike PropertyId.
-                HttpWebResponse response = (HttpWebResponse) await XPlatCommon.AMSIWebRequest("GET", "Unit", "PropertyId="
+                HttpWebResponse response = (HttpWebResponse) await XPlatCommon.PELDEVIOWebRequest("GET", "Unit", "PropertyId="
                     + System.Uri.EscapeDataString(PropertyId)
                     + "&BldgId=" + BldgId, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
 
@@ -258,7 +258,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     Units.RemoveAll(x => { return true; });
                 }
-                Units = new Shared.Units(GlobalDataStorage.AmsiWebAPIVersion).GetUnitsList(ResponseMessage, Units, false);
+                Units = new Shared.Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(ResponseMessage, Units, false);
                 CachedUnits = Units;
                 return Units;
             }

@@ -215,7 +215,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 StreamReader sr = new StreamReader(stream1);
 
                 HttpWebRequest client;
-                client = XPlatCommon.AMSIWebRequest("POST", //GET or POST
+                client = XPlatCommon.PELDEVIOWebRequest("POST", //GET or POST
                                                      "WarehousePC",
                                                      "action=add",
                                                      "application/json",
@@ -352,7 +352,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                HttpWebRequest myHttpWebRequest = XPlatCommon.AMSIWebRequest("GET", //GET or POST
+                HttpWebRequest myHttpWebRequest = XPlatCommon.PELDEVIOWebRequest("GET", //GET or POST
                         "WarehousePC",
                         "",//param1
                         "application/json",

@@ -10,8 +10,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using IPM.Common;
-using IPM.QuickTask.DataAccess;
 using Dorveren.PropMgmt.QuickTask.Model;
 using Dorveren.PropMgmt.QuickTask.Shared;
 using Android.Content.PM;

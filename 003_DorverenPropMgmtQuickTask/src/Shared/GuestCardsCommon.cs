@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dorveren.PropMgmt.QuickTask.Model;
 using System.Json;
-using Dorveren.PropMgmt.QuickTask.DataAccess;
 
 namespace Dorveren.PropMgmt.QuickTask.Shared
 {
