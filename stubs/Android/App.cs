@@ -66,7 +66,7 @@ namespace Android.App
         internal int RequestCode = -1;
         internal Result ResultCodeValue = Result.Canceled;
         internal Intent ResultData;
-        internal IMenu OptionsMenu;
+        public IMenu OptionsMenu { get; internal set; }
         internal readonly HashSet<View> ContextMenuViews = new();
         readonly Dictionary<int, Dialog> managedDialogs = new();
         public bool IsFinishing { get; private set; }

@@ -219,6 +219,7 @@ namespace Android.App
             OpenMenu = menu;
             OpenMenuChoose = item => { CloseMenu(); act.OnContextItemSelected(item); };
         }
+        public static void OpenContextMenuPublic(Activity act, Android.Views.View view) => OpenContextMenu(act, view, null);
         internal static void OpenPopup(Android.Widget.PopupMenu popup)
         {
             openPopup = popup;

@@ -66,7 +66,7 @@ namespace Android.Views
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<KeyEventArgs> KeyPress;
-        internal bool HasClickHandlers => Click != null;
+        public bool HasClickHandlersPublic => Click != null;
         public virtual bool PerformClick() { if (!Enabled) return false; OnClickInternal(); Click?.Invoke(this, EventArgs.Empty); return true; }
         internal virtual void OnClickInternal() { }
         public bool PerformLongClick()

@@ -1,0 +1,240 @@
+// The Device: a text-mode phone for the app. It starts the app's MainLauncher activity on the
+// Android stand-in, prints the screen after each command and reads commands from standard input
+// (see the README). Usage: Device --data DIR
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.Preferences;
+using Android.Views;
+using Android.Widget;
+
+static class Device
+{
+    static int logShown;
+    static System.IO.TextWriter output;
+
+    static int Main(string[] args)
+    {
+        var data = args.SkipWhile(a => a != "--data").Skip(1).FirstOrDefault() ?? "data";
+        Console.OutputEncoding = Encoding.UTF8;
+        // What the app writes to the console goes to the log, as on Android (logcat); the screens go to stdout.
+        output = Console.Out;
+        Console.SetOut(new System.IO.StringWriter());
+        Host.Start(typeof(Dorveren.PropMgmt.QuickTask.AndroidUI.SplashScreen).Assembly, data);
+        Print();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "" || line.StartsWith("#")) continue;
+            if (line == "quit") break;
+            output.WriteLine("> " + line);
+            string error = null;
+            Host.Run(() => { try { error = Do(line); } catch (Exception e) { Host.Crash(e); } });
+            if (error != null) output.WriteLine("?? " + error);
+            Print();
+        }
+        return 0;
+    }
+
+    static View Find(string name)
+    {
+        int id = LayoutFactory.IdOf(name);
+        if (id == 0) return null;
+        var d = Host.Dialogs.LastOrDefault();
+        return d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+    }
+
+    static int Int(string s) => int.Parse(s);
+
+    /// <summary>Runs one command on the UI thread; returns what was wrong with it, if anything.</summary>
+    static string Do(string line)
+    {
+        var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string cmd = parts[0], a1 = parts.ElementAtOrDefault(1), rest = parts.Length > 2 ? parts[2] : null;
+        var act = Host.Current;
+        var dialog = Host.Dialogs.LastOrDefault();
+        View v = a1 == null ? null : Find(a1);
+        switch (cmd)
+        {
+            case "screen": return null;
+            case "tap": if (v == null) return "no view " + a1; v.PerformClick(); return null;
+            case "longtap": if (v == null) return "no view " + a1; v.PerformLongClick(); return null;
+            case "type":
+                var text = rest ?? "";
+                if (act is PreferenceActivity pa && pa.FindPreference(a1) is EditTextPreference etp) { etp.Text = text; return null; }
+                if (v is EditText et) { et.Type(text); return null; }
+                if (v is SearchView sv) { sv.SetQuery(text, false); return null; }
+                return "no text field " + a1;
+            case "check":
+                if (act is PreferenceActivity pb && pb.FindPreference(a1) is SwitchPreference sp) { if (sp.Enabled) sp.Checked = !sp.Checked; return null; }
+                if (v is CompoundButton cb) { cb.PerformClick(); return null; }
+                return "no switch " + a1;
+            case "pick":
+            case "longpick":
+                int n = Int(rest);
+                if (v is Android.Support.V4.View.ViewPager vp) { vp.CurrentItem = n; return null; }
+                if (v is Spinner s) { s.SetSelection(n); return null; }
+                if (v is AbsListView lv) { if (n >= lv.Count) return "no row " + n; if (cmd == "pick") lv.PerformItemClick(null, n, n); else lv.PerformItemLongClick(n); return null; }
+                return "no list " + a1;
+            case "menu":
+                if (a1 == null) { if (Host.OpenMenu == null) ShowOptions(act); return null; }
+                int itemId = LayoutFactory.IdOf(a1);
+                if (Host.OpenMenu != null)
+                {
+                    var mi = Host.OpenMenu.FindItem(itemId);
+                    if (mi == null || !mi.IsVisible) return "no menu item " + a1;
+                    Host.OpenMenuChoose(mi); return null;
+                }
+                var item = (act?.OptionsMenu)?.FindItem(itemId);
+                if (item == null || !item.IsVisible) return "no menu item " + a1;
+                optionsShown = false;
+                act.OnOptionsItemSelected(item); return null;
+            case "context":
+                if (v == null) return "no view " + a1;
+                Host.OpenContextMenuPublic(act, v); return null;
+            case "dialog":
+                if (dialog == null) return "no dialog";
+                var arg = line.Substring(7).Trim();
+                if (dialog.Items != null && int.TryParse(arg, out var k)) { dialog.Choose(k); return null; }
+                int b = dialog.Buttons.FindIndex(x => string.Equals(x.text, arg, StringComparison.OrdinalIgnoreCase));
+                if (b < 0 && int.TryParse(arg, out var bi)) b = bi;
+                if (b < 0 || b >= dialog.Buttons.Count) return "no button " + arg;
+                dialog.Press(b); return null;
+            case "date":
+                if (dialog is not DatePickerDialog dp) return "no date picker";
+                dp.Answer(Int(a1), Int(rest.Split(' ')[0]), Int(rest.Split(' ')[1])); return null;
+            case "time":
+                if (dialog is not TimePickerDialog tp) return "no time picker";
+                tp.Answer(Int(a1), Int(rest)); return null;
+            case "back":
+                if (Host.OpenMenu != null || optionsShown) { Host.CloseMenu(); optionsShown = false; return null; }
+                Host.Back(); return null;
+            case "camera":
+            case "scan":
+                if (Host.PendingPick == null || (cmd == "scan") != (Host.PendingPickKind == "scan")) return "nothing waits for the " + cmd;
+                var value = line.Substring(cmd.Length).Trim();
+                Host.PendingPick(cmd == "camera" ? System.IO.Path.GetFullPath(value) : value); return null;
+            case "push":
+                var dataMap = new Dictionary<string, string>();
+                Firebase.Messaging.RemoteMessage.Notification note = null;
+                foreach (var kv in System.Text.RegularExpressions.Regex.Matches(line.Substring(4), @"(\S+?)=(""[^""]*""|\S*)"))
+                {
+                    var m = (System.Text.RegularExpressions.Match)kv;
+                    var val = m.Groups[2].Value.Trim('"');
+                    if (m.Groups[1].Value == "notification") note = new() { Body = val }; else dataMap[m.Groups[1].Value] = val;
+                }
+                Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage(dataMap, note)); return null;
+            case "open":
+                int ni = Int(a1);
+                if (ni >= Host.Notifications.Count) return "no notification " + ni;
+                var nn = Host.Notifications[ni];
+                if (nn.AutoCancel) Host.Notifications.RemoveAt(ni);
+                nn.ContentIntent?.Send(); return null;
+            default: return "unknown command " + cmd;
+        }
+    }
+
+    static bool optionsShown;
+    static void ShowOptions(Activity act) => optionsShown = act?.OptionsMenu != null;
+
+    static void Print()
+    {
+        string screen = null;
+        Host.Loop.Send(_ => screen = Screen(), null);
+        output.Write(screen);
+        output.Flush();
+    }
+
+    static string Q(string s) => "\"" + (s ?? "").Replace("\n", "\\n") + "\"";
+
+    static string Screen()
+    {
+        var sb = new StringBuilder();
+        foreach (var l in Host.Log.Skip(logShown)) if (l.StartsWith("FATAL")) sb.AppendLine("!! " + l);
+        logShown = Host.Log.Count;
+        var act = Host.Current;
+        if (act == null) { sb.AppendLine("== (the app is closed)"); return sb.ToString(); }
+        sb.AppendLine($"== {act.GetType().Name} {Q(act.Title)}");
+        if (act.ActionBar.IsShowing && act is not PreferenceActivity)
+        {
+            if (act.ActionBar.CustomView != null) View(sb, act.ActionBar.CustomView, 1);
+            foreach (var i in (act.OptionsMenu as Menu)?.Items.Where(i => i.IsVisible && i.ShowAs != ShowAsAction.Never) ?? Enumerable.Empty<MenuItem>())
+                sb.AppendLine($"  [{LayoutFactory.IdName(i.ItemId)}] MenuItem {Q(i.TitleText)}" + (i.ActionView is SearchView s && s.Query != "" ? " query " + Q(s.Query) : ""));
+        }
+        if (act is PreferenceActivity pa)
+            foreach (var p in pa.Preferences)
+                sb.AppendLine($"  [{p.Key}] {p.GetType().Name} {Q(p.Title)}" + (p is SwitchPreference sw ? (sw.Checked ? " checked" : " unchecked") : " summary " + Q(p.Summary)) + (p.Enabled ? "" : " disabled"));
+        if (act.ContentView != null) View(sb, act.ContentView, 1);
+        if (optionsShown && act.OptionsMenu is Menu om)
+        {
+            sb.AppendLine("-- options menu");
+            foreach (var i in om.Items.Where(i => i.IsVisible)) sb.AppendLine($"  [{LayoutFactory.IdName(i.ItemId)}] {Q(i.TitleText)}");
+        }
+        if (Host.OpenMenu != null)
+        {
+            sb.AppendLine("-- menu" + (Host.OpenMenu.HeaderTitle != null ? " " + Q(Host.OpenMenu.HeaderTitle) : ""));
+            foreach (var i in Host.OpenMenu.Items.Where(i => i.IsVisible)) sb.AppendLine($"  [{LayoutFactory.IdName(i.ItemId)}] {Q(i.TitleText)}");
+        }
+        foreach (var d in Host.Dialogs)
+        {
+            sb.AppendLine($"-- {d.GetType().Name} {Q(d.TitleText)}");
+            if (d.MessageText != null) sb.AppendLine("  message " + Q(d.MessageText));
+            if (d.View != null) View(sb, d.View, 1);
+            if (d.Items != null) for (int i = 0; i < d.Items.Length; i++) sb.AppendLine($"  {i}: {Q(d.Items[i])}");
+            if (d.Buttons.Count > 0) sb.AppendLine("  buttons " + string.Join(" ", d.Buttons.Select(x => "[" + x.text + "]")));
+        }
+        if (Host.PendingPick != null) sb.AppendLine("-- waiting for: " + (Host.PendingPickKind == "scan" ? "scan" : "camera"));
+        foreach (var t in Host.Toasts) sb.AppendLine("-- toast " + Q(t));
+        Host.Toasts.Clear();
+        for (int i = 0; i < Host.Notifications.Count; i++) sb.AppendLine($"-- notification {i}: {Q(Host.Notifications[i].Title)} {Q(Host.Notifications[i].Text)}");
+        return sb.ToString();
+    }
+
+    static string Texts(View v) => v.Visibility != ViewStates.Visible ? "" : v switch
+    {
+        CompoundButton c => Q(c.Text) + (c.Checked ? " checked" : ""),
+        TextView t => t.Text == "" ? "" : Q(t.Text),
+        ViewGroup g => string.Join(" ", g.Children.Select(Texts).Where(s => s != "")),
+        _ => "",
+    };
+
+    static void View(StringBuilder sb, View v, int depth)
+    {
+        if (v.Visibility != ViewStates.Visible) return;
+        var id = LayoutFactory.IdName(v.Id);
+        var pad = new string(' ', depth * 2);
+        string state = (v.Enabled ? "" : " disabled") + (v.Selected ? " selected" : "");
+        switch (v)
+        {
+            case AdapterView<IListAdapter> list:
+                sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {list.Count} rows{state}");
+                var rows = list.Rows();
+                for (int i = 0; i < rows.Count; i++) sb.AppendLine($"{pad}  {i}: {Texts(rows[i])}");
+                return;
+            case Spinner sp:
+                sb.AppendLine($"{pad}[{id}] Spinner selected {sp.SelectedItemPosition}: {Q(sp.SelectedItem?.ToString())}{state}");
+                return;
+            case CompoundButton cb:
+                sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {Q(cb.Text)} {(cb.Checked ? "checked" : "unchecked")}{state}");
+                return;
+            case TextView tv:
+                if (id == null && tv.Text == "") return;
+                var shown = tv.TransformationMethod != null ? tv.TransformationMethod.GetTransformation(new Java.Lang.String(tv.Text), tv).ToString() : tv.Text;
+                sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {Q(shown)}" + (tv.Text == "" && tv.Hint != null ? " hint " + Q(tv.Hint) : "") + (tv.Error != null ? " error " + Q(tv.Error) : "") + state);
+                return;
+            case ImageView iv:
+                if (id != null && iv.Bitmap != null) sb.AppendLine($"{pad}[{id}] ImageView {iv.Bitmap.Width}x{iv.Bitmap.Height}");
+                return;
+            case ViewGroup g:
+                if (id != null && (v.HasClickHandlersPublic || g.ChildCount == 0)) sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {Texts(v)}{state}".TrimEnd());
+                foreach (var c in g.Children) View(sb, c, depth + (id != null && v.HasClickHandlersPublic ? 1 : 0));
+                return;
+            default:
+                if (id != null && v.HasClickHandlersPublic) sb.AppendLine($"{pad}[{id}] {v.GetType().Name}{state}");
+                return;
+        }
+    }
+}
