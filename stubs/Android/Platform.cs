@@ -88,6 +88,15 @@ namespace Firebase.Iid
                 return System.IO.File.ReadAllText(file);
             }
         }
+        /// <summary>Firebase issues a new token and tells the app's service registered for the instance-id event.</summary>
+        public static void Refresh()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Host.DataDir, "fcm_token"), "fcm-" + Guid.NewGuid().ToString("N"));
+            var t = Host.AppAssembly.GetTypes().First(x => x.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.INSTANCE_ID_EVENT")));
+            var s = (FirebaseInstanceIdService)Activator.CreateInstance(t);
+            s.OnCreate();
+            s.OnTokenRefresh();
+        }
     }
     public class FirebaseInstanceIdService : Service { public virtual void OnTokenRefresh() { } }
 }

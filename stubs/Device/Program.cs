@@ -12,7 +12,7 @@ using Android.Widget;
 
 static class Device
 {
-    static int logShown;
+    static int logShown, notesShown;
     static System.IO.TextWriter output;
 
     static int Main(string[] args)
@@ -127,11 +127,12 @@ static class Device
                     if (m.Groups[1].Value == "notification") note = new() { Body = val }; else dataMap[m.Groups[1].Value] = val;
                 }
                 Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage(dataMap, note)); return null;
+            case "token": Firebase.Iid.FirebaseInstanceId.Refresh(); return null;
             case "open":
                 int ni = Int(a1);
                 if (ni >= Host.Notifications.Count) return "no notification " + ni;
                 var nn = Host.Notifications[ni];
-                if (nn.AutoCancel) Host.Notifications.RemoveAt(ni);
+                if (nn.AutoCancel) { Host.Notifications.RemoveAt(ni); notesShown--; }
                 nn.ContentIntent?.Send(); return null;
             default: return "unknown command " + cmd;
         }
@@ -189,7 +190,8 @@ static class Device
         if (Host.PendingPick != null) sb.AppendLine("-- waiting for: " + (Host.PendingPickKind == "scan" ? "scan" : "camera"));
         foreach (var t in Host.Toasts) sb.AppendLine("-- toast " + Q(t));
         Host.Toasts.Clear();
-        for (int i = 0; i < Host.Notifications.Count; i++) sb.AppendLine($"-- notification {i}: {Q(Host.Notifications[i].Title)} {Q(Host.Notifications[i].Text)}");
+        for (int i = notesShown; i < Host.Notifications.Count; i++) sb.AppendLine($"-- notification {i}: {Q(Host.Notifications[i].Title)} {Q(Host.Notifications[i].Text)}");
+        notesShown = Host.Notifications.Count;
         return sb.ToString();
     }
 

@@ -35,7 +35,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             if (!CommonFunctions.UseMingle(this))
             {
                 llBusyView.Visibility = ViewStates.Gone;
-                AllAboutGCM();
+                AllAboutGCM(this);
                 SetupScreen();
             }
 
@@ -64,7 +64,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 // it, so the tiles reflect the fresh flags.
                 if (await ProcessPostAuthTasks())
                 {
-                    AllAboutGCM();
+                    AllAboutGCM(this);
                     SetupScreenIONAPI();
                     llBusyView.Visibility = ViewStates.Gone;
                 }
@@ -1158,7 +1158,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             CommonFunctions.CustomizeActionBar(this, "QuickTask", false);
         }
 
-        private string getFCMToken()
+        private static string getFCMToken()
         {
             // FirebaseInstanceId.Token can be null until Firebase has finished registering. In
             // that case no device registration is sent on this start.
@@ -1169,24 +1169,24 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// <summary>
         /// Sends the push token through the same path, Mingle or not, that was chosen at start-up.
         /// </summary>
-        private void AllAboutGCM()
+        internal static void AllAboutGCM(Android.Content.Context ctx)
         {
             string fcmtoken = getFCMToken();
 
             if (!string.IsNullOrEmpty(fcmtoken))
             {
-                if (CommonFunctions.UseMingle(this))
+                if (CommonFunctions.UseMingle(ctx))
                 {
-                    SaveRegistrationIONAPI(fcmtoken.ToString());
+                    SaveRegistrationIONAPI(ctx, fcmtoken.ToString());
                 }
                 else {
-                    SaveRegistration(fcmtoken.ToString());
+                    SaveRegistration(ctx, fcmtoken.ToString());
                 }
 
             }
         }
 
-        async private void SaveRegistrationIONAPI(string regid)
+        async private static void SaveRegistrationIONAPI(Android.Content.Context ctx, string regid)
         {
             if (regid != null)
             {
@@ -1205,19 +1205,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     // A failed registration shows the raw exception message. Start-up continues
                     // without stopping, because this method is async void and is not awaited.
-                    CommonFunctions.ShowMessage(fe.Message, this);
+                    CommonFunctions.ShowMessage(fe.Message, ctx);
                 }
             }
         }
 
-        async private void SaveRegistration(string regid)
+        async private static void SaveRegistration(Android.Content.Context ctx, string regid)
         {
             try
             {
                 if (regid != null)
                 {
                     string GCMAppID = regid;
-                    var request = Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.PELDEVIOWebRequest("PUT", "device", "", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
+                    var request = Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.PELDEVIOWebRequest("PUT", "device", "", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(ctx));
                     // The body must be written and the stream closed before GetResponseAsync, or
                     // the request is never sent.
                     using (var writer = new StreamWriter(request.GetRequestStream()))
@@ -1248,7 +1248,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             Finish();
         }
 
-        public bool ProcessResponse(HttpWebResponse httpRes)
+        public static bool ProcessResponse(HttpWebResponse httpRes)
         {
             // The status is compared by its enum name, so only HTTP 200 counts as OK. Other
             // success codes, such as 204, return false.

@@ -22,6 +22,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         void SendRegistrationToServer(string token)
         {
+            MainActivity.AllAboutGCM(this);
         }
 
     }
