@@ -101,6 +101,7 @@ namespace Android.App
         }
         internal void DoRestart() { OnRestart(); DoStartResume(); }
         internal void DoPause() => OnPause();
+        internal void DoNewIntent(Intent i) => OnNewIntent(i);
         internal void DoStop() => OnStop();
         internal void DoDestroy() { IsDestroyed = true; OnDestroy(); }
         internal void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
@@ -325,6 +326,9 @@ namespace Android.App
         public void Answer(int year, int month, int day)
         {
             DatePicker.UpdateDate(year, month - 1, day);
+            // A positive button the app set replaces the date-set callback, as on Android.
+            int done = Buttons.FindIndex(b => b.which == (int)DialogButtonType.Positive);
+            if (done >= 0) { Press(done); return; }
             callBack?.Invoke(this, new DateSetEventArgs(year, month - 1, day));
             Dismiss();
         }

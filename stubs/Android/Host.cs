@@ -144,6 +144,20 @@ namespace Android.App
                 int i = Stack.FindLastIndex(a => a.GetType() == type && !a.IsFinishing);
                 if (i >= 0) foreach (var a in Stack.Skip(i).Reverse().ToList()) Destroy(a);
             }
+            if ((intent.Flags & (ActivityFlags.ReorderToFront | ActivityFlags.ClearTop)) == ActivityFlags.ReorderToFront)
+            {   // an instance already in the task is brought to the front instead of a new one being made
+                var old = Stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
+                if (old != null)
+                {
+                    if (old == prev) { old.DoNewIntent(intent); return; }
+                    if (prev != null && !prev.IsFinishing) prev.DoPause();
+                    Stack.Remove(old); Stack.Add(old);
+                    old.DoNewIntent(intent);
+                    old.DoRestart();
+                    if (prev != null && Stack.Contains(prev)) prev.DoStop();
+                    return;
+                }
+            }
             var act = (Activity)Activator.CreateInstance(type);
             act.Attach(intent, from, requestCode);
             if (prev != null && !prev.IsFinishing && Stack.Contains(prev)) prev.DoPause();

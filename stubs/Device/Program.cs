@@ -107,8 +107,12 @@ static class Device
                 if (dialog is not DatePickerDialog dp) return "no date picker";
                 dp.Answer(Int(a1), Int(rest.Split(' ')[0]), Int(rest.Split(' ')[1])); return null;
             case "time":
-                if (dialog is not TimePickerDialog tp) return "no time picker";
-                tp.Answer(Int(a1), Int(rest)); return null;
+                if (dialog is TimePickerDialog tp) { tp.Answer(Int(a1), Int(rest)); return null; }
+                // an AlertDialog holding a TimePicker: set it, then press the dialog's positive button
+                if (dialog?.View is not TimePicker tpv) return "no time picker";
+                tpv.Hour = Int(a1); tpv.Minute = Int(rest);
+                int ok = dialog.Buttons.FindIndex(x => x.which == (int)DialogButtonType.Positive);
+                if (ok >= 0) dialog.Press(ok); return null;
             case "back":
                 if (Host.OpenMenu != null || optionsShown) { Host.CloseMenu(); optionsShown = false; return null; }
                 Host.Back(); return null;
