@@ -317,8 +317,9 @@ static class Api
                         select new JsonObject
                         {
                             ["WONumber"] = long.TryParse(S(w["WONumber"]), out var n) ? JsonValue.Create(n) : (JsonNode)S(w["WONumber"]),
-                            ["WOTitle"] = S(w["WOTitle"]), ["Priority"] = S(w["Priority"]), ["SubmittedOn"] = S(w["SubmittedOn"]),
-                            ["TaskTitle"] = S(t["TaskTitle"]) ?? "", ["TaskDesc"] = S(t["TaskDesc"]) ?? "", ["PropertyName"] = PropertyName(w), ["BldgId"] = S(w["BldgId"]),
+                            ["WOTitle"] = S(w["WOTitle"]), ["Priority"] = TaskPriority(S(w["Priority"])), ["SubmittedOn"] = S(w["SubmittedOn"]),
+                            ["TaskTitle"] = S(t["TaskTitle"]) ?? "", ["TaskDesc"] = S(t["TaskDesc"]) ?? "", ["PropertyName"] = PropertyName(w),
+                            ["BldgId"] = Blank(S(w["BldgId"])) ? null : S(w["BldgId"]),   // a location's work order has no building
                             ["Location"] = LocationDesc(w), ["UnitId"] = S(w["UnitId"]), ["TaskCreated"] = S(t["TaskCreated"]) ?? S(w["SubmittedOn"]),
                             ["DetailGUID"] = S(t["DetailGUID"]), ["HeaderGUID"] = S(w["KeyGUID"]),
                             ["EmployeeGUID"] = Blank(S(t["AssignedToGUID"])) ? NoGuid : S(t["AssignedToGUID"]),
@@ -422,6 +423,8 @@ static class Api
         return Json(new JsonObject { ["DetailGUID"] = S(t["DetailGUID"]), ["Status"] = "C", ["WOStatus"] = S(w["Status"]) });
     }
 
+    // task rows carry the priority as a rank, 0 (emergency) to 3 (low); work order rows carry the letter
+    static string TaskPriority(string p) => p switch { "E" => "0", "H" => "1", "M" => "2", "L" => "3", _ => p };
     static IEnumerable<JsonObject> Tasks(JsonObject w) => (w["Tasks"] as JsonArray)?.OfType<JsonObject>() ?? [];
     static bool Open(JsonObject r) => Eq(S(r["Status"]) ?? "O", "O");
     static string PropertyName(JsonObject w) => S(One("WOProperty", "PropertyId", S(w["PropertyId"]))?["PropertyName"]) ?? "";
