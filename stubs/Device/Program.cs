@@ -44,7 +44,10 @@ static class Device
         int id = LayoutFactory.IdOf(name);
         if (id == 0) return null;
         var d = Host.Dialogs.LastOrDefault();
-        return d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+        var v = d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+        // Only a view that is shown can be touched.
+        for (var x = v; x != null; x = x.Parent as View) if (x.Visibility != ViewStates.Visible) return null;
+        return v;
     }
 
     static int Int(string s) => int.Parse(s);
