@@ -54,7 +54,7 @@ static class Api
         ["WO"] = Obj("""{"Status":"O","CreateType":"M","WOComment":"","Pets":"N","Permission":"N","BldgId":"","UnitId":"","ResiId":"0"}"""),
         ["WOProperty"] = Obj("""{"UnitLongName":"Unit","UseBldgNumber":"Y","_permitGCAdd":"Y","TrackAmenities":null}"""),
         ["Unit"] = Obj("""
-            {"UnitType":"","UnitAddress":"","City":"","State":"","Zip":"","MarketRent":0,"UnitOccuStatus":"","UnitStatus":"",
+            {"UnitType":"","UnitSubType":"","UnitAddress":"","City":"","State":"","Zip":"","MarketRent":0,"UnitOccuStatus":"","UnitStatus":"",
             "ExpectedMoveOutDate":null,"ExpectedTransferDate":null,"VacateDate":null,"ExpectedMakeReadyDate":null,"Bedrooms":null,"Bathrooms":null,
             "AmenityList":[{"AmenityCode":"","AmenityDesc":""}]}
             """),
@@ -277,22 +277,27 @@ static class Api
         var rows = Filter("Unit", q, "PropertyId", "BldgId", "UnitId");
         if (Is(q, "caller", "availability"))
         {
-            rows = rows.Where(u => Match(u, q, "bedrooms:Bedrooms", "unittype:UnitType", "unitsubtype:UnitSubType"));
+            // The filters select exactly: a unit type is the pair type|subtype (an empty subtype is the plain type).
+            string type = q.GetValueOrDefault("unittype"), sub = q.GetValueOrDefault("unitsubtype"), beds = q.GetValueOrDefault("bedrooms");
+            rows = rows.Where(u => (Blank(type) || Eq(S(u["UnitType"]), type) && Eq(S(u["UnitSubType"]), sub)) && (Blank(beds) || Eq(S(u["Bedrooms"]), beds)));
             if (q.ContainsKey("VA") || q.ContainsKey("NA"))
-                rows = rows.Where(u => S(u["UnitOccuStatus"]) is "VA" or "NA" && Is(q, S(u["UnitOccuStatus"]), "Y"));
-            var byType = rows.OrderBy(u => S(u["UnitType"]));
+                rows = rows.Where(u => S(u["UnitOccuStatus"])?.ToUpperInvariant() is "VA" or "NA" && Is(q, S(u["UnitOccuStatus"]), "Y"));
+            var byType = rows.OrderBy(u => S(u["UnitType"]) ?? "", StringComparer.OrdinalIgnoreCase).ThenBy(u => S(u["UnitSubType"]) ?? "", StringComparer.OrdinalIgnoreCase);
             rows = q.GetValueOrDefault("SortOrder") switch
             {
-                "1" => byType.ThenBy(u => S(u["VacateDate"]) ?? "9999"),      // longest vacant first
-                "2" => byType.ThenBy(u => S(u["ExpectedMakeReadyDate"]) ?? "9999"),
-                "3" => byType.ThenBy(u => Num(u["MarketRent"])),
-                "4" => byType.ThenBy(u => S(u["UnitId"])),
-                "5" => rows.OrderBy(u => S(u["UnitId"])),
+                "1" => ById(byType.ThenBy(u => Date(u["VacateDate"]))),          // most days vacant first; not vacated last
+                "2" => ById(byType.ThenBy(u => Date(u["ExpectedMakeReadyDate"]))),
+                "3" => ById(byType.ThenBy(u => Num(u["MarketRent"]))),
+                "4" => ById(byType),
+                "5" => ById(rows.OrderBy(u => 0)),
                 _ => rows,
             };
         }
         return Json(rows.Select(u => Fill(u.DeepClone(), "Unit")));
     }
+    static IEnumerable<JsonObject> ById(IOrderedEnumerable<JsonObject> rows) =>
+        rows.ThenBy(u => S(u["BldgId"]) ?? "", StringComparer.OrdinalIgnoreCase).ThenBy(u => S(u["UnitId"]) ?? "", StringComparer.OrdinalIgnoreCase);
+    static DateTime Date(JsonNode n) => DateTime.TryParse(S(n), CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateTime.MaxValue;
 
     // ---- work orders: records {KeyGUID, WONumber, header fields, Status, Tasks:[{DetailGUID, ..., AssignedToGUID, Status}]}
     static Res WorkOrders(string method, Q q, string body)
