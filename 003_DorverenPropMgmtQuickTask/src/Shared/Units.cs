@@ -55,6 +55,10 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             unit.MarketRent = (float)item["MarketRent"];
             unit.UnitOccuStatus = (String)item["UnitOccuStatus"];
             unit.UnitStatus = (String)item["UnitStatus"];
+            if (item["UnitSubType"] != null)
+            {
+              unit.UnitSubType = (String)item["UnitSubType"];
+            }
             if (item["ExpectedMoveOutDate"] != null)
             {
               unit.ExpectedMoveOutDate = (String)item["ExpectedMoveOutDate"];
