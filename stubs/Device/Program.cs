@@ -47,6 +47,11 @@ static class Device
         return d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
     }
 
+    /// <summary>A shown view with a click handler and this text (for views made in code, without an id).</summary>
+    static View ByText(View v, string text) => v == null || v.Visibility != ViewStates.Visible ? null
+        : v is TextView t && t.Text == text && v.HasClickHandlersPublic ? v
+        : v is ViewGroup g and not AdapterView<IListAdapter> ? g.Children.Select(c => ByText(c, text)).FirstOrDefault(c => c != null) : null;
+
     static int Int(string s) => int.Parse(s);
 
     /// <summary>Runs one command on the UI thread; returns what was wrong with it, if anything.</summary>
@@ -60,7 +65,7 @@ static class Device
         switch (cmd)
         {
             case "screen": return null;
-            case "tap": if (v == null) return "no view " + a1; v.PerformClick(); return null;
+            case "tap": v ??= ByText(dialog?.View ?? act?.ContentView, line.Substring(4).Trim()); if (v == null) return "no view " + a1; v.PerformClick(); return null;
             case "longtap": if (v == null) return "no view " + a1; v.PerformLongClick(); return null;
             case "type":
                 var text = rest ?? "";
