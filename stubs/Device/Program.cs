@@ -22,6 +22,8 @@ static class Device
         // What the app writes to the console goes to the log, as on Android (logcat); the screens go to stdout.
         output = Console.Out;
         Console.SetOut(new System.IO.StringWriter());
+        // The phone's locale.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
         Host.Start(typeof(Dorveren.PropMgmt.QuickTask.AndroidUI.SplashScreen).Assembly, data);
         Print();
         string line;
