@@ -425,16 +425,28 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             if (CheckPermission("role=eFinancials.MainMenu.eFinancials"))
             {
+                GetApprovalPermissions();
                 GoToApprove();
             }
             else if (CheckPermission("role=ePO.MainMenu.ePO"))
             {
+                GetApprovalPermissions();
                 GoToApprove();
             }
             else
             {
                 NotifyUser("eFinancials or ePO");
             }
+        }
+
+        /// <summary>
+        /// The approval sub-permissions, fetched as the Approve tile does, so that ApprovalMenu
+        /// reads current flags when it is reached from this menu.
+        /// </summary>
+        private void GetApprovalPermissions()
+        {
+            GlobalDataStorage.ApprovePOApprovePO = CheckPermission("role=Mobile.Apps.approvepo");
+            GlobalDataStorage.ApprovePOAuthorizeInvoice = CheckPermission("role=Mobile.Apps.authorizeinvoice");
         }
 
 
