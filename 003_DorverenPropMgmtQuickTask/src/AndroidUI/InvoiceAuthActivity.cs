@@ -187,10 +187,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             invoiceauthParams.PropertyID = arrCode[1];
                             CommonFunctions.SetFieldValue(this, Resource.Id.invauthpropid, invoiceauthParams.PropertyID ?? "", "textview");
                             CommonFunctions.SetFieldValue(this, Resource.Id.invauthincludeallprops, invoiceauthParams.IncludeAllProperties ? "Y" : "N", "switch");
-                            // This reloads through the back-office path even when
-                            // CommonFunctions.UseMingle is true. Only the switch handler and the
-                            // initial setup choose between the two paths.
-                            LoadInvoices();
+                            ReloadInvoices();
                         }
                         break;
                     case EXPENSECODE_LOOKUP_REQUEST:
@@ -201,7 +198,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             string[] arrCode = sCode.Split('|');
                             invoiceauthParams.ExpenseCode = arrCode[0];
                             CommonFunctions.SetFieldValue(this, Resource.Id.invauthexpensecode, invoiceauthParams.ExpenseCode, "textview");                            
-                            LoadInvoices();
+                            ReloadInvoices();
                         }
                         break;
                     case VENDOR_LOOKUP_REQUEST:
@@ -215,7 +212,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             invoiceauthParams.VendorName = arrName[1].TrimStart();
                             invoiceauthParams.VendorCode = arrCode[1];
                             CommonFunctions.SetFieldValue(this, Resource.Id.invauthvendor, invoiceauthParams.VendorCode, "textview");
-                            LoadInvoices();
+                            ReloadInvoices();
                         }
                         break;
                 }
@@ -252,6 +249,21 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             // The switch decides which backend is used: the cloud gateway when UseMingle is true,
             // otherwise the back-office web service.
+            if (CommonFunctions.UseMingle(this))
+            {
+                LoadInvoicesIONAPI();
+            }
+            else
+            {
+                LoadInvoices();
+            }
+        }
+
+        /// <summary>
+        /// Reloads after a filter is chosen or cleared, through the path UseMingle selects.
+        /// </summary>
+        void ReloadInvoices()
+        {
             if (CommonFunctions.UseMingle(this))
             {
                 LoadInvoicesIONAPI();
@@ -452,13 +464,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         void Invoiceslistview_ItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
         {
-            RelativeLayout relSelected = (RelativeLayout)e.View;
-            ImageView ivSelected = (ImageView)(relSelected).FindViewById(Resource.Id.ivislselected);
-            Space spSelected = (Space)(relSelected).FindViewById(Resource.Id.spislselected);
+            View relSelected = e.View;
+            ImageView ivSelected = (ImageView)(relSelected).FindViewById(Resource.Id.imgSelected);
+            Space spSelected = (Space)(relSelected).FindViewById(Resource.Id.selectedspace);
 
             // The checkmark's visibility in this row is treated as the current selection state,
-            // and the Selected flag is flipped to match. Row views recycled by the adapter must
-            // therefore reflect Selected, or the two drift apart.
+            // and the Selected flag is flipped to match. These are the views InvoiceListAdapter
+            // draws from Selected, so the two stay in step.
             if (ivSelected.Visibility == ViewStates.Visible)
             {
                 InvoicesToAuthorize[e.Position].Selected = false;
@@ -539,9 +551,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                         CommonFunctions.SetFieldValue(this, Resource.Id.invauthpropid, invoiceauthParams.PropertyID ?? "", "textview");
 
-                        // The clear actions always reload through the back-office path, regardless
-                        // of UseMingle.
-                        LoadInvoices();
+                        ReloadInvoices();
                     }
                     return true;
 
@@ -551,7 +561,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         invoiceauthParams.ExpenseCode = "";
                         invoiceauthParams.ExpenseGUID = "";
                         CommonFunctions.SetFieldValue(this, Resource.Id.invauthexpensecode, invoiceauthParams.ExpenseCode ?? "", "textview");
-                        LoadInvoices();
+                        ReloadInvoices();
                     }
                     return true;
 
@@ -563,7 +573,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         invoiceauthParams.VendorName = "";
 
                         CommonFunctions.SetFieldValue(this, Resource.Id.invauthvendor, invoiceauthParams.VendorCode ?? "", "textview");
-                        LoadInvoices();
+                        ReloadInvoices();
                     }
                     return true;
                 default:
