@@ -32,7 +32,8 @@ static class Device
             if (line == "quit") break;
             output.WriteLine("> " + line);
             string error = null;
-            Host.Run(() => { try { error = Do(line); } catch (Exception e) { Host.Crash(e); } });
+            if (line.StartsWith("wait ")) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(double.Parse(line[5..], System.Globalization.CultureInfo.InvariantCulture)));
+            else Host.Run(() => { try { error = Do(line); } catch (Exception e) { Host.Crash(e); } });
             if (error != null) output.WriteLine("?? " + error);
             Print();
         }

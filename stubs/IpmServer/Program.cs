@@ -2,7 +2,8 @@
 // for runs and tests of the QuickTask app here (it is not the real service). It answers every
 // endpoint the app calls (../shared/api.md) in both forms:
 //   direct  {AMSIURL}/{Controller}/?query            cookie session from POST /session/
-//   ION     {iu}/{tenantId}/IPM/api/{Controller}?query  bearer token (+ X-IPM-SessionId)
+//   ION     {iu}/{tenantId}/IPM/api/{Controller}?query  bearer token (+ X-IPM-SessionId from GET /session,
+//           kept in IonSession; it ends after the tenant's sessionIdleSeconds idle, if the data file gives them)
 //   OAuth   GET .../authorize -> 302 redirect_uri?code=&state=, POST .../token (form)
 // Records come from the JSON file named by --data; reads filter them by the query, writes change
 // them in memory only. GET /_data/{collection} returns what the server holds now (for tests).
@@ -30,7 +31,7 @@ static class Api
     static readonly object Gate = new();
     static readonly Dictionary<string, string> Cookies = new(), Codes = new(), Refresh = new();   // token -> user / tenant
     static readonly Dictionary<string, (string Tenant, DateTime Expires)> Access = new();
-    static readonly HashSet<string> IonSessions = new();
+    static readonly Dictionary<string, DateTime> IonSessions = new();   // X-IPM-SessionId -> last use (its row is in Db["IonSession"])
     static readonly JsonSerializerOptions Out = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     static readonly StringComparison IC = StringComparison.OrdinalIgnoreCase;
     const string NoGuid = "00000000-0000-0000-0000-000000000000";
@@ -163,11 +164,25 @@ static class Api
         }
         string name = UserName(S(Tenant(tenant)?["user"]));
         string sid = ctx.Request.Headers["X-IPM-SessionId"];
-        if (name == null || (!string.IsNullOrEmpty(sid) && !IonSessions.Contains(sid))) return new Res(401, "");
-        if (ctrl.Equals("session", IC) && method == "GET" && !q.ContainsKey("role"))
+        if (name == null) return new Res(401, "");
+        bool opening = ctrl.Equals("session", IC) && method == "GET" && !q.ContainsKey("role");
+        if (!opening && !string.IsNullOrEmpty(sid))
+        {   // a session ends when it is left idle longer than the tenant's sessionIdleSeconds (if given)
+            var row = Rows("IonSession").OfType<JsonObject>().FirstOrDefault(r => S(r["SessionId"]) == sid && Eq(S(r["Tenant"]), tenant));
+            double idle = Num(Tenant(tenant)["sessionIdleSeconds"]);
+            if (row == null || !IonSessions.TryGetValue(sid, out var last) || (idle > 0 && last.AddSeconds(idle) < DateTime.UtcNow))
+            {
+                IonSessions.Remove(sid);
+                return new Res(401, "");
+            }
+            IonSessions[sid] = DateTime.UtcNow;
+            row["Requests"] = Num(row["Requests"]) + 1;
+        }
+        if (opening)
         {
             string id = NewKey();
-            IonSessions.Add(id);
+            IonSessions[id] = DateTime.UtcNow;
+            Rows("IonSession").Add(new JsonObject { ["SessionId"] = id, ["Tenant"] = tenant, ["UserName"] = name, ["Requests"] = 0 });
             return Json(new JsonObject { ["sessionId"] = id });
         }
         return Dispatch(ctrl, method, q, body, name);
