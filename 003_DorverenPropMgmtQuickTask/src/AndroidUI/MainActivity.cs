@@ -676,6 +676,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     string csres = result;
                     bResult = csres == "true";
+                    // GetAuthorizedData hands an HTTP 401 back as the text "unauthorized" instead
+                    // of throwing, so it is shown here as the WebException catch below would.
+                    if (csres == "unauthorized")
+                    {
+                        CommonFunctions.ShowMessage("Invalid session", this).DismissEvent += new EventHandler((sender, e) =>
+                        {
+                            CommonFunctions.RedirectToLogin(this, "");
+                        }
+                        );
+                    }
                 }
                 
             }
