@@ -49,6 +49,23 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			btnSaveClose.Click += new EventHandler(CloseTaskClicked);
 		}
 
+		public override bool OnCreateOptionsMenu(IMenu menu)
+		{
+			base.OnCreateOptionsMenu(menu);
+			menu.FindItem(Resource.Id.quicktasknavmenu_right).SetVisible(true).SetTitle("Images");
+			return true;
+		}
+
+		/// <summary>
+		/// The right item shows the work order's images, for the same header key.
+		/// </summary>
+		public override void QTRightItemClicked()
+		{
+			var images = new Intent(this, typeof(WOImageViewer));
+			images.PutExtra("woheaderkey", HKey);
+			StartActivity(images);
+		}
+
 		/// <summary>
 		/// The button is disabled before the async save so a second tap cannot post the same close
 		/// twice. It is re-enabled nowhere in this class, so after a failed save the screen stays
