@@ -96,6 +96,8 @@ namespace Android.App
         public static Action<string> PendingPick;
         public static string PendingPickKind;
         public static Activity Current => Stack.LastOrDefault(a => !a.IsFinishing);
+        /// <summary>The dialog shown over the current activity; those of activities below it are hidden with them.</summary>
+        public static Dialog TopDialog => Dialogs.LastOrDefault(d => d.Owner == Current);
 
         public static void Start(Assembly app, string dataDir)
         {
@@ -211,7 +213,7 @@ namespace Android.App
 
         public static void Back()
         {
-            var d = Dialogs.LastOrDefault();
+            var d = TopDialog;
             if (d != null) { if (d.IsCancelable) d.Cancel(); return; }
             Current?.OnBackPressed();
         }

@@ -46,8 +46,9 @@ static class Device
     {
         int id = LayoutFactory.IdOf(name);
         if (id == 0) return null;
-        var d = Host.Dialogs.LastOrDefault();
-        var v = d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+        // An open dialog takes the touches; the activity under it gets none.
+        var d = Host.TopDialog;
+        var v = d != null ? d.View?.FindViewById(id) : Host.Current?.FindViewById(id);
         // Only a view that is shown can be touched.
         for (var x = v; x != null; x = x.Parent as View) if (x.Visibility != ViewStates.Visible) return null;
         return v;
@@ -66,12 +67,12 @@ static class Device
         var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string cmd = parts[0], a1 = parts.ElementAtOrDefault(1), rest = parts.Length > 2 ? parts[2] : null;
         var act = Host.Current;
-        var dialog = Host.Dialogs.LastOrDefault();
+        var dialog = Host.TopDialog;
         View v = a1 == null ? null : Find(a1);
         switch (cmd)
         {
             case "screen": return null;
-            case "tap": v ??= ByText(dialog?.View ?? act?.ContentView, line.Substring(4).Trim()); if (v == null) return "no view " + a1; v.PerformClick(); return null;
+            case "tap": v ??= ByText(dialog != null ? dialog.View : act?.ContentView, line.Substring(4).Trim()); if (v == null) return "no view " + a1; v.PerformClick(); return null;
             case "longtap": if (v == null) return "no view " + a1; v.PerformLongClick(); return null;
             case "type":
                 var text = rest ?? "";
@@ -194,7 +195,7 @@ static class Device
             sb.AppendLine("-- menu" + (Host.OpenMenu.HeaderTitle != null ? " " + Q(Host.OpenMenu.HeaderTitle) : ""));
             foreach (var i in Host.OpenMenu.Items.Where(i => i.IsVisible)) sb.AppendLine($"  [{LayoutFactory.IdName(i.ItemId)}] {Q(i.TitleText)}");
         }
-        foreach (var d in Host.Dialogs)
+        foreach (var d in Host.Dialogs.Where(d => d.Owner == act))
         {
             sb.AppendLine($"-- {d.GetType().Name} {Q(d.TitleText)}");
             if (d.MessageText != null) sb.AppendLine("  message " + Q(d.MessageText));
