@@ -321,10 +321,13 @@ namespace Android.App
             TitleText = "Set date";
         }
         public void UpdateDate(int year, int month, int day) => DatePicker.UpdateDate(year, month, day);
-        /// <summary>The Device's `date Y M D` (month from 1).</summary>
+        /// <summary>The Device's `date Y M D` (month from 1): the date is set on the picker, then its positive button is pressed.
+        /// An app's own positive button (SetButton) replaces the picker's, which would call the date-set callback.</summary>
         public void Answer(int year, int month, int day)
         {
             DatePicker.UpdateDate(year, month - 1, day);
+            int own = Buttons.FindIndex(b => b.which == (int)DialogButtonType.Positive && b.handler != null);
+            if (own >= 0) { Press(own); return; }
             callBack?.Invoke(this, new DateSetEventArgs(year, month - 1, day));
             Dismiss();
         }

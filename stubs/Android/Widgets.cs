@@ -298,6 +298,7 @@ namespace Android.Widget
         T adapter;
         readonly Observer observer;
         int selection;
+        int itemCount;   // as Android's mItemCount: the adapter's count when it was set or last notified
         protected AdapterView(Context c) : base(c) { observer = new Observer(this); }
         protected AdapterView(Context c, IAttributeSet a) : base(c, a) { observer = new Observer(this); }
         public virtual T Adapter { get => adapter; set { adapter = value; adapter?.RegisterDataSetObserver(observer); Refresh(); AdapterSet(); } }
@@ -306,7 +307,7 @@ namespace Android.Widget
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
         public event EventHandler<NothingSelectedEventArgs> NothingSelected;
-        public int Count => adapter?.Count ?? 0;
+        public int Count => itemCount;
         public int SelectedItemPosition => adapter == null || adapter.Count == 0 ? -1 : selection;
         public Java.Lang.Object SelectedItem => SelectedItemPosition < 0 ? null : adapter.GetItem(selection);
         public long SelectedItemId => SelectedItemPosition;
@@ -328,10 +329,11 @@ namespace Android.Widget
         {
             RemoveAllViews();
             if (adapter == null) return new List<View>();
-            for (int i = 0; i < adapter.Count; i++) AddView(adapter.GetView(i, null, this));
+            // A list whose data changed without NotifyDataSetChanged keeps the rows it was told of (none, if it was bound empty).
+            for (int i = 0; i < Math.Min(itemCount, adapter.Count); i++) AddView(adapter.GetView(i, null, this));
             return Children.ToList();
         }
-        internal void Refresh() { }
+        internal void Refresh() => itemCount = adapter?.Count ?? 0;
         public View RowView(int position) => position < ChildCount ? GetChildAt(position) : Rows().ElementAtOrDefault(position);
         public bool PerformItemClick(View view, int position, long id)
         {

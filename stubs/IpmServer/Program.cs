@@ -611,6 +611,7 @@ static class Api
                 it["DetailKeyGUID"] = NewKey(); it["HeaderKeyGUID"] = head; it["SeqNo"] = n + 1; it["ItemKeyGUID"] = S(i["Code"]);
                 it["OldQuantity"] = Num(i["QtyOnHand"]); it["NewQuantity"] = null; it["PhysicalCountUnitCost"] = Num(i["UnitCost"]);
                 foreach (var u in new[] { "OrderUOM", "StoreUOM", "IssueUOM" }) it[u] = S(i[u]) ?? S(i["UOM"]);
+                foreach (var u in new[] { "IssuePerStore", "IssuePerOrder", "StorePerOrder" }) if (i[u] != null) it[u] = Num(i[u]);
                 return (JsonNode)FillFrom(it, Defaults["WarehousePC"]["Items"][0].AsObject());
             }).ToArray();
             counts.Add(new JsonObject
@@ -625,6 +626,7 @@ static class Api
         if (cur == null) return Err(400, "No physical count is in progress for this warehouse.");
         if (act == "delete") { counts.Remove(cur); return Json(new JsonObject { ["KeyGUID"] = S(cur["KeyGUID"]) }); }
         foreach (var k in new[] { "DocumentID", "AccountingDate", "PostToGL" }) if (b.ContainsKey(k)) cur[k] = C(b[k]);
+        if (S(cur["AccountingDate"]) is string ad) cur["AccountingDate"] = IsoDate(ad);
         foreach (var bi in (b["Items"] as JsonArray)?.OfType<JsonObject>() ?? [])
         {
             if ((cur["Items"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(i => Eq(S(i["DetailKeyGUID"]), S(bi["DetailKeyGUID"]))) is not JsonObject it) continue;
@@ -632,6 +634,7 @@ static class Api
             it["NewQuantitySet"] = set;
             it["NewQuantity"] = set ? Num(bi["NewQuantity"]) : null;
             it["AdjustmentQuantity"] = set ? Num(bi["NewQuantity"]) - Num(it["OldQuantity"]) : 0;
+            if (bi["PhysicalCountUnitCost"] != null) it["PhysicalCountUnitCost"] = Num(bi["PhysicalCountUnitCost"]);
         }
         if (act == "apply")
         {

@@ -41,9 +41,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             SetContentView(Resource.Layout.LayoutListing);
             ActionBar.SetIcon(Android.Resource.Color.Transparent);
-            // Binds the empty list created with the field; the data loaded later in OnStart goes
-            // to a new list object instead, so this adapter keeps showing the empty one.
-            SetupListView();
         }
 
         private void SetupListView()
@@ -53,6 +50,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 ListView listviewWarehouses = FindViewById(Resource.Id.lv) as ListView;
                 listviewWarehouses.Adapter = new WarehouseListAdapter(this, Warehouses);
                 listviewWarehouses.FastScrollEnabled = true;
+                listviewWarehouses.ItemClick -= HandleItemClick;
                 listviewWarehouses.ItemClick += HandleItemClick;
                 // Fast scroll thumb stays shown only for lists longer than 15 rows, where section
                 // jumping helps.
@@ -97,7 +95,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     //uses direct HttpWebRequest                    
                     Warehouses = await GetWarehousesList();
                 }
-                
+                // Bound after each load, so the adapter and its section index see the loaded rows.
+                SetupListView();
 
                 // Hidden whether or not a list came back, unlike the location screen.
                 llBusyView.Visibility = ViewStates.Gone;
@@ -111,8 +110,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private void HandleItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            // Reads from Warehouses, which after loading is a different list from the one the
-            // adapter shows, so e.Position can index past its end.
             String wKey = Warehouses[e.Position].KeyGUID;
             //confirm if they want to start new PC at selected WH
             if (Warehouses[e.Position].IsPCInProgress)
