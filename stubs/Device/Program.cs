@@ -226,7 +226,7 @@ static class Device
                 sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {Q(shown)}" + (tv.Text == "" && tv.Hint != null ? " hint " + Q(tv.Hint) : "") + (tv.Error != null ? " error " + Q(tv.Error) : "") + state);
                 return;
             case ImageView iv:
-                if (id != null && iv.Bitmap != null) sb.AppendLine($"{pad}[{id}] ImageView {iv.Bitmap.Width}x{iv.Bitmap.Height}");
+                if (iv.Bitmap != null) sb.AppendLine($"{pad}[{id}] ImageView {iv.Bitmap.Width}x{iv.Bitmap.Height}");
                 return;
             case ViewGroup g:
                 if (id != null && (v.HasClickHandlersPublic || g.ChildCount == 0)) sb.AppendLine($"{pad}[{id}] {v.GetType().Name} {Texts(v)}{state}".TrimEnd());

@@ -279,9 +279,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 if (CommonFunctions.UseMingle(this))
                 {
-                    // This replaces the field with the returned list, which is the same instance
-                    // the adapter already wraps. The list is filled in place, so the adapter sees
-                    // the new rows without being reassigned.
                     InvReceipts = await GetInvReceiptsListIONAPI();
                 }
                 else
@@ -291,6 +288,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if (InvReceipts != null)
             {
+               // The list is filled in place without a change notice, so the adapter is bound
+               // again to show the loaded rows.
+               SetupListView();
                // The context menu is registered only after the first successful load.
                // invreceiptslistview is assigned by SetupListView from OnCreate.
                RegisterForContextMenu(invreceiptslistview);
