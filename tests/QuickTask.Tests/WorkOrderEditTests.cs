@@ -74,7 +74,7 @@ namespace QuickTask.Tests
             var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "type wotitle With photos",
                 "menu quicktasknavmenu_right", "camera " + pic, "menu quicktasknavmenu_right", "camera " + pic, "tap workordersave"));
             Assert.Contains("-- waiting for: camera", p.Screens[16]);
-            Assert.Equal(2, p.Screens[19].Split("  ImageView 4x3").Length - 1);
+            Assert.Equal(2, p.Screens[19].Split("[] ImageView 4x3").Length - 1);
             Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
             var images = ipm.Data("Image").Skip(2).ToList();
             Assert.Equal(2, images.Count);
@@ -159,7 +159,7 @@ namespace QuickTask.Tests
             string pic = Picture();
             var photos = Enumerable.Range(0, 5).SelectMany(_ => new[] { "menu quicktasknavmenu_right", "camera " + pic }).ToArray();
             var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", photos, "menu quicktasknavmenu_right", "dialog Ok", "type wotitle No resident", Plumbing, "tap workordersave"));
-            Assert.Equal(5, p.Screens[16].Split("  ImageView 4x3").Length - 1);
+            Assert.Equal(5, p.Screens[16].Split("[] ImageView 4x3").Length - 1);
             Assert.Contains("message \"Maximum 5 images can be added at a time.\"", p.Screens[17]);
             Assert.DoesNotContain("-- waiting for: camera", p.Screens[17]);
             Assert.Contains("message \"Please specify resident.\"", p.Last);
