@@ -22,8 +22,10 @@ static class Device
         // What the app writes to the console goes to the log, as on Android (logcat); the screens go to stdout.
         output = Console.Out;
         Console.SetOut(new System.IO.StringWriter());
-        // The phone's locale.
-        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+        // The phone's locale: en-US as Xamarin's runtime has it (two decimals, where ICU here gives three).
+        var locale = new System.Globalization.CultureInfo("en-US");
+        locale.NumberFormat.NumberDecimalDigits = 2;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = locale;
         Host.Start(typeof(Dorveren.PropMgmt.QuickTask.AndroidUI.SplashScreen).Assembly, data);
         Print();
         string line;
