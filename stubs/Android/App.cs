@@ -319,14 +319,16 @@ namespace Android.App
             DatePicker = new DatePicker(context);
             DatePicker.UpdateDate(year, monthOfYear, dayOfMonth);
             TitleText = "Set date";
+            // As on Android: OK reports the picked date to the callback, unless the app sets its own positive button.
+            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
+            SetButton((int)DialogButtonType.Negative, "Cancel", null);
         }
         public void UpdateDate(int year, int month, int day) => DatePicker.UpdateDate(year, month, day);
-        /// <summary>The Device's `date Y M D` (month from 1).</summary>
+        /// <summary>The Device's `date Y M D` (month from 1): the picker is set and the positive button pressed.</summary>
         public void Answer(int year, int month, int day)
         {
             DatePicker.UpdateDate(year, month - 1, day);
-            callBack?.Invoke(this, new DateSetEventArgs(year, month - 1, day));
-            Dismiss();
+            Press(Buttons.FindIndex(b => b.which == (int)DialogButtonType.Positive));
         }
     }
     public class TimePickerDialog : AlertDialog

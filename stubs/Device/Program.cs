@@ -41,11 +41,21 @@ static class Device
 
     static View Find(string name)
     {
+        // ID#N: the N-th (from 0) view listed on the screen with that id (rows added at run time may repeat ids)
+        int n = -1, hash = name.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(name[(hash + 1)..], out n)) name = name[..hash];
         int id = LayoutFactory.IdOf(name);
         if (id == 0) return null;
         var d = Host.Dialogs.LastOrDefault();
-        return d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+        if (n < 0) return d?.View?.FindViewById(id) ?? Host.Current?.FindViewById(id);
+        return Listed(d?.View).Concat(Listed(Host.Current?.ContentView)).Where(v => v.Id == id).ElementAtOrDefault(n);
     }
+
+    // the views in screen order, as View() lists them: a group with children shows only when it takes clicks
+    static IEnumerable<View> Listed(View v) =>
+        v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+        : v is ViewGroup g and not AdapterView ? (g.ChildCount == 0 || v.HasClickHandlersPublic ? new[] { v } : Enumerable.Empty<View>()).Concat(g.Children.SelectMany(Listed))
+        : new[] { v };
 
     static int Int(string s) => int.Parse(s);
 
@@ -107,8 +117,12 @@ static class Device
                 if (dialog is not DatePickerDialog dp) return "no date picker";
                 dp.Answer(Int(a1), Int(rest.Split(' ')[0]), Int(rest.Split(' ')[1])); return null;
             case "time":
-                if (dialog is not TimePickerDialog tp) return "no time picker";
-                tp.Answer(Int(a1), Int(rest)); return null;
+                if (dialog is TimePickerDialog tp) { tp.Answer(Int(a1), Int(rest)); return null; }
+                // a TimePicker the app puts in an AlertDialog: set it and press the dialog's positive button
+                if (Picker(dialog?.View) is not TimePicker tpv) return "no time picker";
+                tpv.Hour = Int(a1); tpv.Minute = Int(rest);
+                int pos = dialog.Buttons.FindIndex(x => x.which == (int)DialogButtonType.Positive);
+                if (pos >= 0) dialog.Press(pos); return null;
             case "back":
                 if (Host.OpenMenu != null || optionsShown) { Host.CloseMenu(); optionsShown = false; return null; }
                 Host.Back(); return null;
@@ -136,6 +150,8 @@ static class Device
             default: return "unknown command " + cmd;
         }
     }
+
+    static TimePicker Picker(View v) => v as TimePicker ?? (v as ViewGroup)?.Children.Select(Picker).FirstOrDefault(p => p != null);
 
     static bool optionsShown;
     static void ShowOptions(Activity act) => optionsShown = act?.OptionsMenu != null;
