@@ -71,8 +71,9 @@ static class Api
             "Comments":[{"CommentSeqno":0,"CommentDate":"","CommentInitiator":"","CommentDesc":"","Editable":"Y"}],
             "Roommates":[{"GuestOccuSeqNo":0,"OccuFirstName":"","OccuSalutaion":"","OccuMiddleName":"","OccuLastName":""}]}
             """),
+        // a memo's unset dates are "": the app's memo check parses every date that is not ""
         ["Memos"] = Obj("""
-            {"ActionDate":null,"EffectiveDate":null,"ExpirationDate":null,"NotifyDate":null,"FormCode":"","ActualFormCode":"",
+            {"ActionDate":"","EffectiveDate":"","ExpirationDate":"","NotifyDate":"","FormCode":"","ActualFormCode":"",
             "FormDescription":"","FreeFormTextValue":"","MemoId":0,"_permitEdit":"Y","_permitDelete":"Y",
             "GCMemoDetails":[{"DisplayMessage":"","IsRequired":"N","MaxValue":"","MinValue":"","PromptLabel":"","PromptValue":null,"TopicKey":"",
             "PromptDataType":"C","TableCode":"","PromptSeqNo":0,"ValueLength":50,"SearchItemSeqNo":0,"FormCopy":0}]}
@@ -252,6 +253,9 @@ static class Api
                 {
                     var o = Fill(g.DeepClone(), "Guest");
                     var r = Pick(o, "PropertyId GuestCardNo GuestStatus _permitAdd _permitDelete _permitEdit _permitView _permitMemos _permitAddMemo");
+                    // unless the card names it, the status follows its contacts: the first one's type (P/V/I), R once it has visited again
+                    var types = (g["Contacts"] as JsonArray)?.OfType<JsonObject>().Select(c => (S(c["ContactType"]) ?? "").ToUpperInvariant()).Where(t => t != "").ToList() ?? [];
+                    r["GuestStatus"] = S(g["GuestStatus"]) ?? (types.Count(t => t == "V") > 1 ? "R" : types.FirstOrDefault()) ?? "P";
                     r["GuestFirstName"] = S(o["Roommates"]?[0]?["OccuFirstName"]);
                     r["GuestLastName"] = S(o["Roommates"]?[0]?["OccuLastName"]);
                     return r;
@@ -261,7 +265,8 @@ static class Api
                 var pol = Filter("Policies", q, "PropertyId", "AreaRelevance").Select(p => (JsonObject)p.DeepClone()).ToList();
                 string pid = q.GetValueOrDefault("PropertyId"), ptype = S(One("WOProperty", "PropertyId", pid)?["PropertyType"]) ?? "1";
                 foreach (var no in PolicyNos.Where(no => !pol.Any(p => S(p["PolicyNo"]) == no)))   // unlisted policies: not required
-                    pol.Add(new JsonObject { ["PropertyId"] = pid, ["PolicyCode"] = no, ["PropertyType"] = ptype, ["PolicyNo"] = no, ["PolicyValue"] = no == "P3.1" ? null : "N" });
+                    pol.Add(new JsonObject { ["PropertyId"] = pid, ["PolicyNo"] = no, ["PolicyValue"] = no == "P3.1" ? null : "N" });
+                foreach (var p in pol) { p["PolicyCode"] ??= S(p["PolicyNo"]); p["PropertyType"] ??= ptype; }   // keys a data file may leave out
                 return Json(pol);
             case "memos": return MemoSvc(method, q, body);
             case "warehousepc": return PhysicalCounts(method, q, body);
