@@ -1032,8 +1032,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // An unset term (0) is shown empty, which FieldTextChanged stores back as 0.
             CommonFunctions.SetFieldValue(this, Resource.Id.txtDesiredTerm, CurrentData.TermDesired == 0 ? "" : CurrentData.TermDesired.ToString(), "edittext");
             CommonFunctions.SetFieldValue(this, Resource.Id.swQualified, CurrentData.Qualified ? "Y" : "N", "switch");
-            // The lookup labels show the same values OnLookupItemSelected shows for a choice.
-            CommonFunctions.SetFieldValue(this, Resource.Id.lblpreferredcontact, CurrentData.Address.PreferredContactValue, "textview");
+            // The lookup labels show the same values OnLookupItemSelected shows for a choice. The
+            // card carries only the preferred contact's code, so its text comes from the lookup's
+            // static list.
+            CommonFunctions.SetFieldValue(this, Resource.Id.lblpreferredcontact, new Lookup().GetStaticLookupDataList(null, "preferredcontact").Find(x => x.Id == CurrentData.Address.PreferredContact)?.Value, "textview");
             CommonFunctions.SetFieldValue(this, Resource.Id.lblguestptype, CurrentData.UnitType, "textview");
             CommonFunctions.SetFieldValue(this, Resource.Id.lblguestpsubtype, CurrentData.UnitSubType, "textview");
             CommonFunctions.SetFieldValue(this, Resource.Id.txtguestactiontaken, CurrentData.GuestActionValue, "textview");
@@ -1773,7 +1775,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         private void ShowGuestMemos()
         {
             Guestcards gc = new Guestcards();
-            gc.GuestCardNo = CurrentData.GuestCardNo;
+            gc.GuestCardNo = GuestCardNo;
             // The memos screen is given the inquirer's name from Roommates[0], so that row must
             // exist.
             gc.GuestFirstName = CurrentData.Roommates[0].OccuFirstName;
@@ -1781,7 +1783,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             gc.MemoTypeNeeded = memotypeneeded;
             Intent GuestMemos = new Intent(this, typeof(GuestMemosActivity));
             GuestMemos.PutExtra("propertyid", PID);
-            GuestMemos.PutExtra("guestcardno", CurrentData.GuestCardNo);
+            GuestMemos.PutExtra("guestcardno", GuestCardNo);
             // The flag is passed as "y" or "n". When memos are required after a save, this card is
             // finished so Back does not return to a saved form.
             GuestMemos.PutExtra("showmemos", showmemos ? "y" : "n");

@@ -178,7 +178,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     CommonFunctions.ShowMessage("Please specify the contact type first.", this, false);
                     return;
                 }
-                ShowLookUp("contactactiontaken", currContact.ActionCode ?? "", currContact.ActionCodeValue ?? "", currContact.ContactType ?? "");
+                ShowLookUp("contactactiontaken", currContact.ActionCodeValue ?? "", currContact.ActionCode ?? "", currContact.ContactType ?? "");
             };
             // ApplyPolicy supplies a prefix for the label; the same policy returning "*" makes the
             // action required in ValidateData.
