@@ -1,0 +1,152 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace QuickTask.Tests
+{
+    /// <summary>Prospects: guest cards with contacts, comments and roommates, and their memos.</summary>
+    public class GuestCardTests
+    {
+        // signs in, taps Prospect and opens property N (0 Oak Gardens, 1 Elm Court), then the commands
+        static Phone Run(Ipm ipm, int property, params string[] more) =>
+            new Phone().Prefs(ipm).Run(new[] { "tap authenticate_button", "tap ModuleProspector", "pick fastscrollalist " + property }.Concat(more).ToArray());
+        static string D(int y, int m, int d, int h = -1, int mi = 0) => h < 0 ? new DateTime(y, m, d).ToString("D") : new DateTime(y, m, d, h, mi, 0).ToString("f");
+        static string Keys(System.Text.Json.Nodes.JsonNode n, string keys) => string.Join(" ", keys.Split(' ').Select(k => (string)n[k]));
+        static readonly string[] NewContact = { "tap llNewContact", "tap llcontacttype", "pick LookUpView 0", "tap llcontactactiontaken", "pick LookUpView 0" };
+        static readonly string[] Memos = { "pick guestcardslist 0", "menu action_settings", "menu nav_memos", "menu action_add", "pick LookUpView 0" };
+
+        [Fact]
+        public void PropertyOpensItsGuestCardsAndSearchFiltersByLastName()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, "type action_guestcardssearch bro", "type action_guestcardssearch ");
+            Assert.Contains("0: \"OAK\" \"Oak Gardens\"", p.Screens[2]);
+            Assert.Contains("ListView 2 rows\n    0: \"Brown, Alice\" \"1\\nVisited\"\n    1: \"Adams, Carl\" \"2\\nPhoned\"", p.Screens[3]);
+            Assert.Contains("ListView 1 rows\n    0: \"Brown, Alice\"", p.Screens[4]);
+            Assert.Contains("ListView 2 rows", p.Last);
+        }
+
+        [Fact]
+        public void NewCardIsSavedWholeAndOpensTheMemosItsActionAsksFor()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, new[] { "menu action_logout", "type txtroommate1firstname Bob", "type txtroommate1lastname Green", "type txtPhoneNo1 555-0102",
+                "type txtEmail bob@x.com", "type txtAddress1 1 Main St", "type txtCity Austin", "tap llPreferredContact", "pick LookUpView 1",
+                "tap llPropUnitType", "pick LookUpView 0", "tap llGuestAction", "pick LookUpView 1", "tap llCommunity", "pick LookUpView 0",
+                "tap llPriceRange", "pick LookUpView 0", "tap llMovingReason", "pick LookUpView 0", "tap llMarketingSource", "pick LookUpView 0",
+                "tap llDateNeeded", "date 2024 6 1", "tap llFollowUpDate", "date 2024 5 20", "tap llNextApptDate", "date 2024 5 15", "tap llNextApptTime", "time 15 45" }
+                .Concat(NewContact).Concat(new[] { "tap llcontactagent", "pick LookUpView 0", "tap lllblcontactdate", "date 2024 5 10", "tap llcontacttime", "time 9 15",
+                "tap btnsavecontact", "tap llNewComment", "type etcommentdesc Quiet unit", "tap btnsavecomment",
+                "tap llNewRoommate", "type txtFirstName Dana", "type txtLastName Blue", "tap saverm", "tap btnSaveGuestCard" }).ToArray());
+            Assert.DoesNotContain("swQualified", p.Screens[4]);
+            var card = p.Screens[^2];
+            Assert.Contains("[lblnextappttime] TextView \"03:45 PM\"", card);
+            Assert.Contains("[lvContacts] ListView 1 rows\n    0: \"Phoned on " + D(2024, 5, 10, 9, 15) + "\"", card);
+            Assert.Contains("\"Guest Card Memos (Phone Only)\"", p.Last);
+            Assert.Contains("[GuestName1] TextView \"GREEN, BOB (3)\"", p.Last);
+            Assert.Contains("-- AlertDialog \"Select Guest Card Memo Form\"\n  [llbusy] LinearLayout\n  [LookUpView] ListView 1 rows\n    0: \"Interview (INT)\"", p.Last);
+            var g = ipm.Data("Guest")[2];
+            Assert.Equal(3, (int)g["GuestCardNo"]);
+            Assert.Equal("Bob Green|Dana Blue", string.Join("|", g["Roommates"].AsArray().Select(r => r["OccuFirstName"] + " " + r["OccuLastName"])));
+            Assert.Equal("555-0102 bob@x.com 1 Main St Austin P2", Keys(g["Address"], "Phone1No Email AddrLine2 City PreferredContact"));
+            Assert.Equal("2BR DLX APP DT R1 JOB REF 06/01/2024 05/20/2024",
+                Keys(g, "UnitType UnitSubType GuestActionCode CommunityCode RangeCode MovingCode MarketingSourceCode DateNeeded FollowupDate"));
+            Assert.Equal(new DateTime(2024, 5, 15, 15, 45, 0), DateTime.Parse((string)g["AppointmentDate"]));
+            Assert.Equal("P CALL LA1", Keys(g["Contacts"][0], "ContactType ActionCode LeasingAgentCode"));
+            Assert.Equal("Quiet unit", (string)g["Comments"][0]["CommentDesc"]);
+        }
+
+        [Fact]
+        public void PoliciesMarkTheRequiredFieldsOfTheCardAndTheContact()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 1, "menu action_logout", "tap btnSaveGuestCard", "dialog Ok", "tap llNewContact", "tap btnsavecontact", "dialog Ok",
+                "tap llcontacttype", "pick LookUpView 0", "tap btnsavecontact", "dialog Ok", "tap llcontactactiontaken", "pick LookUpView 0", "tap btnsavecontact");
+            foreach (var label in new[] { "Phone 1 No:", "Email:", "Class:", "Marketing Source:" }) Assert.Contains("TextView \"*" + label + "\"", p.Screens[4]);
+            Assert.Contains("[swQualified] Switch \"Qualified\" unchecked", p.Screens[4]);
+            Assert.Contains("message \"Please specify prospect's last name.\\nPlease add new contact and specify the required data.\\nPlease specify marketing source.\\n"
+                + "Please specify Phone 1 No.\\nPlease specify email address.\\nPlease specify class.\\n\"", p.Screens[5]);
+            Assert.Contains("[tvlblcontactactiontaken] TextView \"*Action Taken:\"", p.Screens[7]);
+            Assert.Contains("[tvlblcontactagent] TextView \"*Leasing Agent:\"", p.Screens[7]);
+            Assert.Contains("message \"Please specify the contact type.\"", p.Screens[8]);
+            Assert.Contains("message \"Please specify the contact action.\"", p.Screens[12]);
+            Assert.Contains("message \"Please specify the leasing agent.\"", p.Last);
+            Assert.Equal(2, ipm.Data("Guest").Count);
+        }
+
+        [Fact]
+        public void ExistingCardOpensFilledAndSavesAnEdit()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, "pick guestcardslist 0", "type txtPhoneNo2 555-0199", "type txtroommate1firstname Alicia", "tap btnSaveGuestCard");
+            Assert.Contains("\"Guest Card (1)\"", p.Screens[4]);
+            foreach (var v in new[] { "txtroommate1firstname] EditText \"Alice", "txtroommate1lastname] EditText \"Brown", "txtPhoneNo1] EditText \"217-555-0101",
+                "txtEmail] EditText \"al@x.com", "txtAddress1] EditText \"45 Elm St", "txtCity] EditText \"Springfield", "txtAptShown] EditText \"101",
+                "txtDesiredTerm] EditText \"12", "lblpreferredcontact] TextView \"Email", "lblguestptype] TextView \"1BR", "txtguestactiontaken] TextView \"Follow up (FU)",
+                "txtDateNeeded] TextView \"" + D(2024, 4, 1), "lblnextapptdate] TextView \"" + D(2024, 3, 20), "lblnextappttime] TextView \"02:30 PM",
+                "lvContacts] ListView 1 rows\n    0: \"Visited on " + D(2024, 3, 5, 10), "lvComments] ListView 2 rows\n    0: \"Liked 101", "lvRoommates] ListView 1 rows\n    0: \"Brown, Tom" })
+                Assert.Contains("[" + v + "\"", p.Screens[4]);
+            Assert.Contains("0: \"Brown, Alicia\" \"1\\nVisited\"", p.Last);
+            var g = ipm.Data("Guest");
+            Assert.Equal(2, g.Count);
+            Assert.Equal("555-0199 Alicia TOUR", $"{g[0]["Address"]["Phone2No"]} {g[0]["Roommates"][0]["OccuFirstName"]} {g[0]["Contacts"][0]["ActionCode"]}");
+        }
+
+        [Fact]
+        public void ContactsCommentsAndRoommatesAreAddedEditedAndDeleted()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, new[] { "pick guestcardslist 0", "longpick lvContacts 0", "menu deleteContact", "dialog Ok" }.Concat(NewContact).Concat(new[] {
+                "tap btnsavecontact", "longpick lvContacts 1", "menu deleteContact", "pick lvComments 0", "type etcommentdesc Liked 102", "tap btnsavecomment",
+                "longpick lvComments 1", "menu deleteComment", "tap llNewRoommate", "type txtLastName Gray", "tap saverm", "pick lvRoommates 0",
+                "type txtFirstName Thomas", "tap saverm", "longpick lvRoommates 1", "menu deleteRoommate", "tap btnSaveGuestCard" }).ToArray());
+            Assert.Contains("message \"Previous contacts cannot be deleted.\"", p.Screens[6]);
+            Assert.Contains("[lvContacts] ListView 2 rows", p.Screens[13]);
+            Assert.Contains("[lvContacts] ListView 1 rows", p.Screens[15]);
+            Assert.Contains("[lvComments] ListView 2 rows\n    0: \"Liked 102\"\n    1: \"Has a cat\"", p.Screens[18]);
+            Assert.Contains("[lvComments] ListView 1 rows", p.Screens[20]);
+            Assert.Contains("[lvRoommates] ListView 2 rows\n    0: \"Brown, Thomas\"\n    1: \"Gray, \"", p.Screens[26]);
+            Assert.Contains("[lvRoommates] ListView 1 rows\n    0: \"Brown, Thomas\"", p.Screens[28]);
+            var g = ipm.Data("Guest")[0];
+            Assert.Equal("TOUR", string.Join(",", g["Contacts"].AsArray().Select(c => (string)c["ActionCode"])));
+            Assert.Equal("1:Liked 102", string.Join(",", g["Comments"].AsArray().Select(c => c["CommentSeqno"] + ":" + c["CommentDesc"])));
+            Assert.Equal("Alice,Thomas", string.Join(",", g["Roommates"].AsArray().Select(r => (string)r["OccuFirstName"])));
+        }
+
+        [Fact]
+        public void MemosAreListedAddedWithTheirPromptsEditedAndDeleted()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, Memos.Concat(new[] { "type fieldValue Cook", "type fieldValue#1 2", "tap llLookUpRow#0", "date 2024 7 1",
+                "tap lookuplinearlayout#0", "pick LookUpView 0", "tap MemoSaveButton", "pick guestmemoslistview 1", "type fieldValue Doctor", "tap MemoSaveButton",
+                "longpick guestmemoslistview 0", "menu deletememo" }).ToArray());
+            Assert.Contains("\"Guest Card Memos (All)\"", p.Screens[6]);
+            Assert.Contains("ListView 1 rows\n    0: \"Interview (INT)\" \"Effective: Tue, Mar 05, 2024\\nExpiration: - \"", p.Screens[6]);
+            Assert.Contains("0: \"Interview (INT)\"\n    1: \"Call log (CALL)\"", p.Screens[7]);
+            Assert.Contains("\"*Job:\"\n  [fieldValue] EditText \"\" hint \"\"\n  [lblfrmeditbox] TextView \"People:\"\n  [fieldValue] EditText \"\" hint \"\"\n"
+                + "  [llLookUpRow] LinearLayout \"Move in:\"", p.Screens[8]);
+            Assert.Contains("\"Pet:\"\n  [lookuplinearlayout] LinearLayout", p.Screens[8]);
+            Assert.Contains("[fieldValue] EditText \"Cook\"", p.Screens[16]);
+            Assert.Contains("[fieldValue] TextView \"" + D(2024, 7, 1) + "\"", p.Screens[16]);
+            Assert.Contains("[guestmemoslistview] ListView 1 rows", p.Last);
+            var m = Assert.Single(ipm.Data("Memos"));
+            Assert.Equal("2 1 OAK INT", $"{m["MemoId"]} {m["GuestCardNo"]} {m["PropertyId"]} {m["FormCode"]}");
+            Assert.Equal("Doctor|2|07/01/2024|Cat (CAT)", string.Join("|", m["GCMemoDetails"].AsArray().Select(d => (string)d["PromptValue"])));
+        }
+
+        [Fact]
+        public void MemoPromptsAreCheckedBeforeSaving()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(ipm, 0, Memos.Concat(new[] { "tap MemoSaveButton", "dialog Ok", "type fieldValue Cook", "type fieldValue#1 0", "tap MemoSaveButton",
+                "dialog Ok", "type fieldValue#1 12", "tap MemoSaveButton", "dialog Ok", "type fieldValue#1 x", "tap MemoSaveButton", "dialog Ok",
+                "type fieldValue#1 3", "tap MemoSecondRow", "date 2020 1 1", "tap MemoSaveButton" }).ToArray());
+            Assert.Contains("message \"Job is required. Please specify a valid value.\"", p.Screens[9]);
+            Assert.Contains("message \"The value for People is less than the minimum defined value: 1. Please adjust value.\"", p.Screens[13]);
+            Assert.Contains("message \"The value for People is more than the maximum defined value: 9. Please adjust value.\"", p.Screens[16]);
+            Assert.Contains("message \"Value for People is not numeric. Please adjust value.\"", p.Screens[19]);
+            Assert.Contains("message \"Memo expiration date must be after the memo effective date. Please adjust dates.\"", p.Last);
+            Assert.Single(ipm.Data("Memos"));
+        }
+    }
+}
