@@ -320,18 +320,16 @@ namespace Android.App
             DatePicker = new DatePicker(context);
             DatePicker.UpdateDate(year, monthOfYear, dayOfMonth);
             TitleText = "Set date";
+            // As on Android: OK reports the picked date to the callback, unless the app sets its own positive button.
+            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
+            SetButton((int)DialogButtonType.Negative, "Cancel", null);
         }
         public void UpdateDate(int year, int month, int day) => DatePicker.UpdateDate(year, month, day);
-        /// <summary>The Device's `date Y M D` (month from 1): the date is set on the picker, then its positive button is pressed.
-        /// An app's own positive button (SetButton) replaces the picker's, which would call the date-set callback.</summary>
+        /// <summary>The Device's `date Y M D` (month from 1): the picker is set and the positive button pressed.</summary>
         public void Answer(int year, int month, int day)
         {
             DatePicker.UpdateDate(year, month - 1, day);
-            // A positive button the app set replaces the date-set callback, as on Android.
-            int done = Buttons.FindIndex(b => b.which == (int)DialogButtonType.Positive);
-            if (done >= 0) { Press(done); return; }
-            callBack?.Invoke(this, new DateSetEventArgs(year, month - 1, day));
-            Dismiss();
+            Press(Buttons.FindIndex(b => b.which == (int)DialogButtonType.Positive));
         }
     }
     public class TimePickerDialog : AlertDialog

@@ -46,11 +46,15 @@ static class Device
 
     static View Find(string name)
     {
+        // ID#N: the N-th (from 0) view listed on the screen with that id (rows added at run time may repeat ids)
+        int n = -1, hash = name.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(name[(hash + 1)..], out n)) name = name[..hash];
         int id = LayoutFactory.IdOf(name);
         if (id == 0) return null;
         // An open dialog takes the touches; the activity under it gets none.
         var d = Host.TopDialog;
-        var v = d != null ? d.View?.FindViewById(id) : Host.Current?.FindViewById(id);
+        var v = n < 0 ? (d != null ? d.View?.FindViewById(id) : Host.Current?.FindViewById(id))
+            : Listed(d != null ? d.View : Host.Current?.ContentView).Where(x => x.Id == id).ElementAtOrDefault(n);
         // Only a view that is shown can be touched.
         for (var x = v; x != null; x = x.Parent as View) if (x.Visibility != ViewStates.Visible) return null;
         return v;
@@ -60,6 +64,12 @@ static class Device
     static View ByText(View v, string text) => v == null || v.Visibility != ViewStates.Visible ? null
         : v is TextView t && t.Text == text && v.HasClickHandlersPublic ? v
         : v is ViewGroup g and not AdapterView<IListAdapter> ? g.Children.Select(c => ByText(c, text)).FirstOrDefault(c => c != null) : null;
+
+    // the views in screen order, as View() lists them: a group with children shows only when it takes clicks
+    static IEnumerable<View> Listed(View v) =>
+        v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+        : v is ViewGroup g and not AdapterView ? (g.ChildCount == 0 || v.HasClickHandlersPublic ? new[] { v } : Enumerable.Empty<View>()).Concat(g.Children.SelectMany(Listed))
+        : new[] { v };
 
     static int Int(string s) => int.Parse(s);
 
@@ -122,11 +132,11 @@ static class Device
                 dp.Answer(Int(a1), Int(rest.Split(' ')[0]), Int(rest.Split(' ')[1])); return null;
             case "time":
                 if (dialog is TimePickerDialog tp) { tp.Answer(Int(a1), Int(rest)); return null; }
-                // an AlertDialog holding a TimePicker: set it, then press the dialog's positive button
-                if (dialog?.View is not TimePicker tpv) return "no time picker";
+                // a TimePicker the app puts in an AlertDialog: set it and press the dialog's positive button
+                if (Picker(dialog?.View) is not TimePicker tpv) return "no time picker";
                 tpv.Hour = Int(a1); tpv.Minute = Int(rest);
-                int ok = dialog.Buttons.FindIndex(x => x.which == (int)DialogButtonType.Positive);
-                if (ok >= 0) dialog.Press(ok); return null;
+                int pos = dialog.Buttons.FindIndex(x => x.which == (int)DialogButtonType.Positive);
+                if (pos >= 0) dialog.Press(pos); return null;
             case "back":
                 if (Host.OpenMenu != null || optionsShown) { Host.CloseMenu(); optionsShown = false; return null; }
                 Host.Back(); return null;
@@ -155,6 +165,8 @@ static class Device
             default: return "unknown command " + cmd;
         }
     }
+
+    static TimePicker Picker(View v) => v as TimePicker ?? (v as ViewGroup)?.Children.Select(Picker).FirstOrDefault(p => p != null);
 
     static bool optionsShown;
     static void ShowOptions(Activity act) => optionsShown = act?.OptionsMenu != null;
