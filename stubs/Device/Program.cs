@@ -22,9 +22,12 @@ static class Device
         // What the app writes to the console goes to the log, as on Android (logcat); the screens go to stdout.
         output = Console.Out;
         Console.SetOut(new System.IO.StringWriter());
-        // The phone's locale: en-US as Xamarin's runtime has it (two decimals, where ICU here gives three).
+        // The phone's locale: en-US as Xamarin's runtime has it (two decimals and a plain space before AM/PM,
+        // where ICU here gives three and a narrow no-break space).
         var locale = new System.Globalization.CultureInfo("en-US");
         locale.NumberFormat.NumberDecimalDigits = 2;
+        var dtf = locale.DateTimeFormat;
+        (dtf.ShortTimePattern, dtf.LongTimePattern, dtf.FullDateTimePattern) = (dtf.ShortTimePattern.Replace('\u202F', ' '), dtf.LongTimePattern.Replace('\u202F', ' '), dtf.FullDateTimePattern.Replace('\u202F', ' '));
         System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = locale;
         Host.Start(typeof(Dorveren.PropMgmt.QuickTask.AndroidUI.SplashScreen).Assembly, data);
         Print();

@@ -10,7 +10,8 @@ namespace QuickTask.Tests
         // signs in, taps Prospect and opens property N (0 Oak Gardens, 1 Elm Court), then the commands
         static Phone Run(Ipm ipm, int property, params string[] more) =>
             new Phone().Prefs(ipm).Run(new[] { "tap authenticate_button", "tap ModuleProspector", "pick fastscrollalist " + property }.Concat(more).ToArray());
-        static string D(int y, int m, int d, int h = -1, int mi = 0) => h < 0 ? new DateTime(y, m, d).ToString("D") : new DateTime(y, m, d, h, mi, 0).ToString("f");
+        static string D(int y, int m, int d, int h = -1, int mi = 0) => h < 0 ? new DateTime(y, m, d).ToString("D", Us) : new DateTime(y, m, d, h, mi, 0).ToString("f", Us);
+        static readonly System.Globalization.CultureInfo Us = new("en-US") { DateTimeFormat = { ShortTimePattern = "h:mm tt" } };
         static string Keys(System.Text.Json.Nodes.JsonNode n, string keys) => string.Join(" ", keys.Split(' ').Select(k => (string)n[k]));
         static readonly string[] NewContact = { "tap llNewContact", "tap llcontacttype", "pick LookUpView 0", "tap llcontactactiontaken", "pick LookUpView 0" };
         static readonly string[] Memos = { "pick guestcardslist 0", "menu action_settings", "menu nav_memos", "menu action_add", "pick LookUpView 0" };
