@@ -61,6 +61,11 @@ namespace QuickTask.Tests
             return this;
         }
 
+        /// <summary>Commands that store a tenant profile by QR scan and sign in through OAuth (with Prefs(..., mingle: true)).</summary>
+        public static string[] OAuthSignIn(Ipm ipm, string tenant, string clientId, string clientSecret) => new[] { "tap settings_button", "menu quicktaskAdd", "menu menu_release",
+            $"scan {{\"ti\":\"{tenant}\",\"ci\":\"{clientId}\",\"cs\":\"{clientSecret}\",\"iu\":\"{ipm.Url}\",\"pu\":\"{ipm.Url}\",\"oa\":\"/oauth/authorize\",\"ot\":\"/oauth/token\",\"or\":\"/oauth/revoke\",\"ru\":\"dorveren.propmgmt.quicktask://oauth\",\"ev\":\"test\"}}",
+            "tap btnsave", "back", "tap mingleauthenticate_button" };
+
         public Phone Run(params string[] commands)
         {
             var psi = new ProcessStartInfo("dotnet", $"\"{Repo.Dll("Device", "Device.dll")}\" --data \"{DataDir}\"")
