@@ -114,6 +114,32 @@ namespace QuickTask.Tests
             Assert.StartsWith("back\n== CloseTask", p.Last);
         }
 
+        [Fact]
+        public void InOAuthModeAnOrderWithALookupAPhotoAndATaskIsCreatedEditedAndItsImageShown()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone().Prefs(ipm, mingle: true).Run(Cmds(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret"), Unit101.Skip(1).ToArray(),
+                "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "tap llWOAssignedTo", "pick LookUpView 0", "type wotitle Sink again",
+                "menu quicktasknavmenu_right", "camera " + Picture(), "tap associatedtasknew", "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0",
+                "tap LLWOProb", "pick LookUpView 0", "type ATAsseetTitle Check outlet", "tap ATSaveButton", "tap workordersave",
+                "pick woslistview 2", "type wotitle Sink again, bath", "tap workordersave", "back", "back", "back", "back", "tap ModuleManager", "pick woListView 1",
+                "menu quicktasknavmenu_right"));
+            var s = p.Screens.Skip(8).ToList();   // s[i]: after the i-th command of the job
+            Assert.Contains("[woresident] TextView \"Doe, Jane\"", s[6]);
+            Assert.Contains("[woassignedto] TextView \"John Smith\"", s[14]);
+            Assert.Contains("ListView 1 rows\n    0: \"Check outlet\"", s[26]);
+            Assert.Contains("\"1002 - Sink again\"", s[27]);
+            foreach (var shown in new[] { "\"Work Order (1002)\"", "[wotype] TextView \"Plumbing\"", "[woassignedto] TextView \"John Smith\"", "0: \"Check outlet\"" })
+                Assert.Contains(shown, s[28]);
+            Assert.Contains("\"1002 - Sink again, bath\"", s[30]);
+            Assert.Contains("1: \"1002: Sink again, bath: Leaking (Plumbing-Sink)\"", s[35]);
+            Assert.Contains("[txtImageCurrentPage] TextView \"Image 1 of 1.\"\n  [imgImage] ImageView 4x3", p.Last);
+            var wo = Added(ipm);
+            Assert.Equal(("Sink again, bath", "5001", "ev-john"), ((string)wo["WOTitle"], (string)wo["ResiId"], (string)wo["Tasks"][0]["AssignedToGUID"]));
+            Assert.Equal(new[] { "Leaking (Plumbing-Sink)", "Check outlet" }, wo["Tasks"].AsArray().Select(t => (string)t["TaskTitle"]));
+            Assert.Equal((string)wo["KeyGUID"], (string)ipm.Data("Image").Single(i => (string)i["ImageGUID"] != "img-1" && (string)i["ImageGUID"] != "img-2")["KeyGUID"]);
+        }
+
         // Rules the jobs rest on
 
         [Theory]

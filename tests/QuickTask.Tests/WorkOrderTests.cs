@@ -4,7 +4,7 @@ using Xunit;
 
 namespace QuickTask.Tests
 {
-    /// <summary>My tasks, closing a task, browsing to work-order lists and inspect (direct mode).</summary>
+    /// <summary>My tasks, closing a task, browsing to work-order lists and inspect (direct mode, and the ION calls in OAuth mode).</summary>
     public class WorkOrderTests
     {
         const string Data = "data-workorders.json";
@@ -113,6 +113,31 @@ namespace QuickTask.Tests
             Assert.Contains("[woslistview] ListView 0 rows", p.Screens[7]);
             Assert.StartsWith("type search 1\n== UnitList", p.Last);
             Assert.Contains("[list] ListView 0 rows", p.Last);
+            NoCrash(p);
+        }
+
+        [Fact]
+        public void InOAuthModeATaskClosesAndTheListsComeThroughIon()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(new[] { "tap ModuleManager", "pick woListView 1",
+                "type txtCloseComments Flapper replaced", "type txtWOClosingComments All done", "tap btnsaveclose", "tap btnWOSegment", "pick fastscrollalist 0",
+                "pick list 0", "pick list 0", "back", "back", "tap btnLocation", "pick lv 0" }).ToArray());
+            var s = p.Screens.Skip(8).ToList();   // s[i]: after the i-th command of the job
+            Assert.Contains("[woListView] ListView 2 rows\n    0: \"1001: Leaking sink: Fix leak\"", s[0]);
+            Assert.Contains("[txtCloseEmpInfo] TextView \"JOHN SMITH (EMP01)\"", s[1]);
+            Assert.Contains("[txtWOClosingComments] EditText", s[1]);
+            Assert.StartsWith("tap btnsaveclose\n== ManageTasks", s[4]);
+            Assert.Contains("[woListView] ListView 1 rows", s[4]);
+            Assert.Contains("[fastscrollalist] ListView 2 rows\n    0: \"OAK\" \"Oak Gardens\"", s[5]);
+            Assert.Contains("[list] ListView 2 rows\n    0: \"Building A\" \"A\"", s[6]);
+            Assert.Contains("[list] ListView 3 rows", s[7]);
+            Assert.Contains("1: \"Submitted: Sat, Mar 02, 2024 10:30 AM\\nStatus: Closed\" \"1002 - Running toilet\"", s[8]);
+            Assert.Contains("[lv] ListView 2 rows\n    0: \"Pool\" \"loc-pool\"", s[11]);
+            Assert.Contains("[woslistview] ListView 1 rows\n    0: \"Submitted: Sun, Mar 03, 2024 08:15 AM\\nStatus: Open\" \"1003 - Pool light out\"", s[12]);
+            var wo = ipm.Data("WO").Single(w => (string)w["KeyGUID"] == "wo-2");
+            Assert.Equal(("C", "All done", "C", "Flapper replaced"), ((string)wo["Status"], (string)wo["ClosingComment"], (string)wo["Tasks"][0]["Status"], (string)wo["Tasks"][0]["ClosingComment"]));
+            Assert.True((int)ipm.Data("IonSession").Single()["Requests"] >= 10);
             NoCrash(p);
         }
 
