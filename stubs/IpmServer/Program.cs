@@ -533,7 +533,19 @@ static class Api
         if (method != "POST")
         {
             var card = Rows("Guest").OfType<JsonObject>().FirstOrDefault(c => Match(c, q, "PropertyId", "guestcardno:GuestCardNo"));
-            return card == null ? Err(404, "The guest card was not found.") : Json(Fill(card.DeepClone(), "Guest"));
+            if (card == null) return Err(404, "The guest card was not found.");
+            // descriptions come from the lookups by code (a save sends back the app's "Desc (CODE)" labels)
+            var o = Fill(card.DeepClone(), "Guest");
+            Describe(o, "GuestActionCode", "GuestActionValue", "GuestAction", "Id", "Value");
+            Describe(o, "CommunityCode", "CommunityValue", "Community", "Code", "Desc");
+            Describe(o, "MovingCode", "MovingValue", "MovingReason", "Code", "Desc");
+            Describe(o, "MarketingSourceCode", "MarketingSource", "MarketingSource", "MktgSourceCode", "MktgSourceDesc");
+            foreach (var c in o["Contacts"].AsArray().OfType<JsonObject>())
+            {
+                Describe(c, "ActionCode", "ActionCodeValue", "GuestContactAction", "Id", "Value");
+                Describe(c, "LeasingAgentCode", "LeasingAgentName", "LeasingAgents", "Code", "AgentName");
+            }
+            return Json(o);
         }
         var b = Parse(body).AsObject();
         bool add = Is(q, "AddEdit", "add");
@@ -562,6 +574,11 @@ static class Api
         var cards = Rows("Guest");
         if (old != null) cards[cards.IndexOf(old)] = rec; else cards.Add(rec);
         return Json(new JsonObject { ["mode"] = memo, ["GuestCardNo"] = C(rec["GuestCardNo"]) });
+    }
+
+    static void Describe(JsonObject o, string code, string field, string coll, string key, string desc)
+    {
+        if (One(coll, key, S(o[code])) is JsonObject r) o[field] = S(r[desc]);
     }
 
     // ---- memos: Memos holds the memos, MemoForms the forms {FormCode, FormDescription, MemoType, [PropertyId], GCMemoDetails:[prompts]}
