@@ -149,5 +149,46 @@ namespace QuickTask.Tests
             Assert.Contains("message \"Memo expiration date must be after the memo effective date. Please adjust dates.\"", p.Last);
             Assert.Single(ipm.Data("Memos"));
         }
+
+        // OAuth mode: the same jobs through the ION forms of the calls (screens 1-7 sign in, 8-9 open Oak Gardens)
+        static Phone Ion(Ipm ipm, params string[] more) => new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret")
+            .Concat(new[] { "tap ModuleProspector", "pick fastscrollalist 0" }).Concat(more).ToArray());
+
+        [Fact]
+        public void OAuthNewCardWithLookupsAndAContactIsSavedAndItsMemoAdded()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Ion(ipm, new[] { "menu action_logout", "type txtroommate1lastname Green", "tap llPropUnitType", "pick LookUpView 0", "tap llGuestAction", "pick LookUpView 1",
+                "tap llCommunity", "pick LookUpView 0", "tap llPriceRange", "pick LookUpView 0", "tap llMovingReason", "pick LookUpView 0",
+                "tap llMarketingSource", "pick LookUpView 0", "tap llClass", "pick LookUpView 0" }.Concat(NewContact).Concat(new[] { "tap llcontactagent", "pick LookUpView 0",
+                "tap btnsavecontact", "tap btnSaveGuestCard", "pick LookUpView 0", "type fieldValue Cook", "type fieldValue#1 2", "tap lookuplinearlayout#0", "pick LookUpView 0", "tap MemoSaveButton" }).ToArray());
+            Assert.Contains("[lvContacts] ListView 1 rows\n    0: \"Phoned on", p.Screens[33]);
+            Assert.Contains("\"Guest Card Memos (Phone Only)\"", p.Screens[34]);
+            Assert.Contains("[LookUpView] ListView 1 rows\n    0: \"Interview (INT)\"", p.Screens[34]);
+            Assert.Contains("[guestmemoslistview] ListView 1 rows\n    0: \"Interview (INT)\"", p.Last);
+            var g = ipm.Data("Guest")[2];
+            Assert.Equal("3 Green 2BR DLX APP DT R1 JOB REF Senior", $"{g["GuestCardNo"]} {g["Roommates"][0]["OccuLastName"]} "
+                + Keys(g, "UnitType UnitSubType GuestActionCode CommunityCode RangeCode MovingCode MarketingSourceCode ClassStanding"));
+            Assert.Equal("P CALL LA1", Keys(g["Contacts"][0], "ContactType ActionCode LeasingAgentCode"));
+            var m = ipm.Data("Memos")[1];
+            Assert.Equal("3 INT Cook|Cat (CAT)", $"{m["GuestCardNo"]} {m["FormCode"]} {m["GCMemoDetails"][0]["PromptValue"]}|{m["GCMemoDetails"][3]["PromptValue"]}");
+        }
+
+        [Fact]
+        public void OAuthCardIsLoadedAndEditedAndItsMemoEditedAndDeleted()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Ion(ipm, "pick guestcardslist 0", "type txtPhoneNo2 555-0199", "menu action_settings", "menu nav_memos", "pick guestmemoslistview 0",
+                "type fieldValue Doctor", "tap MemoSaveButton", "pick guestmemoslistview 0", "back", "longpick guestmemoslistview 0", "menu deletememo", "back", "tap btnSaveGuestCard");
+            foreach (var v in new[] { "ab_title_layout_onetitle] TextView \"Guest Card (1)", "txtPhoneNo1] EditText \"217-555-0101", "txtguestactiontaken] TextView \"Follow up (FU)",
+                "lvContacts] ListView 1 rows\n    0: \"Visited on " + D(2024, 3, 5, 10) })
+                Assert.Contains("[" + v + "\"", p.Screens[10]);
+            Assert.Contains("[fieldValue] EditText \"Nurse\"", p.Screens[14]);
+            Assert.Contains("[fieldValue] EditText \"Doctor\"", p.Screens[17]);
+            Assert.Contains("[guestmemoslistview] ListView 0 rows", p.Screens[20]);
+            Assert.Contains("0: \"Brown, Alice\" \"1\\nVisited\"", p.Last);
+            Assert.Empty(ipm.Data("Memos"));
+            Assert.Equal("555-0199", (string)ipm.Data("Guest")[0]["Address"]["Phone2No"]);
+        }
     }
 }
