@@ -75,5 +75,24 @@ namespace QuickTask.Tests
             Assert.Equal(1, ipm.Data("WarehousePC").Count);
             Assert.Equal(10, (double)ipm.Data("WarehousePC")[0]["Items"][0]["NewQuantity"]);
         }
+
+        [Fact]
+        public void OAuthModeStartsSavesAndAppliesACount()
+        {
+            using var ipm = new Ipm("data-counts.json");
+            var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 0", "dialog Yes", "pick whccouitempdetail 0",
+                "tap layshowcalculator", "type txttounitofmeasurecount 35", "tap btnupdatecount", "tap btncancel", "tap cmdSave", "pick lv 0",
+                "menu action_overflow", "menu action_modify" }).ToArray());
+            var s = p.Screens.Skip(signIn.Length).ToList();   // s[i]: after the i-th command past sign-in
+            Assert.StartsWith("dialog Yes\n== WareHouseCountActivity", s[3]);
+            Assert.Contains("[documentid] EditText \"PC8\"", s[3]);
+            Assert.Contains("[txtadjustmentqty] TextView \"-5\"", s[7]);
+            Assert.Contains("0: \"MAIN\\nIn Progress\"", s[9]);
+            Assert.Contains("0: \"1. FILTER: HVAC filter\" \"35*\"", s[10]);   // the saved count, read back
+            Assert.Contains("0: \"MAIN\" \"Main warehouse\"", p.Last);
+            Assert.Equal(35, (double)ipm.Data("WHItem").Single(i => (string)i["ItemID"] == "FILTER")["QtyOnHand"]);
+            Assert.DoesNotContain(ipm.Data("WarehousePC"), c => (string)c["WarehouseID"] == "MAIN");
+        }
     }
 }

@@ -11,6 +11,13 @@ namespace QuickTask.Tests
         static string[] Run(params string[] commands) => new[] { "tap authenticate_button", "tap ModuleReceiver" }.Concat(commands).ToArray();
         static string[] Pick(string section, int row) => new[] { "tap " + section, "pick LookUpView " + row };
         static string After(Phone p, string command) => p.Screens.Last(s => s.StartsWith(command + "\n"));
+        static string[] OAuth(Ipm ipm, params string[] commands) => Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(new[] { "tap ModuleReceiver" }).Concat(commands).ToArray();
+        static string Png()
+        {
+            var png = Path.Combine(Directory.CreateTempSubdirectory("qt-").FullName, "p.png");
+            File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            return png;
+        }
 
         [Fact]
         public void ReceiveTileListsTheReceipts()
@@ -26,8 +33,7 @@ namespace QuickTask.Tests
         public void NewReceiptWithAJobLineTaxAndPhotosIsStored()
         {
             using var ipm = new Ipm("data-receipts.json");
-            var png = Path.Combine(Directory.CreateTempSubdirectory("qt-").FullName, "p.png");
-            File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            var png = Png();
             var photos = Enumerable.Range(0, 5).SelectMany(_ => new[] { "menu mnuRight", "camera " + png });
             var p = new Phone().Prefs(ipm).Run(Run(new[] { "menu menu_qtright", "type InvReceiptDocIDValue R-9" }
                 .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0))
@@ -145,6 +151,39 @@ namespace QuickTask.Tests
             var credit = p.Screens.Last(s => s.StartsWith("type IRItem_QuantityRecd 2\n"));
             Assert.DoesNotContain("[ir_item_job_section]", credit);                                  // a credit line has no job
             Assert.Contains("message \"Please specify a valid value for quantity received. Credits require a negative value.\"", p.Last);
+        }
+
+        [Fact]
+        public void OAuthModeAddsAReceiptWithATaxedLineAndAPhoto()
+        {
+            using var ipm = new Ipm("data-receipts.json");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(OAuth(ipm, new[] { "menu menu_qtright", "type InvReceiptDocIDValue R-9" }
+                .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0)).Concat(new[] { "tap AddNewWHItemLayout" })
+                .Concat(Pick("ir_item_warehouse_section", 0)).Concat(Pick("ir_item_itemid_section", 0)).Concat(Pick("ir_item_job_section", 0))
+                .Concat(Pick("ir_item_phase_section", 0)).Concat(new[] { "check IR_DropShip" }).Concat(Pick("ir_item_expense_code_section", 0))
+                .Concat(Pick("ir_item_taxcode_section", 0))
+                .Concat(new[] { "type IRItem_QuantityRecd 4", "tap IR_SaveButton", "menu mnuRight", "camera " + Png(), "tap InvReceiptSaveButton" }).ToArray()));
+            Assert.Contains("[IRItem_SalesTaxAmt] TextView \"4.50\"", After(p, "type IRItem_QuantityRecd 4"));   // 4 x 18 = 72; 6.25%
+            Assert.Contains("72.00)\"\n  [InvReceiptWHItemView] ListView 1 rows\n    0: \"4 PAINT for MAIN\"", After(p, "tap IR_SaveButton"));
+            Assert.Matches("3: \"4 - R-9\" \"[^\"]*\" \"\\D*72.00\"", p.Last);
+            var r = ipm.Data("InvReceipt").Single(x => (string)x["DocumentID"] == "R-9");
+            var l = r["ReceiptDetails"].AsArray().Single();
+            Assert.Equal(("AAA", "b-7", "J100", "5100", "ST", 4.5, 72.0), ((string)r["VendorID"], (string)r["BatchKey"],
+                (string)l["Job"], (string)l["ExpenseCode"], (string)l["SalesTaxCode"], (double)l["TaxAmtValue"], (double)l["LineTotal"]));
+            var img = ipm.Data("Image").Single();
+            Assert.Equal(((string)r["Key"], "InvRcptImage_1"), ((string)img["KeyGUID"], (string)img["Desc"]));
+        }
+
+        [Fact]
+        public void OAuthModeOpensEditsAndDeletesAReceipt()
+        {
+            using var ipm = new Ipm("data-receipts.json");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(OAuth(ipm, "pick invreceiptslistview 0", "type InvReceiptDocIDValue R-1B", "tap InvReceiptSaveButton",
+                "longpick invreceiptslistview 0", "menu delete"));
+            Assert.Contains("ListView 1 rows\n    0: \"20 BULB for MAIN\"", After(p, "pick invreceiptslistview 0"));
+            Assert.Contains("0: \"1 - R-1B\"", After(p, "tap InvReceiptSaveButton"));
+            Assert.Contains("ListView 2 rows\n    0: \"2 - R-2\"", p.Last);
+            Assert.Equal(new[] { "ir-2", "ir-3" }, ipm.Data("InvReceipt").Select(r => (string)r["Key"]));
         }
     }
 }
