@@ -99,6 +99,11 @@ static class Api
             "UOM":"","ReserveNeededDate":null}]}
             """),
         ["InvSettingsApi"] = Obj("""{"TrackJobs":false,"ValueInventory":true,"IsSimplifiedSetup":false}"""),
+        // an invoice's detail (api.md 6.8): a data file may leave out the type, status, vendor address and line fields
+        ["InvoiceApi"] = Obj("""
+            {"Type":"R","Status":"N","VendorID":"","VendorShortName":"","VendorAddress1":"","VendorAddress2":"","VendorCity":"","VendorState":"","VendorZip":"",
+            "DetailData":[{"LineDesc":"","LineItemAmount":0,"LineItemKey":""}]}
+            """),
     };
 
     static readonly string[] PolicyNos = "P3.1 P16.1 P16.2 P16.21 P16.22 P16.23 P16.24 P16.25 P16.251 P16.252 P16.253 P16.254 P16.255 P16.256 P16.257 P16.258 P16.259 P16.26 P16.261 P16.262 P17.1 P17.2".Split(' ');
@@ -515,9 +520,8 @@ static class Api
         if (q.TryGetValue("invoiceguid", out var g))
         {
             if (One("InvoiceApi", "InvoiceGUID", g) is not JsonObject inv) return Err(404, "The invoice was not found.");
-            var d = inv.DeepClone().AsObject();
+            var d = Fill(inv.DeepClone(), "InvoiceApi");
             d["Key"] = g;
-            d["DetailData"] ??= new JsonArray();
             return Json(d);
         }
         string ec = q.GetValueOrDefault("expenseCode") ?? "";
