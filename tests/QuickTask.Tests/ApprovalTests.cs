@@ -83,6 +83,34 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void InOAuthModeTheApprovalAndAFilteredAuthorizationGoThroughIon()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(new[] {
+                "tap ModuleApprover", "tap approvepomenubtn", "pick fastscrollalist 0", "pick poitem_list 0", "back", "menu notes_id", "back",
+                "tap approve_button", "type etSignOffNotes ok", "tap confirm_button", "dialog Yes", "dialog Ok",
+                "menu mm_approve", "tap approveauthbtn", "tap llInvAuthProp", "pick LookUpView 0", "tap llInvAuthVendor", "pick LookUpView 1",
+                "longpick lvInvoices 0", "menu menu_right", "menu menu_authorize", "dialog Yes", "longtap llInvAuthVendor", "menu menu_clearaz", "pick lvInvoices 0" }).ToArray());
+            var s = p.Screens.Skip(7).ToList();   // s[i] follows the i-th command after sign-in
+            Assert.Contains("[approveauthbtn]", s[1]);   // ApprovalMenu fetched the sub-roles itself
+            Assert.Matches(@"\[tvMTDBudget\] TextView ""\D*1,000\.00""", s[4]);
+            Assert.Contains("[txtNotes] TextView \"Requested by the manager.\\nQuote attached.\"", s[6]);
+            Assert.Contains("message \"PO 2001 has been approved.\"", s[11]);
+            Assert.Contains("[fastscrollalist] ListView 2 rows", s[12]);
+            Assert.StartsWith("menu mm_approve\n== ApprovalMenu", s[13]);
+            Assert.Contains("[approveauthbtn]", s[13]);
+            Assert.Contains("[lvInvoices] ListView 2 rows", s[16]);
+            Assert.Contains("[lvInvoices] ListView 1 rows\n    0: \"March mowing\"", s[18]);
+            Assert.Contains("[lvInvoices] ListView 0 rows", s[22]);
+            Assert.Contains("[lvInvoices] ListView 1 rows\n    0: \"Sink repair\"", s[24]);
+            Assert.Contains("[txtInvNumber] TextView \"A-1001\"", p.Last);
+            var po = ipm.Data("PO")[0];
+            Assert.Equal(("A", "ok", "manager"), ((string)po["Status"], (string)po["ApprovalNotes"], (string)po["ApprovedBy"]));
+            Assert.Equal(new[] { false, true, false }, new[] { "inv-1", "inv-2", "inv-3" }.Select(k => Authorized(ipm, k)));
+            Assert.Equal("manager", (string)ipm.Data("IonSession").Single()["UserName"]);
+        }
+
+        [Fact]
         public void SelectionTogglesAndNothingSelectedIsNotSent()
         {
             using var ipm = new Ipm(Data);

@@ -72,6 +72,23 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void InOAuthModeAFilterAndTheUnitDetailGoThroughIon()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(Open.Skip(1))
+                .Concat(new[] { "check noticeAvailableUnitsSwitch", "tap unittypelookupbtn", "pick LookUpView 2", "pick availunitslistview 0" }).ToArray());
+            var s = p.Screens.Skip(7).ToList();   // s[i] follows the i-th command after sign-in
+            Assert.Equal("A - 101,B - 105,B - 201", Units(s[3]));
+            Assert.Equal("A - 101,A - 103,A - 104,B - 105,B - 201", Units(s[4]));
+            Assert.Contains("2: \"2BR - DLX (Two bedroom deluxe)\"", s[5]);
+            Assert.Equal("A - 104", Units(s[6]));
+            foreach (var f in new[] { "[lblUnit] TextView \"A - 104\"", "[lblUnitTypeValue] TextView \"2BR - DLX\"", "[lblZipCodeValue] TextView \"62701\"",
+                "[amenitylist] ListView 2 rows" })
+                Assert.Contains(f, p.Last);
+            Assert.Equal("manager", (string)ipm.Data("IonSession").Single()["UserName"]);
+        }
+
+        [Fact]
         public void EachSortCodeOrdersAsItsName()
         {
             using var ipm = new Ipm(Data);
