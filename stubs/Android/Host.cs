@@ -129,6 +129,15 @@ namespace Android.App
             return null;
         }
 
+        /// <summary>Creates the app's service registered for that intent action, as the system does to deliver it.</summary>
+        public static T CreateService<T>(string action) where T : Service
+        {
+            var t = AppAssembly.GetTypes().First(x => x.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
+            var s = (T)Activator.CreateInstance(t);
+            s.OnCreate();
+            return s;
+        }
+
         /// <summary>Starts the activity an Intent names, as the system does after the caller's current message.</summary>
         internal static void StartActivity(Activity from, Intent intent, int requestCode)
         {

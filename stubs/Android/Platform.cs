@@ -92,10 +92,7 @@ namespace Firebase.Iid
         public static void Refresh()
         {
             System.IO.File.WriteAllText(System.IO.Path.Combine(Host.DataDir, "fcm_token"), "fcm-" + Guid.NewGuid().ToString("N"));
-            var t = Host.AppAssembly.GetTypes().First(x => x.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.INSTANCE_ID_EVENT")));
-            var s = (FirebaseInstanceIdService)Activator.CreateInstance(t);
-            s.OnCreate();
-            s.OnTokenRefresh();
+            Host.CreateService<FirebaseInstanceIdService>("com.google.firebase.INSTANCE_ID_EVENT").OnTokenRefresh();
         }
     }
     public class FirebaseInstanceIdService : Service { public virtual void OnTokenRefresh() { } }
@@ -116,10 +113,7 @@ namespace Firebase.Messaging
         /// <summary>Hands a message to the app's service registered for the messaging event.</summary>
         public static void Deliver(RemoteMessage message)
         {
-            var t = Host.AppAssembly.GetTypes().First(x => x.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
-            var s = (FirebaseMessagingService)Activator.CreateInstance(t);
-            s.OnCreate();
-            s.OnMessageReceived(message);
+            Host.CreateService<FirebaseMessagingService>("com.google.firebase.MESSAGING_EVENT").OnMessageReceived(message);
         }
     }
 }
