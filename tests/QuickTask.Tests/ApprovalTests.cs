@@ -145,10 +145,7 @@ namespace QuickTask.Tests
         [Fact]
         public void OlderApiVersionsOfferPoApprovalButNotReviseOrInvoices()
         {
-            var file = Path.GetTempFileName();   // the same data, served as API version 2
-            File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)).Replace("\"version\": 5", "\"version\": 2"));
-            using var ipm = new Ipm(file);
-            File.Delete(file);
+            using var ipm = new Ipm(Data, version: 2);
             var p = new Phone().Prefs(ipm, "invoicer", "p").Run("tap authenticate_button", "tap ModuleApprover", "tap approveauthbtn", "dialog Ok",
                 "tap approvepomenubtn", "pick fastscrollalist 0", "tap revise_button");
             Assert.Contains("[approvepomenubtn]", p.Screens[2]);

@@ -130,9 +130,7 @@ namespace QuickTask.Tests
         [Fact]
         public void RolesAndApiVersionGateAvailability()
         {
-            string old = Path.Combine(Path.GetTempPath(), "qt-availability-v3.json");
-            File.WriteAllText(old, File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, Data)).Replace("\"version\": 5", "\"version\": 3"));
-            using var v3 = new Ipm(old);
+            using var v3 = new Ipm(Data, version: 3);
             var p = Run(v3);
             Assert.StartsWith("tap llAvailabilityModule\n== InquireTypes", p.Screens[3]);
             Assert.Contains("message \"Dorveren PELDEVIO application needs to be version 10.2.0 SU4 or higher.\"", p.Screens[3]);

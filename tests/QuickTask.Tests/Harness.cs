@@ -25,14 +25,23 @@ namespace QuickTask.Tests
     public sealed class Ipm : IDisposable
     {
         readonly Process process;
+        readonly string copy;
         static readonly HttpClient http = new();
         public string Url { get; }
-        public Ipm(string dataFile = "testdata.json")
+        /// <summary>The server with a data file of the tests; with a version, the same data served as that API version.</summary>
+        public Ipm(string dataFile = "testdata.json", int version = 0)
         {
+            var data = Path.Combine(AppContext.BaseDirectory, dataFile);
+            if (version > 0)
+            {
+                copy = Path.Combine(Path.GetTempPath(), $"qt-v{version}-{Guid.NewGuid():N}-{dataFile}");
+                File.WriteAllText(copy, File.ReadAllText(data).Replace("\"version\": 5", $"\"version\": {version}"));
+                data = copy;
+            }
             var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
             Url = "http://127.0.0.1:" + port;
-            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Repo.Dll("IpmServer", "IpmServer.dll")}\" --urls {Url} --data \"{Path.Combine(AppContext.BaseDirectory, dataFile)}\"")
+            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Repo.Dll("IpmServer", "IpmServer.dll")}\" --urls {Url} --data \"{data}\"")
             { RedirectStandardOutput = true, RedirectStandardError = true });
             process.OutputDataReceived += (s, e) => { }; process.BeginOutputReadLine(); process.BeginErrorReadLine();
             for (int i = 0; i < 200; i++)
@@ -42,7 +51,7 @@ namespace QuickTask.Tests
             throw new Exception("IpmServer did not start");
         }
         public JsonArray Data(string collection) => JsonNode.Parse(http.GetStringAsync(Url + "/_data/" + collection).Result).AsArray();
-        public void Dispose() { try { process.Kill(true); } catch { } process.Dispose(); }
+        public void Dispose() { try { process.Kill(true); } catch { } process.Dispose(); if (copy != null) File.Delete(copy); }
     }
 
     /// <summary>One run of the app on the Device; Screens[0] is the first screen, Screens[i] the one after command i.</summary>

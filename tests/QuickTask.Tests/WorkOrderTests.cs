@@ -144,9 +144,7 @@ namespace QuickTask.Tests
         [Fact]
         public void ApiVersionOneHasNoWorkOrdersSegmentAndTheTileChecksTheRole()
         {
-            var v1 = Path.Combine(Path.GetTempPath(), "qt-wo-v1-" + System.Guid.NewGuid() + ".json");
-            File.WriteAllText(v1, File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, Data)).Replace("\"version\": 5", "\"version\": 1"));
-            using var ipm = new Ipm(v1);
+            using var ipm = new Ipm(Data, version: 1);
             var p = Run(ipm, "menu mm_manage", "tap btnWOSegment");
             Assert.Contains("[ab_title_layout_onetitle] TextView \"Manage Tasks\"", p.Screens[2]);
             Assert.DoesNotContain("[segment2]", p.Screens[2]);
@@ -154,7 +152,6 @@ namespace QuickTask.Tests
             var tech = new Phone().Prefs(ipm, "tech", "pass2").Run("tap authenticate_button", "tap ModuleManager");
             Assert.StartsWith("tap ModuleManager\n== MainActivity", tech.Last);
             Assert.Contains("permission to the eService module", tech.Last);
-            File.Delete(v1);
         }
     }
 }
