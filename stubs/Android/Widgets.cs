@@ -138,9 +138,12 @@ namespace Android.Widget
         public EditText(Context c) : base(c) { }
         public EditText(Context c, IAttributeSet a) : base(c, a) { }
         public EditText(Context c, IAttributeSet a, int d) : base(c, a) { }
-        /// <summary>Typed text passes the input filters, as on Android.</summary>
+        /// <summary>Typed text passes the input filters, as on Android; a number field takes digits,
+        /// and "-" or "." only with its signed or decimal flag.</summary>
         public void Type(string t)
         {
+            if ((InputType & (InputTypes)15) == InputTypes.ClassNumber)
+                t = new string(t.Where(ch => char.IsDigit(ch) || ch == '-' && InputType.HasFlag(InputTypes.NumberFlagSigned) || ch == '.' && InputType.HasFlag(InputTypes.NumberFlagDecimal)).ToArray());
             foreach (var f in Filters ?? Array.Empty<IInputFilter>()) if (f is InputFilterLengthFilter lf && t.Length > lf.Max) t = t.Substring(0, lf.Max);
             Text = t;
         }

@@ -190,7 +190,7 @@ static class Device
         foreach (var l in Host.Log.Skip(logShown)) if (l.StartsWith("FATAL")) sb.AppendLine("!! " + l);
         logShown = Host.Log.Count;
         var act = Host.Current;
-        if (act == null) { sb.AppendLine("== (the app is closed)"); return sb.ToString(); }
+        if (act == null) { sb.AppendLine("== (the app is closed)"); return Notes(sb); }
         sb.AppendLine($"== {act.GetType().Name} {Q(act.Title)}");
         if (act.ActionBar.IsShowing && act is not PreferenceActivity)
         {
@@ -223,6 +223,11 @@ static class Device
         if (Host.PendingPick != null) sb.AppendLine("-- waiting for: " + (Host.PendingPickKind == "scan" ? "scan" : "camera"));
         foreach (var t in Host.Toasts) sb.AppendLine("-- toast " + Q(t));
         Host.Toasts.Clear();
+        return Notes(sb);
+    }
+
+    static string Notes(StringBuilder sb)
+    {
         for (int i = notesShown; i < Host.Notifications.Count; i++) sb.AppendLine($"-- notification {i}: {Q(Host.Notifications[i].Title)} {Q(Host.Notifications[i].Text)}");
         notesShown = Host.Notifications.Count;
         return sb.ToString();

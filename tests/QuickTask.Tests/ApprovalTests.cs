@@ -20,7 +20,7 @@ namespace QuickTask.Tests
         {
             using var ipm = new Ipm(Data);
             var p = new Phone().Prefs(ipm).Run("tap authenticate_button", "tap ModuleApprover", "tap approvepomenubtn", "pick fastscrollalist 0",
-                "pick poitem_list 0", "back", "menu notes_id", "back", "tap approve_button", "type etSignOffNotes fine by me", "tap confirm_button",
+                "pick poitem_list 0", "back", "menu notes_id", "back", "tap approve_button", "type etSignOffNotes 2nd quote & warranty #3", "tap confirm_button",
                 "dialog Yes", "dialog Ok");
             Assert.Contains("[approvepomenubtn]", p.Screens[2]);
             Assert.Contains("0: \"2001\" \"Spring landscaping\"", p.Screens[3]);
@@ -36,7 +36,7 @@ namespace QuickTask.Tests
             Assert.StartsWith("dialog Ok\n== POsList", p.Last);
             Assert.DoesNotContain("\"2001\"", p.Last);
             var po = ipm.Data("PO")[0];
-            Assert.Equal(("A", "fine by me", "manager"), ((string)po["Status"], (string)po["ApprovalNotes"], (string)po["ApprovedBy"]));
+            Assert.Equal(("A", "2nd quote & warranty #3", "manager"), ((string)po["Status"], (string)po["ApprovalNotes"], (string)po["ApprovedBy"]));
         }
 
         [Fact]
@@ -88,7 +88,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm(Data);
             var p = new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(new[] {
                 "tap ModuleApprover", "tap approvepomenubtn", "pick fastscrollalist 0", "pick poitem_list 0", "back", "menu notes_id", "back",
-                "tap approve_button", "type etSignOffNotes ok", "tap confirm_button", "dialog Yes", "dialog Ok",
+                "tap approve_button", "type etSignOffNotes ok & #1", "tap confirm_button", "dialog Yes", "dialog Ok",
                 "menu mm_approve", "tap approveauthbtn", "tap llInvAuthProp", "pick LookUpView 0", "tap llInvAuthVendor", "pick LookUpView 1",
                 "longpick lvInvoices 0", "menu menu_right", "menu menu_authorize", "dialog Yes", "longtap llInvAuthVendor", "menu menu_clearaz", "pick lvInvoices 0" }).ToArray());
             var s = p.Screens.Skip(7).ToList();   // s[i] follows the i-th command after sign-in
@@ -105,7 +105,7 @@ namespace QuickTask.Tests
             Assert.Contains("[lvInvoices] ListView 1 rows\n    0: \"Sink repair\"", s[24]);
             Assert.Contains("[txtInvNumber] TextView \"A-1001\"", p.Last);
             var po = ipm.Data("PO")[0];
-            Assert.Equal(("A", "ok", "manager"), ((string)po["Status"], (string)po["ApprovalNotes"], (string)po["ApprovedBy"]));
+            Assert.Equal(("A", "ok & #1", "manager"), ((string)po["Status"], (string)po["ApprovalNotes"], (string)po["ApprovedBy"]));
             Assert.Equal(new[] { false, true, false }, new[] { "inv-1", "inv-2", "inv-3" }.Select(k => Authorized(ipm, k)));
             Assert.Equal("manager", (string)ipm.Data("IonSession").Single()["UserName"]);
         }

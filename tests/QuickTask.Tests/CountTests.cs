@@ -66,10 +66,10 @@ namespace QuickTask.Tests
         {
             using var ipm = new Ipm("data-counts.json");
             var p = new Phone().Prefs(ipm).Run(Run("pick lv 2", "dialog Yes", "dialog OK", "pick lv 1", "pick whccouitempdetail 0",
-                "tap layshowcalculator", "type txttounitofmeasurecount", "tap btnupdatecount", "tap btncancel", "type documentid", "tap cmdSave"));
+                "tap layshowcalculator", "type txttounitofmeasurecount abc", "tap btnupdatecount", "tap btncancel", "type documentid", "tap cmdSave"));
             Assert.Contains("message \"No warehouse items exist for Warehouse ID: EMPTY. Please select another warehouse.\"", p.Screens[4]);
             Assert.DoesNotContain("[txtstoreofmeasure]", p.Screens[8]);                // factor 1: no store row
-            Assert.Contains("[txtcountqty] TextView \"0\"", p.Screens[10]);             // an empty count is 0
+            Assert.Contains("[txtcountqty] TextView \"0\"", p.Screens[10]);             // letters are not taken: the empty count is 0
             Assert.Contains("[txtadjustmentqty] TextView \"-12\"", p.Screens[10]);
             Assert.Contains("message \"Document ID is required.\\n\"", p.Last);
             Assert.Equal(1, ipm.Data("WarehousePC").Count);
@@ -82,7 +82,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm("data-counts.json");
             var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
             var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 0", "dialog Yes", "pick whccouitempdetail 0",
-                "tap layshowcalculator", "type txttounitofmeasurecount 35", "tap btnupdatecount", "tap btncancel", "tap cmdSave", "pick lv 0",
+                "tap layshowcalculator", "type txttounitofmeasurecount 3.5", "tap btnupdatecount", "tap btncancel", "tap cmdSave", "pick lv 0",
                 "menu action_overflow", "menu action_modify" }).ToArray());
             var s = p.Screens.Skip(signIn.Length).ToList();   // s[i]: after the i-th command past sign-in
             Assert.StartsWith("dialog Yes\n== WareHouseCountActivity", s[3]);

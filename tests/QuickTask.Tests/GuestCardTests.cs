@@ -62,16 +62,19 @@ namespace QuickTask.Tests
         {
             using var ipm = new Ipm("data-guests.json");
             var p = Run(ipm, 1, "menu action_logout", "tap btnSaveGuestCard", "dialog Ok", "tap llNewContact", "tap btnsavecontact", "dialog Ok",
-                "tap llcontacttype", "pick LookUpView 0", "tap btnsavecontact", "dialog Ok", "tap llcontactactiontaken", "pick LookUpView 0", "tap btnsavecontact");
+                "tap llcontacttype", "pick LookUpView 0", "tap btnsavecontact", "dialog Ok", "tap llcontactactiontaken", "pick LookUpView 0", "tap btnsavecontact",
+                "dialog Ok", "tap llcontactagent", "pick LookUpView 0", "tap btnsavecontact", "longpick lvContacts 0", "menu deleteContact", "tap btnSaveGuestCard");
             foreach (var label in new[] { "Phone 1 No:", "Email:", "Class:", "Marketing Source:" }) Assert.Contains("TextView \"*" + label + "\"", p.Screens[4]);
             Assert.Contains("[swQualified] Switch \"Qualified\" unchecked", p.Screens[4]);
-            Assert.Contains("message \"Please specify prospect's last name.\\nPlease add new contact and specify the required data.\\nPlease specify marketing source.\\n"
-                + "Please specify Phone 1 No.\\nPlease specify email address.\\nPlease specify class.\\n\"", p.Screens[5]);
+            var missing = "message \"Please specify prospect's last name.\\nPlease add new contact and specify the required data.\\nPlease specify marketing source.\\n"
+                + "Please specify Phone 1 No.\\nPlease specify email address.\\nPlease specify class.\\n\"";
+            Assert.Contains(missing, p.Screens[5]);
             Assert.Contains("[tvlblcontactactiontaken] TextView \"*Action Taken:\"", p.Screens[7]);
             Assert.Contains("[tvlblcontactagent] TextView \"*Leasing Agent:\"", p.Screens[7]);
             Assert.Contains("message \"Please specify the contact type.\"", p.Screens[8]);
             Assert.Contains("message \"Please specify the contact action.\"", p.Screens[12]);
-            Assert.Contains("message \"Please specify the leasing agent.\"", p.Last);
+            Assert.Contains("message \"Please specify the leasing agent.\"", p.Screens[16]);
+            Assert.Contains(missing, p.Last);   // the only contact was deleted: as with none
             Assert.Equal(2, ipm.Data("Guest").Count);
         }
 
@@ -140,7 +143,7 @@ namespace QuickTask.Tests
         {
             using var ipm = new Ipm("data-guests.json");
             var p = Run(ipm, 0, Memos.Concat(new[] { "tap MemoSaveButton", "dialog Ok", "type fieldValue Cook", "type fieldValue#1 0", "tap MemoSaveButton",
-                "dialog Ok", "type fieldValue#1 12", "tap MemoSaveButton", "dialog Ok", "type fieldValue#1 x", "tap MemoSaveButton", "dialog Ok",
+                "dialog Ok", "type fieldValue#1 12", "tap MemoSaveButton", "dialog Ok", "type fieldValue#1 ..", "tap MemoSaveButton", "dialog Ok",
                 "type fieldValue#1 3", "tap MemoSecondRow", "date 2020 1 1", "tap MemoSaveButton" }).ToArray());
             Assert.Contains("message \"Job is required. Please specify a valid value.\"", p.Screens[9]);
             Assert.Contains("message \"The value for People is less than the minimum defined value: 1. Please adjust value.\"", p.Screens[13]);

@@ -9,10 +9,11 @@ namespace QuickTask.Tests
         [Fact]
         public void MessageShowsANotificationThatOpensTheApp()
         {
-            var p = new Phone().Run("push title=Hello body=World id=7", "push notification=Plain", "open 0");
-            Assert.Contains("-- notification 0: \"Hello\" \"World\"", p.Screens[1]);
-            Assert.Contains("-- notification 1: \"Dorveren Property Management - QuickTask\" \"Plain\"", p.Screens[2]);
+            var p = new Phone().Run("back", "push title=Hello body=World id=7", "push notification=Plain", "open 0");
+            Assert.Contains("-- notification 0: \"Hello\" \"World\"", p.Screens[2]);   // shown while the app is closed
+            Assert.Contains("-- notification 1: \"Dorveren Property Management - QuickTask\" \"Plain\"", p.Screens[3]);
             Assert.StartsWith("open 0\n== Login", p.Last);
+            Assert.DoesNotContain("-- notification", p.Last);
         }
 
         [Fact]

@@ -85,7 +85,7 @@ namespace QuickTask.Tests
             Assert.Contains("67.50)\"\n", p.Screens[6]);
             Assert.Contains("103.50)\"\n  [InvReceiptWHItemView] ListView 2 rows\n    0: \"30 BULB for MAIN\"\n    1: \"2 PAINT for MAIN\"", After(p, "tap IR_SaveButton"));
             Assert.Contains("[delete] \"Delete\"", After(p, "longpick InvReceiptWHItemView 0"));
-            Assert.Contains("ListView 1 rows\n    0: \"2 PAINT for MAIN\"", After(p, "menu delete"));
+            Assert.Contains("36.00)\"\n  [InvReceiptWHItemView] ListView 1 rows\n    0: \"2 PAINT for MAIN\"", After(p, "menu delete"));
             Assert.Matches("0: \"1 - R-1B\" \"Sat, Mar 02, 2024\\\\nVendor:AAA\\\\nPO#:\" \"\\D*36.00\"", p.Last);
             var r = ipm.Data("InvReceipt").Single(x => (string)x["Key"] == "ir-1");
             Assert.Equal(("R-1B", 36.0), ((string)r["DocumentID"], (double)r["TotalAmount"]));

@@ -68,7 +68,10 @@ namespace QuickTask.Tests
             var session = ipm.Data("IonSession").Single();
             Assert.Equal("clerk", (string)session["UserName"]);
             Assert.Equal(10, (int)session["Requests"]);   // /Version, 8 role checks and PUT /Device carried X-IPM-SessionId
-            p.Run("tap mingleauthenticate_button", "menu mm_logoff");
+            p.Run("tap mingleauthenticate_button", "menu", "menu mm_count", "back", "menu mm_logoff");
+            Assert.Contains("[mm_manage]", p.Screens[2]);   // the options menu follows the roles that arrived after it was built
+            Assert.DoesNotContain("[mm_approve]", p.Screens[2]);
+            Assert.StartsWith("menu mm_count\n== WarehouseList", p.Screens[3]);
             Assert.StartsWith("menu mm_logoff\n== Login", p.Last);
             Assert.DoesNotContain("ACME", Accounts(p));
         }

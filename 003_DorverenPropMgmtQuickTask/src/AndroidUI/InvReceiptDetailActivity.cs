@@ -537,6 +537,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     // is built over this same list.
                     CurrentData.ReceiptDetails.RemoveAt(info.Position);
 
+                    TotalOfItemCost();
+                    SetupIRHeaderAndAdditionalData();
                     CreateListViewAdapter();
 
                     return true;

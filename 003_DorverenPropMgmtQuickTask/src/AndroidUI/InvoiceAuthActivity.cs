@@ -59,11 +59,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // GetStringExtra returns null and ToLower is then called on it.
             bSimplifiedSetup = Intent.GetStringExtra("simplesetup").ToLower() == "y";
 
-            // SetupScreenAsync must run before SetupScreenControls. It registers the context menus
-            // and fills the filter fields, and it starts the first load. That load is
-            // fire-and-forget, so the controls are wired while it is still running.
-            SetupScreenAsync();
+            // SetupScreenControls runs first, so the list view is there when the first load
+            // ends. SetupScreenAsync then registers the context menus, fills the filter fields and
+            // starts that load, which is fire-and-forget.
             SetupScreenControls();
+            SetupScreenAsync();
         }
 
         void SetupScreenControls()

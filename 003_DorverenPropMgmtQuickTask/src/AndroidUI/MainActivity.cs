@@ -66,6 +66,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     AllAboutGCM(this);
                     SetupScreenIONAPI();
+                    InvalidateOptionsMenu();
                     llBusyView.Visibility = ViewStates.Gone;
                 }
                 else {

@@ -153,8 +153,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             try
             {
                 EditText etSignOffNotes = FindViewById<EditText>(Resource.Id.etSignOffNotes);
-                // The notes text is appended to the query string as typed, with no encoding.
-                string url = "/PO" + "?" + "POKeyGUID=" + SelectedPOKeyGUID + "&" + "sNotes=" + etSignOffNotes.Text + "&" + "sApproveDeny=" + action;
+                // The notes text is escaped, so "&", "#" and spaces reach the server whole.
+                string url = "/PO" + "?" + "POKeyGUID=" + SelectedPOKeyGUID + "&" + "sNotes=" + Uri.EscapeDataString(etSignOffNotes.Text) + "&" + "sApproveDeny=" + action;
 
                 // PUT /PO
                 var Result = await XPlatCommon.PostAuthorizedData(url, XPlatCommon.HttpContentTypes.JSON, "", "PUT");
@@ -212,7 +212,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 System.Net.HttpWebRequest request = XPlatCommon.PELDEVIOWebRequest("PUT", "PO",
                                                                                         "POKeyGUID=" + SelectedPOKeyGUID + "&" +
-                                                                                        "sNotes=" + etSignOffNotes.Text + "&" +
+                                                                                        "sNotes=" + Uri.EscapeDataString(etSignOffNotes.Text) + "&" +
                                                                                         "sApproveDeny=" + action,
                                                                                         "application/json",
                                                                                         CommonFunctions.GetCookies(),

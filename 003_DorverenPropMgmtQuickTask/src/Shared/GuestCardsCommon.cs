@@ -267,16 +267,16 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
             // Roommates[0] is the primary prospect, and its last name is always required.
             if (CurrentData.Roommates[0].OccuLastName == null || CurrentData.Roommates[0].OccuLastName == "") { errmsg = errmsg + "Please specify prospect's last name.\n"; }
-            // A null Contacts list and a first contact with no type give the same message. An
-            // empty, non-null list throws on [0].
-            if (CurrentData.Contacts != null && (CurrentData.Contacts[0].ContactType ?? "") == "") { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
-            else if (CurrentData.Contacts == null) { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
+            // A null or empty Contacts list and a first contact with no type give the same
+            // message.
+            if (CurrentData.Contacts?.Count > 0 && (CurrentData.Contacts[0].ContactType ?? "") == "") { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
+            else if ((CurrentData.Contacts?.Count ?? 0) == 0) { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
 
-            // The contact checks below apply only when adding and only look at the first contact.
-            // Edits skip them.
+            // The contact checks below apply only when adding with at least one contact, and only
+            // look at the first contact. Edits skip them.
             if (this.ApplyPolicy(PropertyPoliciesData, "P16.25") == "*")
             {
-                if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts != null)
+                if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts?.Count > 0)
                 {
                     if (CurrentData.Contacts[0].ActionCode == null || CurrentData.Contacts[0].ActionCode == "")
                     {
@@ -286,7 +286,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             }
             // This check repeats the rule above for add mode, so an add with a blank contact type
             // gets both messages.
-            if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts != null)
+            if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts?.Count > 0)
             {
                 if (CurrentData.Contacts[0].ContactType == null || CurrentData.Contacts[0].ContactType == "")
                 {
@@ -296,7 +296,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
             if (this.ApplyPolicy(PropertyPoliciesData, "P17.1") == "*")
             {
-                if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts != null)
+                if ((CurrentData.mode ?? "").ToLower() == "add" && CurrentData.Contacts?.Count > 0)
                 {
                     if (CurrentData.Contacts[0].LeasingAgentCode == null || CurrentData.Contacts[0].LeasingAgentCode == "")
                     {
