@@ -97,7 +97,7 @@ namespace Android.App
         {
             if (IsFinishing) return;
             OnStart(); OnResume();
-            if (OptionsMenu == null && !IsFinishing) { OptionsMenu = new Menu(this); OnCreateOptionsMenu(OptionsMenu); OnPrepareOptionsMenu(OptionsMenu); }
+            if (OptionsMenu == null && !IsFinishing) InvalidateOptionsMenu();
         }
         internal void DoRestart() { OnRestart(); DoStartResume(); }
         internal void DoPause() => OnPause();

@@ -59,7 +59,7 @@ namespace Android.Util
 
 namespace Android.Text
 {
-    [Flags] public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagDecimal = 8192, NumberFlagSigned = 4096, TextFlagMultiLine = 131072, TextVariationPassword = 128, TextVariationEmailAddress = 32, TextFlagCapWords = 8192 }
+    [Flags] public enum InputTypes { Null = 0, MaskClass = 15, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagDecimal = 8192, NumberFlagSigned = 4096, TextFlagMultiLine = 131072, TextVariationPassword = 128, TextVariationEmailAddress = 32, TextFlagCapWords = 8192 }
     public interface IEditable : Java.Lang.ICharSequence { }
     public class Editable : Java.Lang.Object, IEditable
     {

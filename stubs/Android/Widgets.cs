@@ -142,7 +142,7 @@ namespace Android.Widget
         /// and "-" or "." only with its signed or decimal flag.</summary>
         public void Type(string t)
         {
-            if ((InputType & (InputTypes)15) == InputTypes.ClassNumber)
+            if ((InputType & InputTypes.MaskClass) == InputTypes.ClassNumber)
                 t = new string(t.Where(ch => char.IsDigit(ch) || ch == '-' && InputType.HasFlag(InputTypes.NumberFlagSigned) || ch == '.' && InputType.HasFlag(InputTypes.NumberFlagDecimal)).ToArray());
             foreach (var f in Filters ?? Array.Empty<IInputFilter>()) if (f is InputFilterLengthFilter lf && t.Length > lf.Max) t = t.Substring(0, lf.Max);
             Text = t;

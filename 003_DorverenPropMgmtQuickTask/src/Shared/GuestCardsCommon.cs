@@ -269,8 +269,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             if (CurrentData.Roommates[0].OccuLastName == null || CurrentData.Roommates[0].OccuLastName == "") { errmsg = errmsg + "Please specify prospect's last name.\n"; }
             // A null or empty Contacts list and a first contact with no type give the same
             // message.
-            if (CurrentData.Contacts?.Count > 0 && (CurrentData.Contacts[0].ContactType ?? "") == "") { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
-            else if ((CurrentData.Contacts?.Count ?? 0) == 0) { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
+            if ((CurrentData.Contacts?.Count ?? 0) == 0 || (CurrentData.Contacts[0].ContactType ?? "") == "") { errmsg = errmsg + "Please add new contact and specify the required data.\n"; }
 
             // The contact checks below apply only when adding with at least one contact, and only
             // look at the first contact. Edits skip them.
