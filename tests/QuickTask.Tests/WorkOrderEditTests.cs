@@ -29,20 +29,26 @@ namespace QuickTask.Tests
             using var ipm = new Ipm(Data);
             var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing,
                 "tap llPriority", "pick LookUpView 1", "tap llWOAssignedTo", "pick sFilter 1", "pick LookUpView 0",
+                "tap associatedtasknew", "type ATAsseetTitle Check outlet", "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0",
+                "tap LLWOProb", "pick LookUpView 0", "tap ATSaveButton", "pick WOAssociatedTasksListViewItems 0", "type ATAsseetDesc Bedroom", "tap ATSaveButton",
                 "type wotitle Sink again", "type wocomment Under the cabinet", "check swpets", "tap workordersave"));
             Assert.Contains("[txtwoheader_resident] QTTextView \"*Resident:\"", p.Screens[6]);
             Assert.DoesNotContain("[llLocation]", p.Screens[6]);
             Assert.Contains("[woresident] TextView \"Doe, Jane\"", p.Screens[8]);
             Assert.Contains("[wopriority] TextView \"High\"", p.Screens[16]);
             Assert.Contains("[woassignedto] TextView \"AAA Plumbing\"", p.Screens[19]);
+            Assert.Contains("[wodetails] TextView \"WORK ORDER: \"\n  [ATAsseetTitle] EditText \"Check outlet\"", p.Screens[29]);
             Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
             Assert.Contains("\"1002 - Sink again\"", p.Last);
             var wo = Added(ipm);
             Assert.Equal(("OAK", "A", "101", "5001", "H", "Y", "N", "Under the cabinet"), ((string)wo["PropertyId"], (string)wo["BldgId"], (string)wo["UnitId"],
                 (string)wo["ResiId"], (string)wo["Priority"], (string)wo["Pets"], (string)wo["Permission"], (string)wo["WOComment"]));
-            var task = wo["Tasks"].AsArray().Single();
-            Assert.Equal(("Leaking (Plumbing-Sink)", "plumb", "sink", "leak", "ev-aaa"), ((string)task["TaskTitle"], (string)task["TypeGUID"],
-                (string)task["ItemGUID"], (string)task["ProblemGUID"], (string)task["AssignedToGUID"]));
+            var tasks = wo["Tasks"].AsArray();
+            Assert.Equal(("Leaking (Plumbing-Sink)", "plumb", "sink", "leak", "ev-aaa"), ((string)tasks[0]["TaskTitle"], (string)tasks[0]["TypeGUID"],
+                (string)tasks[0]["ItemGUID"], (string)tasks[0]["ProblemGUID"], (string)tasks[0]["AssignedToGUID"]));
+            Assert.Equal(("Check outlet", "Bedroom", "elec", "outlet", "nopower"), ((string)tasks[1]["TaskTitle"], (string)tasks[1]["TaskDesc"],
+                (string)tasks[1]["TypeGUID"], (string)tasks[1]["ItemGUID"], (string)tasks[1]["ProblemGUID"]));
+            Assert.Equal(2, tasks.Count);
         }
 
         [Fact]

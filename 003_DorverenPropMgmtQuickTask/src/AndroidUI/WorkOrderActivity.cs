@@ -480,7 +480,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             activity.PutExtra("woadditionaltaskobject", sAdditionalTasks);
             activity.PutExtra("AddEditView", "edit");
             activity.PutExtra("currentttaskindex", e.Position);
-            activity.PutExtra("workorderheader", CurrentData.WOTitle);
+            activity.PutExtra("workorderheader", CurrentData.WOTitle == null ? "" : CurrentData.WOTitle);
             activity.PutExtra("propertyid", CurrentData.PropertyId);
             activity.AddFlags(ActivityFlags.ClearTop);
             StartActivityForResult(activity, ADDITIONALTASK_EDIT_REQUEST);
