@@ -13,6 +13,8 @@ namespace QuickTask.Tests
         // Inspect: Oak Gardens, building A, unit 101 (the list of its work orders)
         static readonly string[] Unit101 = { "tap authenticate_button", "tap ModuleInspector", "pick fastscrollalist 0", "pick list 0", "pick list 0" };
         static readonly string[] Plumbing = { "tap llWOType", "pick LookUpView 0", "tap llWOItem", "pick LookUpView 0", "tap llWOProblem", "pick LookUpView 0" };
+        // A task's lookups: Electrical, Outlet, No power
+        static readonly string[] Outlet = { "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0", "tap LLWOProb", "pick LookUpView 0" };
 
         static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         static JsonObject Added(Ipm ipm, int n = 0) => ipm.Data("WO").Select(w => w.AsObject()).Where(w => (int)w["WONumber"] > 1001).ElementAt(n);
@@ -29,8 +31,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm(Data);
             var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing,
                 "tap llPriority", "pick LookUpView 1", "tap llWOAssignedTo", "pick sFilter 1", "pick LookUpView 0",
-                "tap associatedtasknew", "type ATAsseetTitle Check outlet", "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0",
-                "tap LLWOProb", "pick LookUpView 0", "tap ATSaveButton", "pick WOAssociatedTasksListViewItems 0", "type ATAsseetDesc Bedroom", "tap ATSaveButton",
+                "tap associatedtasknew", "type ATAsseetTitle Check outlet", Outlet, "tap ATSaveButton", "pick WOAssociatedTasksListViewItems 0", "type ATAsseetDesc Bedroom", "tap ATSaveButton",
                 "type wotitle Sink again", "type wocomment Under the cabinet", "check swpets", "tap workordersave"));
             Assert.Contains("[txtwoheader_resident] QTTextView \"*Resident:\"", p.Screens[6]);
             Assert.DoesNotContain("[llLocation]", p.Screens[6]);
@@ -55,8 +56,7 @@ namespace QuickTask.Tests
         public void AdditionalTasksAreAddedEditedAndRemoved()
         {
             using var ipm = new Ipm(Data);
-            var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "pick woslistview 0", "tap associatedtasknew",
-                "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0", "tap LLWOProb", "pick LookUpView 0",
+            var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "pick woslistview 0", "tap associatedtasknew", Outlet,
                 "tap LLAssignedTo", "pick LookUpView 1", "tap ATSaveButton",
                 "pick WOAssociatedTasksListViewItems 1", "type ATAsseetTitle Check outlet", "type ATAsseetDesc Bedroom", "tap ATSaveButton",
                 "longpick WOAssociatedTasksListViewItems 0", "menu menu_removetask", "tap workordersave"));
@@ -126,8 +126,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm(Data);
             var p = new Phone().Prefs(ipm, mingle: true).Run(Cmds(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret"), Unit101.Skip(1).ToArray(),
                 "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "tap llWOAssignedTo", "pick LookUpView 0", "type wotitle Sink again",
-                "menu quicktasknavmenu_right", "camera " + Picture(), "tap associatedtasknew", "tap LLWOType", "pick LookUpView 1", "tap LLWOItem", "pick LookUpView 0",
-                "tap LLWOProb", "pick LookUpView 0", "type ATAsseetTitle Check outlet", "tap ATSaveButton", "tap workordersave",
+                "menu quicktasknavmenu_right", "camera " + Picture(), "tap associatedtasknew", Outlet, "type ATAsseetTitle Check outlet", "tap ATSaveButton", "tap workordersave",
                 "pick woslistview 2", "type wotitle Sink again, bath", "tap workordersave", "back", "back", "back", "back", "tap ModuleManager", "pick woListView 1",
                 "menu quicktasknavmenu_right"));
             var s = p.Screens.Skip(8).ToList();   // s[i]: after the i-th command of the job
