@@ -22,9 +22,9 @@ static class Device
         // What the app writes to the console goes to the log, as on Android (logcat); the screens go to stdout.
         output = Console.Out;
         Console.SetOut(new System.IO.StringWriter());
-        // The phone's locale: en-US as Xamarin's runtime has it (two decimals and a plain space before AM/PM,
-        // where ICU here gives three and a narrow no-break space).
-        var locale = new System.Globalization.CultureInfo("en-US");
+        // The phone's locale (en-US unless --locale names another) as Xamarin's runtime has it (two decimals and a
+        // plain space before AM/PM, where ICU here gives three and a narrow no-break space).
+        var locale = new System.Globalization.CultureInfo(args.SkipWhile(a => a != "--locale").Skip(1).FirstOrDefault() ?? "en-US");
         locale.NumberFormat.NumberDecimalDigits = 2;
         var dtf = locale.DateTimeFormat;
         (dtf.ShortTimePattern, dtf.LongTimePattern, dtf.FullDateTimePattern) = (dtf.ShortTimePattern.Replace('\u202F', ' '), dtf.LongTimePattern.Replace('\u202F', ' '), dtf.FullDateTimePattern.Replace('\u202F', ' '));

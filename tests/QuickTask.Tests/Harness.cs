@@ -58,6 +58,8 @@ namespace QuickTask.Tests
     public sealed class Phone
     {
         public readonly string DataDir = Directory.CreateTempSubdirectory("qt-").FullName;
+        /// <summary>The phone's locale, e.g. en-GB for day-first dates.</summary>
+        public string Locale = "en-US";
         public List<string> Screens { get; private set; }
         public string Last => Screens.Last();
 
@@ -77,7 +79,7 @@ namespace QuickTask.Tests
 
         public Phone Run(params string[] commands)
         {
-            var psi = new ProcessStartInfo("dotnet", $"\"{Repo.Dll("Device", "Device.dll")}\" --data \"{DataDir}\"")
+            var psi = new ProcessStartInfo("dotnet", $"\"{Repo.Dll("Device", "Device.dll")}\" --data \"{DataDir}\" --locale {Locale}")
             { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             using var p = Process.Start(psi);
             var err = p.StandardError.ReadToEndAsync();
