@@ -6,7 +6,8 @@
 //           kept in IonSession; it ends after the tenant's sessionIdleSeconds idle, if the data file gives them)
 //   OAuth   GET .../authorize -> 302 redirect_uri?code=&state=, POST .../token (form)
 // Records come from the JSON file named by --data; reads filter them by the query, writes change
-// them in memory only. GET /_data/{collection} returns what the server holds now (for tests).
+// them in memory only. GET /_data/{collection} returns what the server holds now (for tests); the
+// data file's "Fail" rows make chosen calls fail (see Dispatch).
 // Run: dotnet run --project stubs/IpmServer -- --urls http://127.0.0.1:PORT --data FILE
 using System.Globalization;
 using System.Net;
@@ -235,6 +236,10 @@ static class Api
     static Res Dispatch(string ctrl, string method, Q q, string body, string userName)
     {
         var user = User(userName);
+        // a failing server: the data file's "Fail" rows ({"Call":"METHOD Controller","Times":N,"Status":S,"Body":"..."})
+        // answer the next N such calls with that status and body
+        var fail = Rows("Fail").OfType<JsonObject>().FirstOrDefault(f => Eq(S(f["Call"]), method + " " + ctrl) && Num(f["Times"]) > 0);
+        if (fail != null) { fail["Times"] = Num(fail["Times"]) - 1; return new Res((int)Num(fail["Status"]), S(fail["Body"]) ?? ""); }
         switch (ctrl.ToLowerInvariant())
         {
             case "session":
