@@ -18,6 +18,13 @@ namespace QuickTask.Tests
 
         static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         static JsonObject Added(Ipm ipm, int n = 0) => ipm.Data("WO").Select(w => w.AsObject()).Where(w => (int)w["WONumber"] > 1001).ElementAt(n);
+        /// <summary>A copy of a data file whose Fail rows (api calls answered with a chosen status and body) come first.</summary>
+        internal static string WithFail(string data, string rows)
+        {
+            var f = Path.Combine(Directory.CreateTempSubdirectory("qt-fail-").FullName, data);
+            File.WriteAllText(f, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, data)).Replace("\"version\": 5,", "\"version\": 5, \"Fail\": [" + rows + "],"));
+            return f;
+        }
         static string Picture()
         {
             var f = Path.Combine(Directory.CreateTempSubdirectory("qt-pic-").FullName, "p.png");
@@ -196,6 +203,33 @@ namespace QuickTask.Tests
             Assert.Contains("message \"Please specify resident.\"", p.Last);
             Assert.Equal(2, ipm.Data("WO").Count);
             Assert.Equal(2, ipm.Data("Image").Count);
+        }
+
+        [Fact]
+        public void QuotesBackslashesAndAccentsInTheTextsAreSavedAsTyped()
+        {
+            using var ipm = new Ipm(Data);
+            new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "type wotitle Sink \"again\"",
+                "type wocomment C:\\ under", "type wotaskdesciption Say \"hi\"", "tap associatedtasknew", "type ATAsseetTitle Reparación", Outlet, "tap ATSaveButton",
+                "pick WOAssociatedTasksListViewItems 0", "type ATAsseetDesc Baño", "tap ATSaveButton", "tap workordersave"));
+            var wo = Added(ipm);
+            Assert.Equal(("Sink \"again\"", "C:\\ under", "Say \"hi\""), ((string)wo["WOTitle"], (string)wo["WOComment"], (string)wo["Tasks"][0]["TaskDesc"]));
+            Assert.Equal(("Reparación", "Baño"), ((string)wo["Tasks"][1]["TaskTitle"], (string)wo["Tasks"][1]["TaskDesc"]));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ASaveReplyThatCannotBeReadShowsAnErrorAndTheSaveCanBeRetried(bool mingle)
+        {
+            using var ipm = new Ipm(WithFail(Data, "{\"Call\":\"POST WO\",\"Times\":1,\"Status\":200,\"Body\":\"saved?\"}"));
+            var signIn = mingle ? Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(Unit101.Skip(1)).ToArray() : Unit101;
+            var p = new Phone().Prefs(ipm, mingle: mingle).Run(Cmds(signIn, "pick woslistview 0", "type wotitle Leaking sink, kitchen", "tap workordersave", "dialog Ok", "tap workordersave"));
+            var failed = p.Screens[p.Screens.Count - 3];
+            Assert.Contains("message", failed);
+            Assert.DoesNotContain("Saving Work Order Data.", failed);
+            Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
+            Assert.Contains("\"1001 - Leaking sink, kitchen\"", p.Last);
         }
     }
 }

@@ -47,6 +47,17 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void AFailedCloseShowsTheErrorAndCanBeRetriedAndTheCommentsKeepQuotesAndBackslashes()
+        {
+            using var ipm = new Ipm(WorkOrderEditTests.WithFail(Data, "{\"Call\":\"POST WO\",\"Times\":1,\"Status\":500,\"Body\":\"Server busy\"}"));
+            var p = Run(ipm, "tap ModuleManager", "pick woListView 1", "type txtCloseComments Flapper \"new\"", "type txtWOClosingComments C:\\ done", "tap btnsaveclose", "dialog Ok", "tap btnsaveclose");
+            Assert.Contains("message \"The remote server returned an error: (500)", p.Screens[6]);
+            Assert.StartsWith("tap btnsaveclose\n== ManageTasks", p.Last);
+            var wo = ipm.Data("WO").Single(w => (string)w["KeyGUID"] == "wo-2");
+            Assert.Equal(("C", "C:\\ done", "Flapper \"new\""), ((string)wo["Status"], (string)wo["ClosingComment"], (string)wo["Tasks"][0]["ClosingComment"]));
+        }
+
+        [Fact]
         public void CloseTaskAsksForTheWorkOrderCommentOnlyOnTheLastTaskAndNeedsAnAssignee()
         {
             using var ipm = new Ipm(Data);

@@ -68,8 +68,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		/// <summary>
 		/// The button is disabled before the async save so a second tap cannot post the same close
-		/// twice. It is re-enabled nowhere in this class, so after a failed save the screen stays
-		/// without a working save button.
+		/// twice. resetscreen enables it again after a failed save, so the close can be retried.
 		/// </summary>
 		void CloseTaskClicked(object sender, EventArgs e) {
 			if (DataCollectedAndValidated())
@@ -126,12 +125,14 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		}
 
 		/// <summary>
-		/// Shows sMessage, which holds the error text set by the failed save.
+		/// Shows sMessage, which holds the error text set by the failed save, and enables the save
+		/// button again.
 		/// </summary>
 		public void resetscreen()
 		{
 			if (pb != null)
 				pb.Dismiss();
+			FindViewById<Button>(Resource.Id.btnsaveclose).Enabled = true;
 			CommonFunctions.ShowMessage(sMessage, this);
 		}
 
@@ -174,8 +175,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		}
 
 		/// <summary>
-		/// Returns true even when reading the response fails. The caller then skips resetscreen, so
-		/// the error text stored in sMessage is never shown.
+		/// Returns false when reading the response fails, so the caller runs resetscreen and shows
+		/// the error text stored in sMessage.
 		/// </summary>
 		public bool ProcessResponse(HttpWebResponse httpRes)
 		{
@@ -194,7 +195,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			{
 				bool gotologin = false;
 				sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
-				return true;
+				return false;
 			}
 		}
 
@@ -227,8 +228,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		}
 
 		/// <summary>
-		/// Same contract as ProcessResponse: it returns true on both paths. The response text is
-		/// kept in sMessage, but it is not displayed on success.
+		/// Same contract as ProcessResponse: it returns false when handling the reply fails. The
+		/// response text is kept in sMessage, but it is not displayed on success.
 		/// </summary>
 		public bool ProcessResponseIONAPI(string resString)
 		{
@@ -245,7 +246,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			{
 				bool gotologin = false;
 				sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
-				return true;
+				return false;
 			}
 		}
 

@@ -10,6 +10,7 @@ using Android.Net.Wifi;
 using System.Net;
 using System.IO;
 using System.Json;
+using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Java.Lang;
 using Dorveren.PropMgmt.QuickTask.Shared;
@@ -417,8 +418,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     layoutParams.Height = itemHeight;
 
                     resTasksListView.Adapter = new AdditionalTaskListAdapter(this, AdditionalTasksData);
-                    // Each rebuild adds another ItemClick handler, so after several rebuilds one
-                    // tap runs AdditionalTaskEdit more than once.
+                    // The handler is removed before it is added, so a rebuild leaves one handler and
+                    // a tap runs AdditionalTaskEdit once.
+                    resTasksListView.ItemClick -= AdditionalTaskEdit;
                     resTasksListView.ItemClick += AdditionalTaskEdit;
                     // The remove option from the context menu is only offered from API version 2
                     // on.
@@ -694,7 +696,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             pb.Show();
 
             // A false result means the save did not get as far as the image step, so the dialog is
-            // closed and any message shown here.
+            // closed and any message shown here. The message of an earlier failed save is cleared
+            // first, so it is not shown again after this one.
+            sMessage = "";
             var res = await SaveWO();
             if (res == false)
             {
@@ -853,8 +857,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 using (var streamWriter = new StreamWriter(req.GetRequestStream()))
                 {
-                    string json = "{\"WOTitle\":\"" +
-                        sWOTitle.Substring(0, sWOTitle.Length > 50 ? 50 : sWOTitle.Length) + "\"," +
+                    string json = "{\"WOTitle\":" +
+                        JsonConvert.ToString(sWOTitle.Substring(0, sWOTitle.Length > 50 ? 50 : sWOTitle.Length)) + "," +
                         "\"PropertyId\":\"" + sPropertyId + "\"," +
                         "\"BldgId\":\"" + sBldgId + "\"," +
                         "\"UnitId\":\"" + sUnitId + "\"," +
@@ -866,18 +870,18 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         "\"AssignedToGUID\":\"" + sAssignedToGUID + "\"," +
                         "\"AssignedToType\":\"" + sAssignedToType + "\"," +
                         "\"AssignedToValue\":\"" + sAssignedTo + "\"," +
-                        "\"WOComment\":\"" +
-                        sWOCommentC.Substring(0, sWOCommentC.Length > 255 ? 255 : sWOCommentC.Length) + "\"," +
+                        "\"WOComment\":" +
+                        JsonConvert.ToString(sWOCommentC.Substring(0, sWOCommentC.Length > 255 ? 255 : sWOCommentC.Length)) + "," +
                         "\"Pets\":\"" + sPets + "\"," +
                         "\"Permission\":\"" + sPermission + "\"," +
                         "\"Priority\":\"" + sPriorityC + "\"," +
                         sAddEditView +
-                        "\"TaskTitle\":\"" +
-                        sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length) + "\"," +
-                        "\"TaskDesc\":\"" +
-                        sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length) + "\"," +
-                        "\"TaskComment\":\"" +
-                        sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length) + "\"";
+                        "\"TaskTitle\":" +
+                        JsonConvert.ToString(sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length)) + "," +
+                        "\"TaskDesc\":" +
+                        JsonConvert.ToString(sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length)) + "," +
+                        "\"TaskComment\":" +
+                        JsonConvert.ToString(sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length));
                     if (CurrentData.AdditionalTasks != null)
                     {
                         for (int i = 1; i <= CurrentData.AdditionalTasks.Count; i++)
@@ -923,9 +927,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                 "\"AssignedToType\":\"" + sAssignedToType + "\"," +
                                 "\"AssignedToValue\":\"" + sAssignedTo + "\"," +
                                 "\"ProblemGUID\":\"" + CurrentData.AdditionalTasks[i - 1].ProblemKey.ToString() + "\",";
-                            json = json + "\"TaskTitle\":\"" + sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length) + "\"," +
-                                "\"TaskDesc\":\"" + sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length) + "\"," +
-                                "\"TaskComment\":\"" + sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length) + "\"";
+                            json = json + "\"TaskTitle\":" + JsonConvert.ToString(sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length)) + "," +
+                                "\"TaskDesc\":" + JsonConvert.ToString(sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length)) + "," +
+                                "\"TaskComment\":" + JsonConvert.ToString(sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length));
                             json = json + "}]";
                         }
                     }
@@ -1122,11 +1126,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 }
 
 
-                // The body is built by string concatenation, so a quote or backslash in any user
-                // text ends up unescaped in the JSON sent.
+                // The body is built by string concatenation; the typed titles, comments and task
+                // texts are written as escaped JSON strings, so a quote or backslash stays text.
                 string json =
-                    "{\"WOTitle\":\"" +
-                    sWOTitle.Substring(0, sWOTitle.Length > 50 ? 50 : sWOTitle.Length) + "\"," +
+                    "{\"WOTitle\":" +
+                    JsonConvert.ToString(sWOTitle.Substring(0, sWOTitle.Length > 50 ? 50 : sWOTitle.Length)) + "," +
                     "\"PropertyId\":\"" + sPropertyId + "\"," +
                     "\"BldgId\":\"" + sBldgId + "\"," +
                     "\"UnitId\":\"" + sUnitId + "\"," +
@@ -1138,18 +1142,18 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     "\"AssignedToGUID\":\"" + sAssignedToGUID + "\"," +
                     "\"AssignedToType\":\"" + sAssignedToType + "\"," +
                     "\"AssignedToValue\":\"" + sAssignedToValue + "\"," +
-                    "\"WOComment\":\"" +
-                    sWOCommentC.Substring(0, sWOCommentC.Length > 255 ? 255 : sWOCommentC.Length) + "\"," +
+                    "\"WOComment\":" +
+                    JsonConvert.ToString(sWOCommentC.Substring(0, sWOCommentC.Length > 255 ? 255 : sWOCommentC.Length)) + "," +
                     "\"Pets\":\"" + sPets + "\"," +
                     "\"Permission\":\"" + sPermission + "\"," +
                     "\"Priority\":\"" + sPriorityC + "\"," +
                     sAddEditView +
-                    "\"TaskTitle\":\"" +
-                    sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length) + "\"," +
-                    "\"TaskDesc\":\"" +
-                    sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length) + "\"," +
-                    "\"TaskComment\":\"" +
-                    sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length) + "\"";
+                    "\"TaskTitle\":" +
+                    JsonConvert.ToString(sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length)) + "," +
+                    "\"TaskDesc\":" +
+                    JsonConvert.ToString(sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length)) + "," +
+                    "\"TaskComment\":" +
+                    JsonConvert.ToString(sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length));
                 if (CurrentData.AdditionalTasks != null)
                 {
                     // The loop counts from 1 and every access uses i - 1, so items 0 through Count
@@ -1200,9 +1204,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             "\"AssignedToType\":\"" + sAssignedToType + "\"," +
                             "\"AssignedToValue\":\"" + sAssignedToValue + "\"," +
                             "\"ProblemGUID\":\"" + CurrentData.AdditionalTasks[i - 1].ProblemKey.ToString() + "\",";
-                        json = json + "\"TaskTitle\":\"" + sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length) + "\"," +
-                            "\"TaskDesc\":\"" + sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length) + "\"," +
-                            "\"TaskComment\":\"" + sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length) + "\"";
+                        json = json + "\"TaskTitle\":" + JsonConvert.ToString(sTaskTitleC.Substring(0, sTaskTitleC.Length > 50 ? 50 : sTaskTitleC.Length)) + "," +
+                            "\"TaskDesc\":" + JsonConvert.ToString(sTaskDescC.Substring(0, sTaskDescC.Length > 255 ? 255 : sTaskDescC.Length)) + "," +
+                            "\"TaskComment\":" + JsonConvert.ToString(sTaskCommentC.Substring(0, sTaskCommentC.Length > 255 ? 255 : sTaskCommentC.Length));
                         json = json + "}]";
                     }
                 }
@@ -1271,9 +1275,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
                 sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
-                // Returns true even when parsing fails, so AsyncSaveWorkOrder does not call
-                // resetscreen; the message is kept in sMessage for whoever shows it next.
-                return true;
+                // Returns false when parsing fails, so AsyncSaveWorkOrder calls resetscreen, which
+                // closes the dialog and shows the message.
+                return false;
             }
         }
 
@@ -1361,9 +1365,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
                 sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
-                // Returns true even when parsing fails, so AsyncSaveWorkOrder does not call
-                // resetscreen; the message is kept in sMessage for whoever shows it next.
-                return true;
+                // Returns false when parsing fails, so AsyncSaveWorkOrder calls resetscreen, which
+                // closes the dialog and shows the message.
+                return false;
             }
         }
 
@@ -1797,9 +1801,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         AdditionalTasksObject = data.GetStringExtra("woadditionaltaskobject");
 
                         var ser = new DataContractJsonSerializer(typeof(WOAdditionalTask));
-                        // The task JSON is decoded as ASCII, so characters outside that range in
-                        // task text do not come back as written.
-                        MemoryStream ms = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(AdditionalTasksObject));
+                        // The task JSON is decoded as UTF-8, as it was written, so task text comes
+                        // back as written.
+                        MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(AdditionalTasksObject));
                         WOAdditionalTask resObj = (WOAdditionalTask)ser.ReadObject(ms);
 
                         //write object to current data
@@ -1816,7 +1820,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         AdditionalTasksObject = data.GetStringExtra("woadditionaltaskobject");
 
                         var ser2 = new DataContractJsonSerializer(typeof(WOAdditionalTask));
-                        MemoryStream ms2 = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(AdditionalTasksObject));
+                        MemoryStream ms2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(AdditionalTasksObject));
                         WOAdditionalTask resObj2 = (WOAdditionalTask)ser2.ReadObject(ms2);
 
                         // The edit screen is sent the index under "currentttaskindex" but it is

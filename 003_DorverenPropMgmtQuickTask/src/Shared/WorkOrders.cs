@@ -7,6 +7,7 @@ using Android.Util;
 using Android.Graphics;
 using System.Collections.Generic;
 using System.Json;
+using Newtonsoft.Json;
 
 using Dorveren.IPM.QuickTask.DataAccess;
 using Dorveren.PropMgmt.QuickTask.Model;
@@ -130,8 +131,8 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
     }
 
     /// <summary>
-    /// Builds the closing payload by hand. Values are inserted as they are, with no escaping, so
-    /// quotes or backslashes in comments reach the text unchanged.
+    /// Builds the closing payload by hand. The two comments are written as escaped JSON strings, so
+    /// quotes or backslashes in them stay part of the text.
     /// </summary>
     public String GetTasksJSON(Tasks thisTask)
     {
@@ -143,7 +144,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
       {
         // Cuts the comment to at most 255 characters, e.g. a 300-character comment sends its first
         // 255; shorter ones go whole.
-        sTask = sTask + "\"HeaderClosingComments\":\"" + thisTask.HeaderClosingComments.Substring(0, thisTask.HeaderClosingComments.Length > 255 ? 255 : thisTask.HeaderClosingComments.Length) + "\",";
+        sTask = sTask + "\"HeaderClosingComments\":" + JsonConvert.ToString(thisTask.HeaderClosingComments.Substring(0, thisTask.HeaderClosingComments.Length > 255 ? 255 : thisTask.HeaderClosingComments.Length)) + ",";
       }
       else
       {
@@ -153,7 +154,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
       if (thisTask.ClosingComment != null)
       {
         // Last member, so no trailing comma before the closing brace.
-        sTask = sTask + "\"ClosingComment\":\"" + thisTask.ClosingComment.Substring(0, thisTask.ClosingComment.Length > 255 ? 255 : thisTask.ClosingComment.Length) + "\"";
+        sTask = sTask + "\"ClosingComment\":" + JsonConvert.ToString(thisTask.ClosingComment.Substring(0, thisTask.ClosingComment.Length > 255 ? 255 : thisTask.ClosingComment.Length));
       }
       else
       {
