@@ -118,6 +118,7 @@ namespace Android.Content
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri uri) { Data = uri; return this; }
+        public Intent SetDataAndType(Android.Net.Uri uri, string type) { Data = uri; Type = type; return this; }
         public Intent AddCategory(string c) => this;
         public Intent SetClass(Context c, Type t) { ComponentType = t; return this; }
         public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).PutExtra(ExtraIntent, target);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace QuickTask.Tests
@@ -17,6 +18,16 @@ namespace QuickTask.Tests
             var png = Path.Combine(Directory.CreateTempSubdirectory("qt-").FullName, "p.png");
             File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
             return png;
+        }
+
+        /// <summary>The server with the receipts' data changed by the test, e.g. given Fail rows.</summary>
+        static Ipm Changed(Action<JsonNode> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-receipts.json")));
+            change(data);
+            var file = Path.Combine(Directory.CreateTempSubdirectory("qt-").FullName, "data-receipts.json");
+            File.WriteAllText(file, data.ToJsonString());
+            return new Ipm(file);
         }
 
         [Fact]
@@ -184,6 +195,91 @@ namespace QuickTask.Tests
             Assert.Contains("0: \"1 - R-1B\"", After(p, "tap InvReceiptSaveButton"));
             Assert.Contains("ListView 2 rows\n    0: \"2 - R-2\"", p.Last);
             Assert.Equal(new[] { "ir-2", "ir-3" }, ipm.Data("InvReceipt").Select(r => (string)r["Key"]));
+        }
+        [Fact]
+        public void AFailedReloadKeepsTheShownReceiptsTappable()
+        {
+            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""
+                [{"Call":"GET InvReceipt","Times":1,"Status":200,"Body":"[{\"Key\":\"ir-1\",\"InventoryID\":1,\"DocumentID\":\"R-1\",\"AccountingDate\":\"2024-03-02T00:00:00\",\"VendorID\":\"AAA\",\"TotalAmount\":45,\"POID\":\"\",\"AllowDelete\":\"Y\"}]"},
+                 {"Call":"GET InvReceipt","Times":1,"Status":500,"Body":"boom"}]
+                """));
+            var p = new Phone().Prefs(ipm).Run(Run("menu menu_qtright", "back", "dialog 0", "pick invreceiptslistview 0"));
+            Assert.Contains("(500) Internal Server Error", After(p, "back"));
+            Assert.StartsWith("pick invreceiptslistview 0\n== InvReceiptDetailActivity", p.Last);
+            Assert.Contains("[InvReceiptDocIDValue] EditText \"R-1\"", p.Last);
+        }
+
+        [Fact]
+        public void ACreditFixedAfterAFailedCheckIsSaved()
+        {
+            using var ipm = new Ipm("data-receipts.json");
+            var p = new Phone().Prefs(ipm).Run(Run(new[] { "menu menu_qtright", "type InvReceiptDocIDValue C-1" })
+                .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0)).Concat(new[] { "tap AddNewWHItemLayout" })
+                .Concat(Pick("ir_item_warehouse_section", 0)).Concat(Pick("ir_item_itemid_section", 1))
+                .Concat(new[] { "type IRItem_QuantityRecd 2", "tap IR_SaveButton", "check InvReceiptToggleButton", "tap InvReceiptSaveButton", "dialog 0",
+                    "pick InvReceiptWHItemView 0", "type IRItem_QuantityRecd -2", "tap IR_SaveButton", "tap InvReceiptSaveButton" }).ToArray());
+            Assert.Contains("message \"Quantity entered for credits must be a negative value.", p.Screens.First(s => s.StartsWith("tap InvReceiptSaveButton\n")));
+            Assert.StartsWith("tap InvReceiptSaveButton\n== InvReceiptList", p.Last);
+            Assert.DoesNotContain("message", p.Last);
+            var r = ipm.Data("InvReceipt").Single(x => (string)x["DocumentID"] == "C-1");
+            Assert.Equal(("CR", -2.0), ((string)r["TransType"], (double)r["ReceiptDetails"][0]["QuantityEntered"]));
+        }
+
+        [Fact]
+        public void AnUnreadableSaveReplyIsShownAndTheSaveCanBeRepeated()
+        {
+            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""[{"Call":"POST InvReceipt","Times":1,"Status":200,"Body":"saved"}]"""));
+            var p = new Phone().Prefs(ipm).Run(Run("pick invreceiptslistview 0", "type InvReceiptDocIDValue R-1B", "tap InvReceiptSaveButton", "dialog 0", "tap InvReceiptSaveButton"));
+            Assert.StartsWith("tap InvReceiptSaveButton\n== InvReceiptDetailActivity", p.Screens[^3]);
+            Assert.DoesNotContain("ProgressDialog", p.Screens[^3]);
+            Assert.Contains("-- AlertDialog", p.Screens[^3]);
+            Assert.Contains("0: \"1 - R-1B\"", p.Last);
+        }
+
+        [Fact]
+        public void OAuthModeShowsAnUnreadableSaveReply()
+        {
+            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""[{"Call":"POST InvReceipt","Times":1,"Status":200,"Body":"{}"}]"""));
+            var p = new Phone().Prefs(ipm, mingle: true).Run(OAuth(ipm, "pick invreceiptslistview 0", "type InvReceiptDocIDValue R-1B", "tap InvReceiptSaveButton", "dialog 0", "tap InvReceiptSaveButton"));
+            Assert.StartsWith("tap InvReceiptSaveButton\n== InvReceiptDetailActivity", p.Screens[^3]);
+            Assert.DoesNotContain("ProgressDialog", p.Screens[^3]);
+            Assert.Contains("-- AlertDialog", p.Screens[^3]);
+            Assert.Contains("0: \"1 - R-1B\"", p.Last);
+        }
+
+        [Fact]
+        public void ATaxCodesCapHoldsWhenQuantityOrCostChanges()
+        {
+            using var ipm = Changed(d => d["TaxCodeApi"][0]["MoreInfo"] = "ST|x|6.25|3.00");
+            var p = new Phone().Prefs(ipm).Run(Run(new[] { "menu menu_qtright", "type InvReceiptDocIDValue R-9" })
+                .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0)).Concat(new[] { "tap AddNewWHItemLayout" })
+                .Concat(Pick("ir_item_warehouse_section", 0)).Concat(Pick("ir_item_itemid_section", 0)).Concat(new[] { "type IRItem_QuantityRecd 4" })
+                .Concat(Pick("ir_item_job_section", 0)).Concat(Pick("ir_item_phase_section", 0)).Concat(new[] { "check IR_DropShip" })
+                .Concat(Pick("ir_item_expense_code_section", 0)).Concat(Pick("ir_item_taxcode_section", 0))
+                .Concat(new[] { "type IRItem_QuantityRecd 5", "type IRItem_UnitCost 20", "tap IR_SaveButton", "tap InvReceiptSaveButton" }).ToArray());
+            Assert.Contains("[IRItem_SalesTaxAmt] TextView \"3.00\"", p.Screens[^5]);                          // 4 x 18 x 6.25% = 4.50, capped
+            Assert.Contains("[IRItem_SalesTaxAmt] TextView \"3.00\"", After(p, "type IRItem_QuantityRecd 5"));  // 5.63, capped
+            Assert.Contains("[IRItem_SalesTaxAmt] TextView \"3.00\"", After(p, "type IRItem_UnitCost 20"));     // 6.25, capped
+            var l = ipm.Data("InvReceipt").Single(x => (string)x["DocumentID"] == "R-9")["ReceiptDetails"][0];
+            Assert.Equal((3.0, 100.0), ((double)l["TaxAmtValue"], (double)l["LineTotal"]));
+        }
+
+        [Fact]
+        public void DayFirstPhoneKeepsPickedDates()
+        {
+            using var ipm = new Ipm("data-receipts.json");
+            var p = new Phone { Locale = "en-GB" }.Prefs(ipm).Run(Run(new[] { "menu menu_qtright", "type InvReceiptDocIDValue R-9" })
+                .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0))
+                .Concat(new[] { "tap InvReceiptAccountingDateLayout", "date 2024 3 20", "tap InvReceiptAccountingDateLayout", "dialog Done", "tap AddNewWHItemLayout" })
+                .Concat(Pick("ir_item_warehouse_section", 0)).Concat(Pick("ir_item_itemid_section", 0)).Concat(Pick("ir_item_job_section", 0)).Concat(Pick("ir_item_phase_section", 0))
+                .Concat(new[] { "tap ir_item_reserveneededdate_section", "date 2024 3 20", "tap ir_item_reserveneededdate_section", "dialog Done",
+                    "type IRItem_QuantityRecd 2", "tap IR_SaveButton", "tap InvReceiptSaveButton" }).ToArray());
+            Assert.DoesNotContain(p.Screens, s => s.Contains("!! FATAL"));
+            Assert.Contains("[InvReceiptAccountingDateValue] TextView \"03/20/2024\"", p.Screens.First(s => s.StartsWith("dialog Done\n")));
+            Assert.Contains("[IR_ItemReserveDate] TextView \"03/20/2024\"", After(p, "type IRItem_QuantityRecd 2"));
+            Assert.Contains("3: \"4 - R-9\" \"Wed, Mar 20, 2024", p.Last);
+            var r = ipm.Data("InvReceipt").Single(x => (string)x["DocumentID"] == "R-9");
+            Assert.Equal(("03/20/2024", "03/20/2024"), ((string)r["AccountingDate"], (string)r["ReceiptDetails"][0]["ReserveNeededDate"]));
         }
     }
 }

@@ -16,6 +16,7 @@ using Android.Database;
 using Android.Provider;
 using Android.Net;
 using System.Threading.Tasks;
+using System.Globalization;
 using Android.Graphics;
 
 namespace Dorveren.PropMgmt.QuickTask.AndroidUI
@@ -170,7 +171,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             Intent galleryIntent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
             // This opens the Gallery so the user can select a picture
-            galleryIntent.SetType("image/");
+            galleryIntent.SetDataAndType(MediaStore.Images.Media.ExternalContentUri, "image/*");
 
             Java.Lang.ICharSequence title = new Java.Lang.String("Select Inventory Receipt photo source");
             Intent chooserIntent = Intent.CreateChooser(galleryIntent, title);
@@ -366,7 +367,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         CurrentData = new Dorveren.PropMgmt.QuickTask.Shared.InvReceipts().GetIRDetails(CurrentData, txtJSON);
 
                         if (CurrentData.AccountingDate != null && CurrentData.AccountingDate != "")
-                            CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate).ToString("MM/dd/yyyy"), "textview");
+                            CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
                         else
                             CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Now.ToString("MM/dd/yyyy"), "textview");
 
@@ -472,8 +473,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
 
         /// <summary>
-        /// Rebuilt after every add, edit or delete. Each call adds another ItemClick handler to the
-        /// same ListView.
+        /// Rebuilt after every add, edit or delete. The ItemClick handler is removed before it is
+        /// added, so the ListView keeps one.
         /// </summary>
         private void CreateListViewAdapter()
         {
@@ -494,6 +495,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     listViewLayoutParams.Height = value;
 
                     _listView.Adapter = new Dorveren.PropMgmt.QuickTask.AndroidUI.WHItemListAdapter(this, WHItemsData);
+                    _listView.ItemClick -= WHItemEdit;
                     _listView.ItemClick += WHItemEdit;
 
                     // Long-press delete is offered only when the server API version is 2 or
@@ -848,7 +850,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     }
                 }
             }
-            // Returns the field, which is still empty here unless something else set it earlier.
+            // Returns the field, which ValidateData cleared before this try.
             return sMessage;
         }
         /// <summary>
@@ -858,7 +860,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         private Boolean ValidateData()
         {
             // This local hides the field; validation messages are shown right here and never reach
-            // resetscreen.
+            // resetscreen. The field is cleared first, so a credit message from an earlier try is
+            // not returned again.
+            this.sMessage = "";
             string sMessage = "";
             NullifyFields();
 
@@ -926,10 +930,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 d = CurrentData.AccountingDate;
             }
 
-            d = ((d ?? "") == "" ? string.Format("{0:MM/dd/yyyy}", DateTime.Now) : d);
+            d = ((d ?? "") == "" ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now) : d);
 
             // DatePickerDialog months are zero-based, so March, month 3, is passed as 2.
-            DatePickerDialog dateDialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(d).Year, DateTime.Parse(d).Month - 1, DateTime.Parse(d).Day);
+            DatePickerDialog dateDialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(d, CultureInfo.InvariantCulture).Year, DateTime.Parse(d, CultureInfo.InvariantCulture).Month - 1, DateTime.Parse(d, CultureInfo.InvariantCulture).Day);
 
             // The date is taken on Done, not through OnDateSet, so changing the picker and then
             // cancelling keeps the old date.
@@ -951,7 +955,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // Stored as an MM/dd/yyyy string, the same form OnCreateDialog and UpdateDate
                 // parse.
-                CurrentData.AccountingDate = string.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                CurrentData.AccountingDate = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
             }
 
             UpdateDate(dialogId);
@@ -969,7 +973,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             if (dialogId == ACCOUNTING_DATE)
             {
-                CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate).ToString("MM/dd/yyyy"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
             }
         }
 
@@ -1079,7 +1083,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         /// <summary>
         /// Needs Key and InventoryID in the reply; image uploads use Key as the parent id. A parse
-        /// failure still returns true, with the error left in sMessage.
+        /// failure returns false, with the error left in sMessage for the caller's resetscreen.
         /// </summary>
         public bool ProcessResponseIONAPI(string httpRes)
         {
@@ -1096,7 +1100,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
                 sMessage = CommonFunctions.GetErrorMessage(exc, ref gotologin);
-                return true;
+                return false;
             }
             finally
             {
@@ -1380,9 +1384,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         Android.Net.Uri uri = null;
 
                         // A gallery pick returns a content URI. A camera capture with ExtraOutput
-                        // may return no data, so the path of the file set in DisplayImageChooser
-                        // is used.
-                        if (data != null)
+                        // may return no data, or data without a URI, so the path of the file set
+                        // in DisplayImageChooser is used.
+                        if (data != null && data.Data != null)
                         {
                             uri = data.Data;
                             imagepath = GetPathToImage(uri);
@@ -1516,7 +1520,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     CurrentData = new Dorveren.PropMgmt.QuickTask.Shared.InvReceipts().GetIRDetails(CurrentData, txtJSON);
 
                     if (CurrentData.AccountingDate != null && CurrentData.AccountingDate != "")
-                        CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate).ToString("MM/dd/yyyy"), "textview");
+                        CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Parse(CurrentData.AccountingDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
                     else
                         CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptAccountingDateValue, DateTime.Now.ToString("MM/dd/yyyy"), "textview");
 
@@ -1630,7 +1634,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         /// <summary>
         /// Same rules as ProcessResponseIONAPI: Key is kept for the image uploads, and a parse
-        /// failure still returns true.
+        /// failure returns false.
         /// </summary>
         public bool ProcessResponse(HttpWebResponse httpRes)
         {
@@ -1650,7 +1654,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 bool gotologin = false;
                 sMessage = CommonFunctions.GetErrorMessage(exc, ref gotologin);
-                return true;
+                return false;
             }
             finally
             {

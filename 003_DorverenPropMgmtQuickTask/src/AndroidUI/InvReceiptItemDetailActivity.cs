@@ -11,6 +11,7 @@ using System;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 {
@@ -193,8 +194,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if (CurrentReceiptWHItem.ReserveNeededDate != null && CurrentReceiptWHItem.ReserveNeededDate != "")
             {
-                // The stored date is parsed with the current culture and shown as MM/dd/yyyy.
-                sReserveNeededDate = DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate).ToString("MM/dd/yyyy");
+                // The stored date is parsed as the app writes it, month first, and shown as MM/dd/yyyy.
+                sReserveNeededDate = DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy");
             }
             // Drop ship shows the expense code in place of the reserve date. A line with no job
             // shows neither.
@@ -352,7 +353,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if (CurrentReceiptWHItem.ReserveNeededDate != null && CurrentReceiptWHItem.ReserveNeededDate != "")
             {
-                sReserveNeededDate = DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate).ToString("MM/dd/yyyy");
+                sReserveNeededDate = DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy");
             }
             CommonFunctions.SetFieldValue(this, Resource.Id.IR_ItemReserveDate, sReserveNeededDate, "textview");
         }
@@ -461,6 +462,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         // directions, so the value round-trips. The effect is a round to two
                         // decimals.
                         CurrentReceiptWHItem.TaxAmtValue = Decimal.Parse(((decimal)CurrentReceiptWHItem.TaxAmtValue).ToString("F"));
+                        // The tax code's cap, kept from its lookup, still applies.
+                        if (CurrentReceiptWHItem.TaxAmtValue > TaxCodeLimit)
+                        {
+                            CurrentReceiptWHItem.TaxAmtValue = TaxCodeLimit;
+                        }
                     }
                 }
             }
@@ -527,10 +533,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
 
             // With no reserve date stored, the picker opens on today's date. The date string is
-            // parsed with the current culture.
-            sValue = (sValue ?? "") == "" ? (string.Format("{0:MM/dd/yyyy}", (DateTime.Now).Date)) : sValue;
+            // written and parsed month first, whatever the device culture.
+            sValue = (sValue ?? "") == "" ? (string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", (DateTime.Now).Date)) : sValue;
             // DatePickerDialog counts months from 0, hence the −1.
-            var dialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(sValue).Year, DateTime.Parse(sValue).Month - 1, DateTime.Parse(sValue).Day);
+            var dialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(sValue, CultureInfo.InvariantCulture).Year, DateTime.Parse(sValue, CultureInfo.InvariantCulture).Month - 1, DateTime.Parse(sValue, CultureInfo.InvariantCulture).Day);
 
             dialog.SetButton("Done", (sender, e) =>
             {
@@ -550,7 +556,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // Only the Done button stores the picked date, and it reads it straight from the
                 // picker. OnDateSet is left empty.
-                CurrentReceiptWHItem.ReserveNeededDate = string.Format("{0:MM/dd/yyyy}", (sender as DatePickerDialog).DatePicker.DateTime);
+                CurrentReceiptWHItem.ReserveNeededDate = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", (sender as DatePickerDialog).DatePicker.DateTime);
             }
             UpdateDate(dialogId);
         }
@@ -568,7 +574,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             if (dialogId == RESERVE_DATE)
             {
-                CommonFunctions.SetFieldValue(this, Resource.Id.IR_ItemReserveDate, DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate).ToString("MM/dd/yyyy"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.IR_ItemReserveDate, DateTime.Parse(CurrentReceiptWHItem.ReserveNeededDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
             }
         }
 
@@ -677,6 +683,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         private int ReceiptDetailsCount;
 
         private ReceiptWHItem CurrentReceiptWHItem;
+        // The cap of the tax code picked on this screen (field 3 of its lookup); null until one is picked.
+        private decimal? TaxCodeLimit;
 
         private string CalledFrom = "";
 
@@ -960,6 +968,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             CurrentReceiptWHItem.SalesTaxCode = sUOMValues[0];
                             CurrentReceiptWHItem.TaxPct = Decimal.Parse(sUOMValues[2]);
                             CurrentReceiptWHItem.SalesTaxKey = bigDelimValues[0];
+                            TaxCodeLimit = Decimal.Parse(sUOMValues[3]);
 
                             // The tax is the extended cost times TaxPct/100, and it is capped at
                             // the limit in field 3 of the lookup. For example, 10 × 5.00 at 8

@@ -277,13 +277,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                // A failed load returns null; the receipts already shown are kept, so a tap on
+                // one of their rows still finds it.
                 if (CommonFunctions.UseMingle(this))
                 {
-                    InvReceipts = await GetInvReceiptsListIONAPI();
+                    InvReceipts = await GetInvReceiptsListIONAPI() ?? InvReceipts;
                 }
                 else
                 {
-                    InvReceipts = await GetInvReceiptsList();
+                    InvReceipts = await GetInvReceiptsList() ?? InvReceipts;
                 }
 
             if (InvReceipts != null)
@@ -793,9 +795,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             totalamount.SetText(string.Format("{0:C}", item.TotalAmount), TextView.BufferType.Normal);
             documentid.SetText(item.InventoryID.Trim() + " - " + item.DocumentID, TextView.BufferType.Normal);
-            // AccountingDate is parsed with the device culture, and an unparseable value throws
-            // while the row is drawn.
-            vendorid.SetText(String.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.AccountingDate)) +
+            // AccountingDate is parsed month first, as the app sends it, whatever the device
+            // culture, and an unparseable value throws while the row is drawn.
+            vendorid.SetText(String.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.AccountingDate, System.Globalization.CultureInfo.InvariantCulture)) +
 
                 "\n" +
                 "Vendor:" + item.VendorID + "\n" + "PO#:" + (item.POID), TextView.BufferType.Normal);
