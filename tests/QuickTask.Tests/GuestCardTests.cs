@@ -193,5 +193,34 @@ namespace QuickTask.Tests
             Assert.Empty(ipm.Data("Memos"));
             Assert.Equal("555-0199", (string)ipm.Data("Guest")[0]["Address"]["Phone2No"]);
         }
+
+        [Fact]
+        public void PriceRangesWithCentsLargeEndsOrTextEndsAreAllListed()
+        {
+            var d = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
+            d["PriceRange"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("{\"Code\":\"R2\",\"RangeLowEnd\":1199.5,\"RangeHighEnd\":40000}"));
+            d["PriceRange"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("{\"Code\":\"R3\",\"RangeLowEnd\":\"700\",\"RangeHighEnd\":\"800\"}"));
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
+            System.IO.File.WriteAllText(file, d.ToJsonString());
+            using var ipm = new Ipm(file);
+            var p = Run(ipm, 0, "menu action_logout", "tap llPriceRange", "pick LookUpView 1");
+            Assert.Contains("[LookUpView] ListView 3 rows\n    0: \"$500.00 - $900.00\"\n    1: \"$1,199.50 - $40,000.00\"\n    2: \"$700.00 - $800.00\"", p.Screens[5]);
+            Assert.Contains("[lblpricerange] TextView \"$1,199.50 - $40,000.00\"", p.Last);
+        }
+
+        [Fact]
+        public void AFailedLookupLeavesTheNextLookupsWorking()
+        {
+            var d = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
+            d["Fail"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"Call\":\"GET PriceRange\",\"Times\":1,\"Status\":500,\"Body\":\"boom\"}]");
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
+            System.IO.File.WriteAllText(file, d.ToJsonString());
+            using var ipm = new Ipm(file);
+            var p = Run(ipm, 0, "menu action_logout", "tap llPriceRange", "dialog Ok", "back", "tap llCommunity", "pick LookUpView 0", "tap llPriceRange");
+            Assert.Contains("(500) Internal Server Error", p.Screens[5]);
+            Assert.Contains("[LookUpView] ListView 1 rows\n    0: \"Downtown (DT)\"", p.Screens[8]);
+            Assert.Contains("[lblcurrentcommunity] TextView \"Downtown (DT)\"", p.Screens[9]);
+            Assert.Contains("[LookUpView] ListView 1 rows\n    0: \"$500.00 - $900.00\"", p.Last);
+        }
     }
 }

@@ -197,5 +197,19 @@ namespace QuickTask.Tests
             Assert.Equal(2, ipm.Data("WO").Count);
             Assert.Equal(2, ipm.Data("Image").Count);
         }
+
+        [Fact]
+        public void AResidentKeySentAsTextIsSavedAsTheKey()
+        {
+            var d = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)));
+            d["Lease"][0]["ResiId"] = "5001";
+            var file = Path.Combine(Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
+            File.WriteAllText(file, d.ToJsonString());
+            using var ipm = new Ipm(file);
+            var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "type wotitle Sink again", "tap workordersave"));
+            Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
+            var wo = Added(ipm);
+            Assert.Equal(("OAK", "A", "101", "5001"), ((string)wo["PropertyId"], (string)wo["BldgId"], (string)wo["UnitId"], (string)wo["ResiId"]));
+        }
     }
 }

@@ -152,7 +152,8 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
         /// <summary>
         /// Appends server rows to the given list rather than replacing it, so entries already in
-        /// the list stay in front. Returns the same list, or a new list for bedrooms.
+        /// the list stay in front. Returns the same list, or a new list for bedrooms; null when no
+        /// list is passed.
         /// </summary>
         public List<LookupData> GetLookupDataList(string sResponseMessage, List<LookupData> LookupTableData, string LookupCode)
         {
@@ -167,9 +168,9 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                     {
                         // The Id packs four keys in a fixed order,
                         // property|building|unit|resident, e.g. "P1|B2|101|7". Callers that split
-                        // it depend on this order. ResiId uses ToString because it may arrive as a
-                        // number rather than a string.
-                        LookupTableData.Add(new LookupData { Id = (string)dItem["PropertyId"] + "|" + (string)dItem["BldgId"] + "|" + (string)dItem["UnitId"] + "|" + dItem["ResiId"].ToString(), Value = (string)dItem["Last"] + ", " + (string)dItem["First"] });
+                        // it depend on this order. ResiId may arrive as a number or as a string;
+                        // a string is taken without its JSON quotes.
+                        LookupTableData.Add(new LookupData { Id = (string)dItem["PropertyId"] + "|" + (string)dItem["BldgId"] + "|" + (string)dItem["UnitId"] + "|" + (dItem["ResiId"].JsonType == JsonType.String ? (string)dItem["ResiId"] : dItem["ResiId"].ToString()), Value = (string)dItem["Last"] + ", " + (string)dItem["First"] });
                     }
                     else if (LookupCode != null && LookupCode == "location")
                     {
@@ -234,11 +235,10 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                     }
                     else if (LookupCode != null && LookupCode == "pricerange")
                     {
-                        // RangeLowEnd and RangeHighEnd are parsed as Int16, so each must be a
-                        // whole number from -32768 to 32767; a decimal or larger value throws and
-                        // stops the whole list. Each end is shown in the device culture's currency
-                        // format, e.g. 500 and 750 give "$500.00 - $750.00" under en-US.
-                        LookupTableData.Add(new LookupData { Id = (string)dItem["Code"], Value = string.Format("{0:c}", Convert.ToInt16(dItem["RangeLowEnd"].ToString())) + " - " + string.Format("{0:c}", Convert.ToInt16(dItem["RangeHighEnd"].ToString())) });
+                        // RangeLowEnd and RangeHighEnd are money amounts, read as decimals from a
+                        // JSON number or numeric string. Each end is shown in the device culture's
+                        // currency format, e.g. 500 and 750 give "$500.00 - $750.00" under en-US.
+                        LookupTableData.Add(new LookupData { Id = (string)dItem["Code"], Value = string.Format("{0:c}", (decimal)dItem["RangeLowEnd"]) + " - " + string.Format("{0:c}", (decimal)dItem["RangeHighEnd"]) });
                     }
                     else if (LookupCode != null && LookupCode == "community")
                     {
@@ -354,14 +354,14 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                 // The sentinel Id follows the same "Code|first field" shape as real batch rows,
                 // with an all-zero Guid and "0", so callers that split on '|' handle it like any
                 // other batch.
-                LookupTableData.Add(new LookupData { Id = System.Guid.Empty.ToString() + "|0", Value = "AUTO GENERATE BATCH" });
+                LookupTableData?.Add(new LookupData { Id = System.Guid.Empty.ToString() + "|0", Value = "AUTO GENERATE BATCH" });
             }
             else if (LookupCode != null && LookupCode == "availabilitybedrooms")
             {
                 // Bedroom counts can repeat across rows, so only the first entry for each Id is
                 // kept, in the order the server sent them. Three rows of "2", "2", "3" become "2",
                 // "3".
-                LookupTableData = LookupTableData.GroupBy(i => i.Id).Select(v => v.First()).ToList().GroupBy(i => i.Id).Select(v => v.First()).ToList();
+                LookupTableData = LookupTableData?.GroupBy(i => i.Id).Select(v => v.First()).ToList().GroupBy(i => i.Id).Select(v => v.First()).ToList();
             }
 
             return LookupTableData;
