@@ -49,8 +49,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 
         /// <summary>
-        /// SetupScreen runs on every start, so AfterTextChanged is subscribed again each time the
-        /// activity returns to the foreground.
+        /// SetupScreen runs on every start; AfterTextChanged is unsubscribed first, so it stays
+        /// subscribed once however often the activity returns to the foreground.
         /// </summary>
         protected override void OnStart()
         {
@@ -71,6 +71,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             txtSearch.SetHint(Resource.String.lookup_SearchCriteria);
             txtSearch.SetHintTextColor(this.Resources.GetColor(Resource.Color.splash_screen_hyperlink));
             
+            txtSearch.AfterTextChanged -= Srch_AfterTextChanged;
             txtSearch.AfterTextChanged += Srch_AfterTextChanged;
         }
 

@@ -84,6 +84,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			var adapter = ArrayAdapter.CreateFromResource(Activity, Resource.Array.OrganizedBy, Resource.Layout.FilterListItem_Spinner);
 			adapter.SetDropDownViewResource(Resource.Layout.FilterListItem_SpinnerDropdown);
 			spinner.Adapter = adapter;
+			spinner.ItemSelected -= Spinner_ItemSelected;
 			spinner.ItemSelected += Spinner_ItemSelected;
 		}
 
@@ -124,7 +125,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			if (llBusyView != null)
 				llBusyView.Visibility = ViewStates.Visible;
 			// The call is fire-and-forget through async void, so OnResume returns before the data
-			// arrives. Each resume reloads the list and adds another ItemClick handler.
+			// arrives. Each resume reloads the list; the ItemClick handler is attached only once.
 			CreateListViewAdapter();
 
 			if (DIALOG_MODE)
@@ -238,14 +239,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			{
 				// The mingle path and the direct web-request path must build the same query for
 				// each code. Both switches have to be kept in step when a code is added.
+				List<LookupData> lld;
 				if (CommonFunctions.UseMingle(Activity))
-					LookupTableData = await GetLookupDataListIONAPI();
+					lld = await GetLookupDataListIONAPI();
 				else
-					LookupTableData = await GetLookupDataList();
+					lld = await GetLookupDataList();
 				// A null result means the loader already reported the error, so the busy view
-				// stays as the loader left it.
-				if (LookupTableData != null)
+				// stays as the loader left it, and the list is kept for the next load.
+				if (lld != null)
 				{
+					LookupTableData = lld;
 					if (DIALOG_MODE)
 						lookuplistview = ld.FindViewById<ListView>(Resource.Id.LookUpView);
 					else
@@ -261,6 +264,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 					PopulateList(lookuplistview, FilteredLLD);
 					// The handler is attached after the adapter, so taps only happen once
 					// FilteredLLD has been filled.
+					lookuplistview.ItemClick -= HandleItemClick;
 					lookuplistview.ItemClick += HandleItemClick;
 					if (llBusyView != null)
 						llBusyView.Visibility = ViewStates.Gone;

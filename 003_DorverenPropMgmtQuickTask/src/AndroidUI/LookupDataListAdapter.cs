@@ -68,6 +68,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                
                 
             }
+            else
+                imageView = view.FindViewById<ImageView>(Resource.Id.checkListIcon);
 
             var title = view.FindViewById(Resource.Id.nav_item) as TextView;
 
