@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace QuickTask.Tests
@@ -10,6 +12,18 @@ namespace QuickTask.Tests
         const string Data = "data-workorders.json";
         static Phone Run(Ipm ipm, params string[] commands) => new Phone().Prefs(ipm).Run(new[] { "tap authenticate_button" }.Concat(commands).ToArray());
         static void NoCrash(Phone p) => Assert.DoesNotContain("!!", string.Join("\n", p.Screens));
+
+        /// <summary>The server with the work-order data and more rows, e.g. Fail rows: the next call of each fails, or gets the body given.</summary>
+        static Ipm Server(params (string collection, string row)[] rows)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data))).AsObject();
+            foreach (var (c, r) in rows) ((JsonArray)(data[c] ??= new JsonArray())).Add(JsonNode.Parse(r));
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, data.ToJsonString());
+            try { return new Ipm(file); } finally { File.Delete(file); }
+        }
+        static (string, string) Fail(string call, int status = 500, string body = "boom") =>
+            ("Fail", new JsonObject { ["Call"] = call, ["Times"] = 1, ["Status"] = status, ["Body"] = body }.ToJsonString());
 
         [Fact]
         public void MyTasksListsTheEmployeesOpenTasksAndTheUnassignedOnes()
@@ -139,6 +153,66 @@ namespace QuickTask.Tests
             Assert.Equal(("C", "All done", "C", "Flapper replaced"), ((string)wo["Status"], (string)wo["ClosingComment"], (string)wo["Tasks"][0]["Status"], (string)wo["Tasks"][0]["ClosingComment"]));
             Assert.True((int)ipm.Data("IonSession").Single()["Requests"] >= 10);
             NoCrash(p);
+        }
+
+        [Fact]
+        public void ABrowseListThatFailedToLoadLoadsWhenItsScreenIsShownAgain()
+        {
+            using var ipm = Server(Fail("GET WO", 200, "[]"), Fail("GET WO"), Fail("GET WOProperty"), Fail("GET Building"), Fail("GET Location"), Fail("GET Unit"));
+            var p = Run(ipm, "tap ModuleManager", "tap btnWOSegment", "dialog Ok", "menu mm_preferences", "back", "pick fastscrollalist 0", "dialog Ok",
+                "tap btnLocation", "dialog Ok", "tap popup_WorkOrders", "dialog Ok", "menu mm_preferences", "back", "back", "back",
+                "pick list 0", "dialog Ok", "type search 10", "menu mm_preferences", "back");
+            Assert.Contains("(500) Internal Server Error", p.Screens[3]);
+            Assert.Contains("[fastscrollalist] ListView 2 rows", p.Screens[6]);
+            Assert.Contains("[woslistview] ListView 4 rows", p.Screens[14]);
+            Assert.Contains("[lv] ListView 2 rows", p.Screens[15]);
+            Assert.Contains("[list] ListView 2 rows", p.Screens[16]);
+            Assert.StartsWith("type search 10\n== UnitList", p.Screens[19]);
+            Assert.Contains("[list] ListView 3 rows", p.Last);
+            NoCrash(p);
+        }
+
+        [Fact]
+        public void ARowStaysTappableWhenItsListFailsToReload()
+        {
+            using var ipm = Server(
+                Fail("GET WOProperty", 200, """[{"PropertyId":"OAK","PropertyName":"Oak Gardens","KeyGUID":"p-oak","UnitLongName":"Unit","UseBldgNumber":"N","_permitGCAdd":"Y","TrackAmenities":"N"}]"""),
+                Fail("GET WOProperty"), Fail("GET Building", 200, """[{"PropertyId":"OAK","BldgId":"A","BldgDesc":"Building A"}]"""), Fail("GET Building"));
+            var p = Run(ipm, "tap ModuleManager", "tap btnWOSegment", "pick fastscrollalist 0", "menu mm_preferences", "back", "dialog Ok", "pick list 0",
+                "back", "back", "dialog Ok", "pick fastscrollalist 0");
+            Assert.Contains("[list] ListView 1 rows", p.Screens[7]);
+            Assert.StartsWith("pick list 0\n== UnitList", p.Screens[8]);
+            Assert.Contains("[list] ListView 3 rows", p.Screens[8]);
+            Assert.Contains("[list] ListView 2 rows", p.Screens[9]);
+            Assert.Contains("[fastscrollalist] ListView 1 rows", p.Screens[11]);
+            Assert.StartsWith("pick fastscrollalist 0\n== BuildingList", p.Last);
+            NoCrash(p);
+        }
+
+        [Fact]
+        public void BuildingAndUnitIdsWithAnAmpersandFindTheirUnitsAndWorkOrders()
+        {
+            using var ipm = Server(("Building", """{"PropertyId":"OAK","BldgId":"C&D","BldgDesc":"Building C&D"}"""),
+                ("Unit", """{"PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","UnitType":"1BR","UnitAddress":"3 Oak St"}"""),
+                ("WO", """{"KeyGUID":"wo-9","WONumber":1009,"WOTitle":"Broken window","Priority":"M","SubmittedOn":"2024-03-04T10:00:00","PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","Tasks":[{"DetailGUID":"t-9a","TaskTitle":"Glaze"}]}"""));
+            var job = new[] { "tap ModuleInspector", "pick fastscrollalist 0", "pick list 2", "pick list 0" };
+            foreach (var p in new[] { Run(ipm, job), new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(job).ToArray()) })
+            {
+                Assert.Contains("[list] ListView 1 rows\n    0: \"Type: 1BR\\n3 Oak St\" \"1&2\"", p.Screens[^2]);
+                Assert.Contains("[woslistview] ListView 1 rows\n    0: \"Submitted: Mon, Mar 04, 2024 10:00 AM\\nStatus: Open\" \"1009 - Broken window\"", p.Last);
+                NoCrash(p);
+            }
+        }
+
+        [Fact]
+        public void ALocationRowTappedAfterAReturnOpensItsWorkOrdersOnce()
+        {
+            using var ipm = new Ipm(Data);
+            var job = new[] { "tap ModuleManager", "tap btnWOSegment", "pick fastscrollalist 0", "tap btnLocation", "pick lv 0", "back" };
+            foreach (var again in new[] { new string[0], new[] { "pick lv 0", "back" } })
+                new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(job).Concat(again).ToArray());
+            var requests = ipm.Data("IonSession").Select(s => (int)s["Requests"]).ToList();
+            Assert.Equal(2, requests[1] - requests[0]);   // one work-order list and the locations' reload
         }
 
         [Fact]

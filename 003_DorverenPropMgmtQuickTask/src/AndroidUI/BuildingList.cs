@@ -153,26 +153,27 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // UseMingle picks the cloud API path; otherwise the property-management web
                 // service is called.
+                List<Model.Building> buildings;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    Bldgs = await GetBuildingsListIONAPI();
+                    buildings = await GetBuildingsListIONAPI();
                 }
                 else
                 {
-                    Bldgs = await GetBuildingsList();
+                    buildings = await GetBuildingsList();
                 }
                 
 
                 // A null list means the fetch already showed its own error or redirect, so the
-                // busy view is left for those paths to hide.
-                if (Bldgs != null)
+                // busy view is left for those paths to hide, and Bldgs keeps the rows still shown.
+                if (buildings != null)
                 {
-
+                    Bldgs = buildings;
                     var ListView = FindViewById(Resource.Id.list) as ListView;
                     BuildingListAdapter adapter = new BuildingListAdapter(this, Bldgs);
                     ListView.Adapter = adapter;
-                    // A new ItemClick handler is attached on each load, so repeated OnStart calls
-                    // stack handlers on the same ListView.
+                    // Removed before it is added, so repeated OnStart calls keep one handler.
+                    ListView.ItemClick -= HandleItemClick;
                     ListView.ItemClick += HandleItemClick;
                     llBusyView.Visibility = ViewStates.Gone;
                 }

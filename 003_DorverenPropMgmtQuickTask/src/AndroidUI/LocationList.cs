@@ -142,24 +142,26 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // UseMingle picks the cloud gateway path; otherwise the back office server is
                 // called directly with session cookies.
+                List<Model.Location> locations;
                 if (CommonFunctions.UseMingle(this))
                 {
                     //uses IONAPI                    
-                    Locations = await GetLocationsListIONAPI();
+                    locations = await GetLocationsListIONAPI();
                 }
                 else  
                 {                    
-                    Locations = await GetLocationsList();
+                    locations = await GetLocationsList();
                 }
                 
                 // A null list means the fetch already reported its error, so the adapter is not
-                // set; the busy view was hidden there.
-                if (Locations != null)
+                // set and Locations keeps the rows still shown; the busy view was hidden there.
+                if (locations != null)
                 {
+                    Locations = locations;
                     ListView listviewLocations = FindViewById(Resource.Id.lv) as ListView;
                     listviewLocations.Adapter = new LocationListAdapter(this, Locations);
-                    // ItemClick is added each time the list loads, so repeated starts stack
-                    // handlers on the same ListView.
+                    // Removed before it is added, so repeated starts keep one handler.
+                    listviewLocations.ItemClick -= HandleItemClick;
                     listviewLocations.ItemClick += HandleItemClick;
 
                     llBusyView.Visibility = ViewStates.Gone;

@@ -16,7 +16,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
     public class PropertyList : QuickTaskBaseActivity
     {
         /// <summary>
-        /// Starts empty; CreateListViewAdapter replaces it with the fetched list, or with null on
+        /// Starts empty; CreateListViewAdapter replaces it with the fetched list, and keeps it on
         /// failure.
         /// </summary>
         List<WOProperty> WOProperties = new List<WOProperty>();
@@ -230,24 +230,26 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
 
         /// <summary>
-        /// A failed fetch sets WOProperties to null; a row tap can only happen after a successful
-        /// bind, so HandleItemClick never indexes a null list.
+        /// A failed fetch leaves WOProperties as it was, so the rows still shown and HandleItemClick
+        /// keep indexing the list that the adapter holds.
         /// </summary>
         private async void CreateListViewAdapter()
         {
             try
             {
+                List<WOProperty> properties;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    WOProperties = await GetPropertiesListIONAPI();
+                    properties = await GetPropertiesListIONAPI();
                 }
                 else
                 {
-                    WOProperties = await GetPropertiesList();
+                    properties = await GetPropertiesList();
                 }
 
-                if (WOProperties != null)
+                if (properties != null)
                 {
+                    WOProperties = properties;
                     var lvProperties = FindViewById(Resource.Id.fastscrollalist) as ListView;
                     lvProperties.Adapter = new PropertyListAdapter(this, WOProperties);
                     lvProperties.FastScrollEnabled = true;

@@ -74,10 +74,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         public bool OnQueryTextChange(string newText)
         {
+            // unitslistview and CachedUnits are set only after a fetch succeeds, so typing before
+            // that filters nothing.
+            if (unitslistview == null)
+                return true;
             if (Android.Text.TextUtils.IsEmpty(newText))
             {
-                // unitslistview and CachedUnits are set only after a fetch succeeds, so typing
-                // before that throws.
                 unitslistview.ClearTextFilter();
                 Units = CachedUnits;
             }
@@ -128,23 +130,25 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // Same source choice as the building list: cloud API when UseMingle is set, web
                 // service otherwise.
+                List<Unit> units;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    Units = await GetUnitsListIONAPI();
+                    units = await GetUnitsListIONAPI();
                 }
                 else
                 {
-                    Units = await GetUnitsList();
+                    units = await GetUnitsList();
                 }
 
-                if (Units != null)
+                // A failed fetch returns null and leaves Units as it was.
+                if (units != null)
                 {
-
+                    Units = units;
                     unitslistview = FindViewById(Resource.Id.list) as ListView;
                     UnitListAdapter adapter = new UnitListAdapter(this, Units);
                     unitslistview.Adapter = adapter;
-                    // This handler is attached on each OnStart, so it stacks on the same ListView
-                    // after every return to this screen.
+                    // Removed before it is added, so returns to this screen keep one handler.
+                    unitslistview.ItemClick -= HandleItemClick;
                     unitslistview.ItemClick += HandleItemClick;
                     llBusyView.Visibility = ViewStates.Gone;
                 }
@@ -238,10 +242,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                // BldgId is joined to the query without escaping, unlike PropertyId.
+                // BldgId is escaped into the query like PropertyId.
                 HttpWebResponse response = (HttpWebResponse) await XPlatCommon.PELDEVIOWebRequest("GET", "Unit", "PropertyId="
                     + System.Uri.EscapeDataString(PropertyId)
-                    + "&BldgId=" + BldgId, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
+                    + "&BldgId=" + System.Uri.EscapeDataString(BldgId), "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
 
                 if (CommonFunctions.SessionIsNotValid(response))
                 {
@@ -290,7 +294,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 string result = await XPlatCommon.GetAuthorizedData("/Unit?" + "PropertyId="
                                + System.Uri.EscapeDataString(PropertyId)
-                               + "&BldgId=" + BldgId);
+                               + "&BldgId=" + System.Uri.EscapeDataString(BldgId));
 
                 if (result != null)
                 {

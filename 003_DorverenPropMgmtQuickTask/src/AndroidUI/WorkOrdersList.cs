@@ -206,17 +206,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                List<WO> wos;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    WOs = await GetWorkOrdersListIONAPI();
+                    wos = await GetWorkOrdersListIONAPI();
                 }
                 else
-                    WOs = await GetWorkOrdersList();
+                    wos = await GetWorkOrdersList();
 
                 // A null result means the error was already shown to the user; the list keeps
                 // whatever it displayed before.
-                if (WOs != null)
+                if (wos != null)
                 {
+                    WOs = wos;
                     FilteredWOs = WOs;
                     PopulateList(FilteredWOs);
                 }
@@ -307,11 +309,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             try
             {
 
-                // Only the property id is escaped; the building and unit ids are appended
-                // unescaped, so characters like '&' or spaces in them would change the query.
+                // Each id is escaped, so characters like '&' or spaces in them keep to their value.
                 string url = "/WO?PropertyId=" + Uri.EscapeDataString(PId) + //Uri.EscapeDataString() is added for supporting special characters
-                                                                                                        "&BldgId=" + BId +
-                                                                                                        "&UnitId=" + UId;
+                                                                                                        "&BldgId=" + Uri.EscapeDataString(BId ?? "") +
+                                                                                                        "&UnitId=" + Uri.EscapeDataString(UId ?? "");
 
                 string responsemessage = await Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.GetAuthorizedData(url);
 
@@ -350,7 +351,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // Same query shape as the ION API path, sent with the session cookies to the
                 // configured base URL.
-                var myHttpWebResponse = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "WO", "PropertyId=" + Uri.EscapeDataString(PId) + "&BldgId=" + BId + "&UnitId=" + UId, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
+                var myHttpWebResponse = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "WO", "PropertyId=" + Uri.EscapeDataString(PId) + "&BldgId=" + Uri.EscapeDataString(BId ?? "") + "&UnitId=" + Uri.EscapeDataString(UId ?? ""), "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
 
                 // An invalid session returns null before the body is read, so
                 // CreateListViewAdapter skips populating and the busy view stays until the user is
