@@ -145,9 +145,9 @@ namespace Dorveren.IPM.QuickTask.DataAccess
                 }
                 else
                 {
-                    // The first profile in TenantID order is returned, and ElementAt throws when
-                    // the table exists but is empty.
-                    return (from i in cnn.Table<QTProfileData>() orderby i.TenantID select i).ElementAt(0);
+                    // The first profile in TenantID order is returned, or null when the table
+                    // exists but is empty.
+                    return (from i in cnn.Table<QTProfileData>() orderby i.TenantID select i).ElementAtOrDefault(0);
 
                 }
             }

@@ -159,6 +159,7 @@ static class Device
                 }
                 Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage(dataMap, note)); return null;
             case "token": Firebase.Iid.FirebaseInstanceId.Refresh(); return null;
+            case "view": Application.Context.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(line.Substring(4).Trim()))); return null;
             case "open":
                 int ni = Int(a1);
                 if (ni >= Host.Notifications.Count) return "no notification " + ni;

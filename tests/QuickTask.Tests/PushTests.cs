@@ -17,11 +17,11 @@ namespace QuickTask.Tests
         }
 
         [Fact]
-        public void MessageWithoutBodyFailsAsTheCodeDoes()
+        public void MessageWithoutBodyShowsItsTitle()
         {
-            var p = new Phone().Run("push id=8");
-            Assert.Contains("!! FATAL EXCEPTION: System.NullReferenceException", p.Last);
-            Assert.DoesNotContain("-- notification", p.Last);
+            var p = new Phone().Run("push id=8 title=Hello");
+            Assert.DoesNotContain("!!", p.Last);
+            Assert.Contains("-- notification 0: \"Hello\" \"\"", p.Last);
         }
 
         [Fact]

@@ -63,5 +63,17 @@ namespace QuickTask.Tests
             Assert.Contains("[PREF_USEMINGLE] SwitchPreference \"Use Mingle Sign-In\" unchecked disabled", p.Screens[3]);
             Assert.StartsWith("menu mm_logoff\n== Login", p.Last);
         }
+
+        [Fact]
+        public void HomeMenuRoleCheckThatFailsShowsTheError()
+        {
+            // data-signin.json answers the 8 role checks of sign-in, then fails the next one (the menu's)
+            using var ipm = new Ipm("data-signin.json");
+            var p = new Phone().Prefs(ipm).Run("tap authenticate_button", "menu mm_manage", "dialog Ok", "dialog Ok");
+            Assert.DoesNotContain("!!", string.Join("\n", p.Screens));
+            Assert.Contains("message \"The remote server returned an error: (500) Internal Server Error.", p.Screens[2]);
+            Assert.StartsWith("dialog Ok\n== MainActivity", p.Last);
+            Assert.DoesNotContain("-- AlertDialog", p.Last);
+        }
     }
 }

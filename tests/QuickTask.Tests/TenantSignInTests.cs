@@ -82,7 +82,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm("data-tenants.json");
             var p = new Phone().Prefs(ipm, mingle: true).Run(new[] { "tap mingleauthenticate_button", "dialog Ok", "tap settings_button" }
                 .Concat(Scan(ipm, "ACME", "acme-app")).Concat(Scan(ipm, "BETA", "beta-app"))
-                .Concat(new[] { "back", "tap mingleauthenticate_button", "pick settingslistview 1", "wait 2", "tap ModuleManager" }).ToArray());
+                .Concat(new[] { "back", "tap mingleauthenticate_button", "pick settingslistview 1", "wait 2", "tap ModuleManager", "back", "back" }).ToArray());
             Assert.Contains("message \"No tenant connection profiles found. Use 'Configure...' to add a profile or to scan connection details from QR code.\"", p.Screens[1]);
             var picker = After(p, "tap mingleauthenticate_button");
             Assert.StartsWith("tap mingleauthenticate_button\n== SettingsList", picker);
@@ -94,7 +94,42 @@ namespace QuickTask.Tests
             Assert.Contains("\"Service\": \"BETA\"", Accounts(p));
             Assert.Equal("manager", (string)ipm.Data("Device").Single()["UserName"]);
             // BETA's token lives one second: the role check refreshes it and is answered.
+            Assert.StartsWith("tap ModuleManager\n== ManageTasks", After(p, "tap ModuleManager"));
+            // The first try's message is not shown again after the sign-in that followed.
+            Assert.StartsWith("back\n== Login", p.Last);
+            Assert.DoesNotContain("-- AlertDialog", p.Last);
+        }
+
+        [Fact]
+        public void RequestsRetriedWithARefreshedTokenKeepTheSession()
+        {
+            using var ipm = new Ipm("data-tenants.json");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(new[] { "tap settings_button" }.Concat(Scan(ipm, "BETA", "beta-app"))
+                .Concat(new[] { "back", "tap mingleauthenticate_button", "wait 2", "token", "wait 2", "tap ModuleManager" }).ToArray());
             Assert.StartsWith("tap ModuleManager\n== ManageTasks", p.Last);
+            Assert.Equal(2, ipm.Data("Device").Count);
+            // BETA's token lives one second, so PUT /Device and the role check are sent again with a new token:
+            // sign-in's 10 requests, PUT /Device, the role check and the task list all carried X-IPM-SessionId.
+            Assert.Equal(13, (int)ipm.Data("IonSession").Single()["Requests"]);
+        }
+
+        [Fact]
+        public void LinkWithNoSignInPendingLeavesTheLoginAsItIs()
+        {
+            var p = new Phone().Run("view dorveren.propmgmt.quicktask://oauth?code=abc&state=xyz");
+            Assert.StartsWith("view dorveren.propmgmt.quicktask://oauth?code=abc&state=xyz\n== Login", p.Last);
+            Assert.DoesNotContain("!!", p.Last);
+        }
+
+        [Fact]
+        public void ScanOfTextThatIsNoProfileSaysSoAndKeepsTheForm()
+        {
+            using var ipm = new Ipm("data-tenants.json");
+            var p = new Phone().Prefs(ipm, mingle: true).Run("tap settings_button", "menu quicktaskAdd", "menu menu_release", "scan " + Profile(ipm, "ACME", "acme-app"),
+                "menu menu_release", "scan hello", "dialog Ok", "tap btnsave");
+            Assert.Contains("message \"The QR code does not hold a tenant connection profile.", After(p, "scan hello"));
+            Assert.Contains("[txtci] EditText \"acme-app\"", After(p, "dialog Ok"));
+            Assert.Contains("ListView 1 rows\n    0: \"ACME\"", p.Last);
         }
 
         [Fact]

@@ -37,8 +37,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             // Load redirectUrl page
             WebAuthenticator.ClearCookies();
-            // Authenticator must be set before the redirect arrives, or this throws.
-            AuthenticationState.Authenticator.OnPageLoading(uri_android);
+            // With no login pending (none started, or the process was restarted since), there is
+            // no authenticator and the redirect is dropped.
+            AuthenticationState.Authenticator?.OnPageLoading(uri_android);
 
             Finish();
         }

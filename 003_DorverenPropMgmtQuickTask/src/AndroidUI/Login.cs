@@ -32,6 +32,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         private string sMessage = "";
         private EditText userid;
         private EditText passw;
+        private bool settingsClickSet;
 
 
 
@@ -83,6 +84,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             btnMingleSignIn.Click += (sender, e) =>
             {
                 ProgressDisplay();
+                sMessage = "";
                 ProcessAuthentication();
             };
         }
@@ -160,14 +162,17 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 btnSignIn.Visibility = ViewStates.Gone;
             }
 
-            // This handler is added on every OnStart, so after several restarts one tap fires it
-            // several times.
-            btnSettings.Click += (sender, e) =>
+            // This runs on every OnStart, so the handler is attached only the first time.
+            if (!settingsClickSet)
             {
-                Intent activity1 = new Intent(this, typeof(SettingsList));
-                activity1.AddFlags(ActivityFlags.ClearTop);
-                this.StartActivity(activity1);
-            };
+                settingsClickSet = true;
+                btnSettings.Click += (sender, e) =>
+                {
+                    Intent activity1 = new Intent(this, typeof(SettingsList));
+                    activity1.AddFlags(ActivityFlags.ClearTop);
+                    this.StartActivity(activity1);
+                };
+            }
 
             FindViewById<TextView>(Resource.Id.appversion).SetText("© Dorveren " + DateTime.Now.Year.ToString(), TextView.BufferType.Normal);
         }
@@ -448,7 +453,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 // Any failure here, including a network error, becomes a settings hint plus the
                 // error details in sMessage.
                 webResponse = (HttpWebResponse)await XPlatCommon.LoginWebRequest(CommonFunctions.AMSIURL(this), userid, password, CommonFunctions.PELDEVIOPortfolio(this)).GetResponseAsync();
-                return ProcessResponse(webResponse);
+                return await Task.Run(() => ProcessResponse(webResponse));
             }
             catch (Exception x)
             {

@@ -58,7 +58,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 .SetContentTitle(title)
                 .SetContentText(messageBody)
                 .SetAutoCancel(true)
-                .SetStyle(new NotificationCompat.BigTextStyle().BigText(messageBody.ToString()))
+                .SetStyle(new NotificationCompat.BigTextStyle().BigText(messageBody))
                 .SetContentIntent(pendingIntent);
             
             var notificationManager = NotificationManagerCompat.From(this);

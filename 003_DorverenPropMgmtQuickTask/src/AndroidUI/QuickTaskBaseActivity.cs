@@ -453,6 +453,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// <summary>
         /// Makes a blocking request. A reply containing "object moved" is treated as an expired
         /// session: DoNotNotify silences NotifyUser, and closing the dialog opens the login screen.
+        /// A failed request shows its error and counts as no permission.
         /// </summary>
         private bool CheckPermission(string role)
         {
@@ -460,7 +461,21 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             HttpWebRequest oReq = Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.PELDEVIOWebRequest("GET", "session", role, "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this));
 
-            WebResponse response = (HttpWebResponse)oReq.GetResponse();
+            WebResponse response;
+            try
+            {
+                response = (HttpWebResponse)oReq.GetResponse();
+            }
+            catch (Exception ex)
+            {
+                bool gotologin = false;
+                CommonFunctions.ShowMessage(CommonFunctions.GetErrorMessage(ex, ref gotologin), this).DismissEvent += delegate
+                {
+                    if (gotologin)
+                        CommonFunctions.RedirectToLogin(this);
+                };
+                return false;
+            }
             if (response != null)
             {
                 StreamReader readStream = new StreamReader(((HttpWebResponse)response).GetResponseStream());

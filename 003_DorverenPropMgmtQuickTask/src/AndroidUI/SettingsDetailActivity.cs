@@ -232,7 +232,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         /// <summary>
         /// A null or empty scan result is passed on as an empty string. Deserializing that gives
-        /// null, so the current profile is cleared and the fields keep their old text.
+        /// null, so the current profile and the fields are kept as they were.
         /// </summary>
         void HandleScanResult(ZXing.Result result)
         {
@@ -260,10 +260,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                CurrentProfileSetting = null;
-                CurrentProfileSetting = JsonConvert.DeserializeObject<ProfileSetting>(qrcodedata);
-                if (CurrentProfileSetting != null)
+                var scannedProfileSetting = JsonConvert.DeserializeObject<ProfileSetting>(qrcodedata);
+                if (scannedProfileSetting != null)
                 {
+                    CurrentProfileSetting = scannedProfileSetting;
                     CurrentQTProfileData = null;
                     CurrentQTProfileData = new QTProfileData();
                     CurrentQTProfileData.TenantID = CurrentProfileSetting.ti;
@@ -274,6 +274,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             } catch (Exception ex)
             {
                 Console.Write(ex.Message);
+                CommonFunctions.ShowMessage("The QR code does not hold a tenant connection profile.\n\n" + ex.Message, this);
             }
 
         }

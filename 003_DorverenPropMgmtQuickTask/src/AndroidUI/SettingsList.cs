@@ -54,8 +54,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 TenantProfileSettingslistview.Adapter = new SettingsListAdapter(this, TenantProfileSettings);
 				TenantProfileSettingslistview.FastScrollEnabled = true;
-                // SetupListView runs again on every reload, so this handler is attached once more
-                // each time.
+                // SetupListView runs again on every reload, so the handler is removed before it is
+                // attached.
+                TenantProfileSettingslistview.ItemClick -= HandleItemClick;
                 TenantProfileSettingslistview.ItemClick += HandleItemClick;
                 // The fast-scroll thumb is pinned on only for lists longer than 15 entries.
                 if (TenantProfileSettings.Count > 15)

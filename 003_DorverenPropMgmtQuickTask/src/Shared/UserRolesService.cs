@@ -24,7 +24,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                 {
                     UserRolesList.Add(new UserRole
                     {
-                        Role = (IR["Role"]).ToString(),
+                        Role = (string)IR["Role"],
                         IsInRole = (bool)IR["IsInRole"]
                     });
                 }

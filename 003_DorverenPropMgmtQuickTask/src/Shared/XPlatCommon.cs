@@ -109,6 +109,8 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                             // The retry sets the body unconditionally, unlike the first request,
                             // which skips an empty body.
                             request2.SetBody(RawBody, XPlatCommon.GetContentTypeString(contenttype));
+                            if (sHeaders != null)
+                                request2.SetCustomHeaders(sHeaders);
                             var response2 = await request2.GetResponseAsync();
 
                             //after refreshing the access token, retrying one more time for the service for which we had to refresh the token
@@ -250,6 +252,8 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
                                 //retrying with refreshed token
                                 Xamarin.Auth.OAuth2Request request2 = new Xamarin.Auth.OAuth2Request("GET", new Uri(PeldevioURL_IONAPI("") + querystringwithparams), new Dictionary<string, string>(), account);
+                                if (sHeaders != null)
+                                    request2.SetCustomHeaders(sHeaders);
                                 var response2 = await request2.GetResponseAsync();
 
                                 //after refreshing the access token, retrying one more time for the service for which we had to refresh the token
