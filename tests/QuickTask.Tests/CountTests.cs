@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -8,6 +10,13 @@ namespace QuickTask.Tests
     {
         static readonly string[] Open = { "tap authenticate_button", "tap ModuleCounter" };
         static string[] Run(params string[] commands) => Open.Concat(commands).ToArray();
+        /// <summary>A copy of the counts' data with these Fail rows.</summary>
+        static string WithFail(string rows)
+        {
+            var f = Path.Combine(Path.GetTempPath(), $"qt-counts-{Guid.NewGuid():N}.json");
+            File.WriteAllText(f, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-counts.json")).Replace("\"version\": 5,", "\"version\": 5, \"Fail\": [" + rows + "],"));
+            return f;
+        }
 
         [Fact]
         public void CountTileListsWarehousesAndStartsACountAfterConfirming()
@@ -68,6 +77,9 @@ namespace QuickTask.Tests
             var p = new Phone().Prefs(ipm).Run(Run("pick lv 2", "dialog Yes", "dialog OK", "pick lv 1", "pick whccouitempdetail 0",
                 "tap layshowcalculator", "type txttounitofmeasurecount abc", "tap btnupdatecount", "tap btncancel", "type documentid", "tap cmdSave"));
             Assert.Contains("message \"No warehouse items exist for Warehouse ID: EMPTY. Please select another warehouse.\"", p.Screens[4]);
+            Assert.Contains("[txtitemdescription] TextView \"PAINT - PINTURA CAFÉ\"", p.Screens[7]);   // not ASCII: kept as sent
+            Assert.Contains("[txtbindescription] TextView \"Baño\"", p.Screens[7]);
+            Assert.Contains("[txttounitofmeasure] TextView \"GALÓN qty:\"", p.Screens[8]);
             Assert.DoesNotContain("[txtstoreofmeasure]", p.Screens[8]);                // factor 1: no store row
             Assert.Contains("[txtcountqty] TextView \"0\"", p.Screens[10]);             // letters are not taken: the empty count is 0
             Assert.Contains("[txtadjustmentqty] TextView \"-12\"", p.Screens[10]);
@@ -93,6 +105,50 @@ namespace QuickTask.Tests
             Assert.Contains("0: \"MAIN\" \"Main warehouse\"", p.Last);
             Assert.Equal(35, (double)ipm.Data("WHItem").Single(i => (string)i["ItemID"] == "FILTER")["QtyOnHand"]);
             Assert.DoesNotContain(ipm.Data("WarehousePC"), c => (string)c["WarehouseID"] == "MAIN");
+        }
+
+        [Fact]
+        public void DayFirstPhonePicksReopensAndSavesTheAccountingDate()
+        {
+            using var ipm = new Ipm("data-counts.json");
+            var p = new Phone { Locale = "en-GB" }.Prefs(ipm).Run(Run("pick lv 1", "tap whc_accdatebtn", "date 2024 3 15",
+                "tap whc_accdatebtn", "dialog Cancel", "tap whc_accdatebtn", "date 2024 3 16", "tap cmdSave"));
+            Assert.Contains("[accountingdate] TextView \"03/15/2024\"", p.Screens[5]);
+            Assert.Contains("-- DatePickerDialog", p.Screens[8]);   // reopened from the stored month-first date
+            Assert.Contains("[accountingdate] TextView \"03/16/2024\"", p.Screens[9]);
+            Assert.StartsWith("tap cmdSave\n== WarehouseList", p.Last);
+            Assert.Equal("2024-03-16T00:00:00", (string)ipm.Data("WarehousePC").Single()["AccountingDate"]);
+        }
+
+        [Fact]
+        public void OAuthSaveThatTheServerRefusesKeepsTheScreenAndItsEdits()
+        {
+            using var ipm = new Ipm(WithFail("""{"Call":"POST WarehousePC","Times":1,"Status":401},{"Call":"POST WarehousePC","Times":1,"Status":400}"""));
+            var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 1", "type documentid PC7B",
+                "tap cmdSave", "dialog OK", "tap cmdSave", "dialog OK", "tap cmdSave" }).ToArray());
+            var s = p.Screens.Skip(signIn.Length).ToList();
+            Assert.StartsWith("tap cmdSave\n== WareHouseCountActivity", s[4]);
+            Assert.Contains("message \"Invalid session.\"", s[4]);
+            Assert.Contains("message \"The physical count was not updated.\"", s[6]);
+            Assert.Contains("[documentid] EditText \"PC7B\"", s[7]);
+            Assert.StartsWith("tap cmdSave\n== WarehouseList", p.Last);
+            Assert.Equal("PC7B", (string)ipm.Data("WarehousePC").Single()["DocumentID"]);
+        }
+
+        [Fact]
+        public void OAuthCountTheServerRefusesIsNotOpened()
+        {
+            using var ipm = new Ipm(WithFail("""{"Call":"POST WarehousePC","Times":1,"Status":400}"""));
+            var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
+            var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 0", "dialog Yes", "dialog OK",
+                "pick lv 0", "dialog Yes", "back" }).ToArray());
+            var s = p.Screens.Skip(signIn.Length).ToList();
+            Assert.StartsWith("dialog Yes\n== WarehouseList", s[3]);
+            Assert.Contains("message \"The physical count was not started.\"", s[3]);
+            Assert.StartsWith("dialog Yes\n== WareHouseCountActivity", s[6]);
+            Assert.StartsWith("back\n== WarehouseList", p.Last);
+            Assert.DoesNotContain("-- AlertDialog", p.Last);   // a started count leaves no message behind
         }
     }
 }

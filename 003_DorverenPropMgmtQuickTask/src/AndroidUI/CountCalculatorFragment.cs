@@ -61,7 +61,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             var pcitemobject = parentIntent.GetStringExtra("pcitemobject");
             var des = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(PCWarehouseItem));
-            var ms = new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(pcitemobject));
+            var ms = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(pcitemobject));
             currItem = (PCWarehouseItem)des.ReadObject(ms);
             frgView.FindViewById<TextView>(Resource.Id.txttounitofmeasure).SetText(currItem.UOM + " qty:", TextView.BufferType.Normal);
             frgView.FindViewById<TextView>(Resource.Id.txttounitofmeasurecount).SetText("0", TextView.BufferType.Normal);

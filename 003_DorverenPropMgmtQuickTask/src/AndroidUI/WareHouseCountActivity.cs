@@ -5,6 +5,7 @@ using System.Json;
 using System.Net;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using System.Runtime.Serialization.Json;
 using Android.App;
 using Android.Content;
@@ -285,10 +286,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 					response = data.GetStringExtra("pcitemobject");
 
 					var ser = new DataContractJsonSerializer(typeof(PCWarehouseItem));
-					// The item editor returns the item as JSON text; it is decoded as ASCII, so
-					// any non-ASCII character in the returned text does not survive the round
-					// trip.
-					var stream = new MemoryStream(Encoding.ASCII.GetBytes(response));
+					// The item editor returns the item as JSON text, decoded as UTF-8 so that
+					// non-ASCII characters survive the round trip.
+					var stream = new MemoryStream(Encoding.UTF8.GetBytes(response));
 					PCWarehouseItem obj = (PCWarehouseItem)ser.ReadObject(stream);
 
 					// Index the editor was opened with. Only the four count fields are copied back
@@ -338,8 +338,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 						param.Height = listsize;
 
 						llstatus.Adapter = new PCWarehouseItemListAdapter(this, ItemsData);
-						// Each call adds another ItemClick handler to the same ListView. After the
-						// list is rebuilt twice, one tap starts the item editor twice.
+						// The handler is removed before it is added, so a rebuilt list keeps one
+						// ItemClick handler and one tap starts the item editor once.
+						llstatus.ItemClick -= new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
 						llstatus.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
 
 						this.RegisterForContextMenu(llstatus);
@@ -410,11 +411,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 					break;
 			}
 
-			// With no accounting date set, the picker opens on today. Any stored date must parse
-			// with DateTime.Parse under the device culture.
-			date = ((date ?? "") == "") ? string.Format("{0:MM/dd/yyyy}", DateTime.Now) : date;
+			// With no accounting date set, the picker opens on today. The stored date (the
+			// server's, or the month-first one written by Done) parses under the invariant
+			// culture, whatever the device culture.
+			date = ((date ?? "") == "") ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now) : date;
 
-			var today = DateTime.Parse(date);
+			var today = DateTime.Parse(date, CultureInfo.InvariantCulture);
 
 			// DatePickerDialog takes a zero-based month (January is 0), but DateTime.Month is
 			// one-based.
@@ -432,7 +434,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		private void OnDateDialogDone(object sender, int dialogId)
 		{
 			var myDate = ((DatePickerDialog)sender).DatePicker.DateTime;
-			string dateString = string.Format("{0:MM/dd/yyyy}", myDate);
+			string dateString = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", myDate);
 
 			switch (dialogId)
 			{
@@ -458,7 +460,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			switch (dialogId)
 			{
 				case ACCOUNTING_DATE:
-					CommonFunctions.SetFieldValue(this, Resource.Id.accountingdate, DateTime.Parse(CurrentData.AccountingDate).ToString("MM/dd/yyyy"), "textview");
+					CommonFunctions.SetFieldValue(this, Resource.Id.accountingdate, DateTime.Parse(CurrentData.AccountingDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
 					break;
 			}
 		}
@@ -487,6 +489,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		public async void AsyncSaveWarehouseCountingData(string waitmessage, string actionType)
 		{
+			sMessage = "";
+
 			pb = new ProgressDialog(this);
 			pb.Indeterminate = true;
 			pb.SetProgressStyle(ProgressDialogStyle.Spinner);
@@ -545,8 +549,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 						// posted each time.
 						var editstatus = await XPlatCommon.PostAuthorizedData(string.Concat("/WarehousePC?action=", actionType), XPlatCommon.HttpContentTypes.JSON, jsonparam, "POST");
 
-						if (editstatus != null)
-							this.ProcessResponseIONAPI();
+						// The helper answers an expired session or a refused request with the text
+						// "unauthorized" or "badrequest" instead of throwing; like a missing reply,
+						// that is a failure, so the screen stays with its edits and shows sMessage.
+						if (editstatus == null || editstatus == "unauthorized" || editstatus == "badrequest")
+						{
+							sMessage = editstatus == "unauthorized" ? "Invalid session." : "The physical count was not updated.";
+							return false;
+						}
+
+						this.ProcessResponseIONAPI();
 						break;
 					default:
 						break;

@@ -45,9 +45,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             AddEditView = Intent.GetStringExtra("AddEditView");
             var pcitemobject = Intent.GetStringExtra("pcitemobject");
             var des = new DataContractJsonSerializer(typeof(PCWarehouseItem));
-            // The JSON is read as ASCII bytes, so characters outside ASCII in the item text do not
+            // The JSON is read as UTF-8 bytes, so characters outside ASCII in the item text
             // survive this round trip.
-            var ms = new MemoryStream(Encoding.ASCII.GetBytes(pcitemobject));
+            var ms = new MemoryStream(Encoding.UTF8.GetBytes(pcitemobject));
             currItem = (PCWarehouseItem)des.ReadObject(ms);
             InitializeScreen();
             ActionBar.SetIcon(Android.Resource.Color.Transparent);

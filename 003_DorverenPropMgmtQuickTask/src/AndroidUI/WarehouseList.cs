@@ -85,15 +85,17 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                // A failed load returns null; the list already shown is kept, so a tap still
+                // finds its row.
                 if (CommonFunctions.UseMingle(this))
                 {
                     //uses IONAPI                    
-                    Warehouses = await GetWarehousesListIONAPI();
+                    Warehouses = await GetWarehousesListIONAPI() ?? Warehouses;
                 }                
                 else
                 {
                     //uses direct HttpWebRequest                    
-                    Warehouses = await GetWarehousesList();
+                    Warehouses = await GetWarehousesList() ?? Warehouses;
                 }
                 // Bound after each load, so the adapter and its section index see the loaded rows.
                 SetupListView();
@@ -277,13 +279,18 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 String strWebMessage = null;
                 strWebMessage = await XPlatCommon.PostAuthorizedData(reqToken, XPlatCommon.HttpContentTypes.JSON, sr.ReadToEnd(), "POST");
-                // A non-null reply closes the spinner and shows sMessage, but true is returned in
-                // every case that throws nothing.
-                if (strWebMessage != null)
+                // The helper answers an expired session or a refused request with the text
+                // "unauthorized" or "badrequest" instead of throwing; like a missing reply, the
+                // count was not created, so sMessage says so and the caller shows it. Any other
+                // reply closes the spinner, as the direct path does.
+                if (strWebMessage == null || strWebMessage == "unauthorized" || strWebMessage == "badrequest")
                 {
-                    resetscreen();
+                    sMessage = strWebMessage == "unauthorized" ? "Invalid session." : "The physical count was not started.";
+                    return false;
                 }
-                
+
+                if (this.pb != null) { this.pb.Dismiss(); }
+
                 return true;
             }
             catch (WebException wex)

@@ -78,7 +78,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             
             // When "Items" is absent the existing item list is kept as is; when present it is
             // replaced, not merged.
-            if (obj["Items"] != null)
+            if (obj.ContainsKey("Items") && obj["Items"] != null)
             {
                 CurrentData.Items = new List<PCWarehouseItem>();
 
