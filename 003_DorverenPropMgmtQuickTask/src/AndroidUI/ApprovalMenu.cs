@@ -182,7 +182,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             CommonFunctions.RedirectToLogin(this, "");
                         };
 
-                        return "n";
+                        return "";
                     }
                 }
 
@@ -210,11 +210,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     }
                 };
             }
-            return "n";
+            return "";
         }
         /// <summary>
-        /// Every failure path returns "n" after showing a message, so callers always get "y" or
-        /// "n".
+        /// Every failure path returns "" after showing a message; "y" or "n" comes only from an
+        /// answer.
         /// </summary>
         public async Task<string> GetSimplifiedSetupValue()
         {
@@ -232,7 +232,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     {
                         CommonFunctions.RedirectToLogin(this, "");
                     };
-                    return "n";
+                    return "";
                 }
                 string responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 response.Close();
@@ -259,7 +259,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     }
                 };
             }
-            return "n";
+            return "";
         }
         public async Task<string> GetSimplifiedSetupValueIONAPI()
         {
@@ -288,7 +288,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         CommonFunctions.RedirectToLogin(this, "");
                     }
                 };
-                return "n";
+                return "";
             }
         }
 
@@ -321,8 +321,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 restext = await GetSimplifiedSetupValue();
             }
 
-            // The methods above only return "y" or "n", so this test always passes and the invoice
-            // screen opens even after an error message.
+            // The methods above return "" after an error message, so the invoice screen opens
+            // only on a "y" or "n" answer.
             if (restext != "")
             {
                 Intent activity3 = new Intent(this, typeof(InvoiceAuthActivity));

@@ -220,9 +220,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             CommonFunctions.SetFieldValue(this, Resource.Id.txtInvNumber, thisInvoice.InvoiceID ?? "", "textview");
 
-            // Round-trips through ToString and DateTime.Parse so both formats follow the device
-            // culture; an unparseable value throws to the caller's catch.
-            CommonFunctions.SetFieldValue(this, Resource.Id.txtInvDate, thisInvoice.InvoiceDate == null ? "" : DateTime.Parse(thisInvoice.InvoiceDate.ToString()).ToString("MM/dd/yyyy"), "textview");
+            // The month-first strings InvoiceService wrote are read back in the invariant culture
+            // and shown in the device culture; an unparseable value throws to the caller's catch.
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtInvDate, thisInvoice.InvoiceDate == null ? "" : DateTime.Parse(thisInvoice.InvoiceDate.ToString(), System.Globalization.CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
 
             // Currency symbol and separators come from the current culture.
             CommonFunctions.SetFieldValue(this, Resource.Id.txtInvAmount, String.Format("{0:C}", thisInvoice.InvoiceAmount), "textview");
@@ -247,7 +247,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             CommonFunctions.SetFieldValue(this, Resource.Id.txtInvDesc, thisInvoice.InvoiceDesc, "textview");
 
-            CommonFunctions.SetFieldValue(this, Resource.Id.txtInvDueDate, thisInvoice.DueDate == null ? "" : DateTime.Parse(thisInvoice.DueDate.ToString()).ToString("MM/dd/yyyy"), "textview");
+            CommonFunctions.SetFieldValue(this, Resource.Id.txtInvDueDate, thisInvoice.DueDate == null ? "" : DateTime.Parse(thisInvoice.DueDate.ToString(), System.Globalization.CultureInfo.InvariantCulture).ToString("MM/dd/yyyy"), "textview");
 
             string sStatus = "";
             sStatus = thisInvoice.Status ?? "";

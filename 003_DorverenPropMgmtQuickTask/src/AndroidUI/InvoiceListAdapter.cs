@@ -76,9 +76,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             Desc.SetText(item.InvoiceDesc, TextView.BufferType.Normal);
             InvoiceId.SetText(item.InvoiceID, TextView.BufferType.Normal);
             Vendor.SetText("Vendor: " + item.VendorID + " - " + item.VendorShortName, TextView.BufferType.Normal);
-            // DateTime.Parse throws on a null or badly formed due date; the ?? never applies,
-            // since String.Format does not return null.
-            DueDate.SetText(String.Format("{0:MMM dd yyyy}", DateTime.Parse(item.DueDate)) ?? "", TextView.BufferType.Normal);
+            // The due date is the month-first string InvoiceService wrote, read back in the
+            // invariant culture; a null or badly formed one shows empty.
+            DateTime dueDate;
+            DueDate.SetText(DateTime.TryParse(item.DueDate, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dueDate) ? String.Format("{0:MMM dd yyyy}", dueDate) : "", TextView.BufferType.Normal);
             Amount.SetText(String.Format("{0:C}", item.InvoiceAmount) ?? "", TextView.BufferType.Normal);
 
             return view;

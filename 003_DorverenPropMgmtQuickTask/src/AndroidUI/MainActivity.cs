@@ -507,10 +507,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 if (result == true)
                 {
-                    // This call is async void and is not awaited. GoToApprove runs before the two
-                    // sub-permission flags come back, so the approval screen can read them while
-                    // they are still false.
-                    GetApprovalPermissionsIONAPI();
+                    // The two sub-permission flags are awaited before GoToApprove, so the
+                    // approval screen reads them as fetched.
+                    await GetApprovalPermissionsIONAPI();
                     GoToApprove();
                 }
                 else
@@ -520,7 +519,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     {
                         if (result == true)
                         {
-                            GetApprovalPermissionsIONAPI();
+                            await GetApprovalPermissionsIONAPI();
                             GoToApprove();
                         }
                         else
@@ -532,7 +531,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             };
         }
 
-        async private void GetApprovalPermissionsIONAPI()
+        async private Task GetApprovalPermissionsIONAPI()
         {
             // The two checks run one after the other. Each result is written as soon as it
             // arrives.

@@ -70,8 +70,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
 
             CommonFunctions.CustomizeActionBar(this, sTitle, false);
-            // OnStart can run more than once, so each run adds another Click handler to the same
-            // button.
+            // OnStart can run more than once, so the handler is removed before it is added again.
+            btnApprove.Click -= ActOnPO;
             btnApprove.Click += ActOnPO;
         }
         public void ActOnPO(object sender, EventArgs e)

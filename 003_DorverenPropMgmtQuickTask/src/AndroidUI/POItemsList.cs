@@ -90,8 +90,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     objMyPOLineItems = new PurchaseOrders().GetPOLineItems(output);
                     ListView listView = this.FindViewById(Resource.Id.poitem_list) as ListView;
                     listView.Adapter = new POLineItemAdapter(this, objMyPOLineItems);
-                    // Each reload adds another ItemClick and button Click handler, so one tap can
-                    // start the next screen more than once.
+                    // Each reload removes the ItemClick and button Click handlers before adding
+                    // them again, so one tap starts the next screen once.
+                    listView.ItemClick -= HandleItemClick;
                     listView.ItemClick += HandleItemClick;
     
                     llBusyView.Visibility = ViewStates.Gone;
@@ -111,12 +112,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     var btnnote = FindViewById<Button>(Resource.Id.approve_button);
                     // All three buttons share one handler, which tells them apart by their visible
                     // text.
+                    btnnote.Click -= ActOnThePO;
                     btnnote.Click += ActOnThePO;
 
                     var btndeny = FindViewById<Button>(Resource.Id.deny_button);
+                    btndeny.Click -= ActOnThePO;
                     btndeny.Click += ActOnThePO;
 
                     var btnrevise = FindViewById<Button>(Resource.Id.revise_button);
+                    btnrevise.Click -= ActOnThePO;
                     btnrevise.Click += ActOnThePO;
                 }
             }
@@ -166,6 +170,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     objMyPOLineItems = new PurchaseOrders().GetPOLineItems(output);
                     ListView listView = this.FindViewById(Resource.Id.poitem_list) as ListView;
                     listView.Adapter = new POLineItemAdapter(this, objMyPOLineItems);
+                    listView.ItemClick -= HandleItemClick;
                     listView.ItemClick += HandleItemClick;
 
                     llBusyView.Visibility = ViewStates.Gone;
@@ -181,12 +186,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                     CommonFunctions.CustomizeActionBar(this, mypo.POId, true);
                     var btnnote = FindViewById<Button>(Resource.Id.approve_button);
+                    btnnote.Click -= ActOnThePO;
                     btnnote.Click += ActOnThePO;
 
                     var btndeny = FindViewById<Button>(Resource.Id.deny_button);
+                    btndeny.Click -= ActOnThePO;
                     btndeny.Click += ActOnThePO;
 
                     var btnrevise = FindViewById<Button>(Resource.Id.revise_button);
+                    btnrevise.Click -= ActOnThePO;
                     btnrevise.Click += ActOnThePO;
                 }
             }

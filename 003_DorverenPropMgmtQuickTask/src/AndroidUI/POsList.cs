@@ -191,17 +191,20 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                // A failed reload returns null; thislist keeps the rows the list still shows.
+                List<PO> list;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    thislist = await GetPOsListIONAPI();
+                    list = await GetPOsListIONAPI();
                 }
                 else
                 {
-                    thislist = await GetPOsList();
+                    list = await GetPOsList();
                 }
 
-                if (thislist != null)
+                if (list != null)
                 {
+                    thislist = list;
                     var lvPOs = FindViewById(Resource.Id.fastscrollalist) as ListView;
                     lvPOs.Adapter = new POsListAdapter(this, thislist);
                     lvPOs.FastScrollEnabled = true;
