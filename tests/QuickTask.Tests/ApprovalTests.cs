@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -14,6 +15,16 @@ namespace QuickTask.Tests
 
         static string Status(Ipm ipm, string key) => (string)ipm.Data("PO").Single(p => (string)p["KeyGUID"] == key)["Status"] ?? "P";
         static bool Authorized(Ipm ipm, string key) => (bool?)ipm.Data("InvoiceApi").Single(i => (string)i["InvoiceGUID"] == key)["Authorized"] == true;
+
+        /// <summary>A copy of the data whose "Fail" rows answer the next calls of their kind once each, in order.</summary>
+        static string WithFails(params (string Call, int Status, string Body)[] fails)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)));
+            data["Fail"] = new JsonArray(fails.Select(f => (JsonNode)new JsonObject { ["Call"] = f.Call, ["Times"] = 1, ["Status"] = f.Status, ["Body"] = f.Body }).ToArray());
+            var file = Path.Combine(Path.GetTempPath(), $"qt-approvals-{Guid.NewGuid():N}.json");
+            File.WriteAllText(file, data.ToJsonString());
+            return file;
+        }
 
         [Fact]
         public void ApprovingAPoRecordsTheDecisionAndTheListDropsIt()
@@ -147,13 +158,79 @@ namespace QuickTask.Tests
         {
             using var ipm = new Ipm(Data, version: 2);
             var p = new Phone().Prefs(ipm, "invoicer", "p").Run("tap authenticate_button", "tap ModuleApprover", "tap approveauthbtn", "dialog Ok",
-                "tap approvepomenubtn", "pick fastscrollalist 0", "tap revise_button");
+                "tap approvepomenubtn", "pick fastscrollalist 0", "menu notes_id", "back", "tap revise_button", "dialog Ok");
             Assert.Contains("[approvepomenubtn]", p.Screens[2]);
             Assert.StartsWith("tap approveauthbtn\n== ApprovalMenu", p.Screens[3]);
             Assert.Contains("needs to be version 10.2.0 SU6 or higher", p.Screens[3]);
-            Assert.StartsWith("tap revise_button\n== POItemsList", p.Last);
-            Assert.Contains("needs to be version 10.2.0 SU1 or higher", p.Last);
+            Assert.StartsWith("tap revise_button\n== POItemsList", p.Screens[^2]);
+            Assert.Contains("needs to be version 10.2.0 SU1 or higher", p.Screens[^2]);
+            Assert.DoesNotContain("-- AlertDialog", p.Last);   // the reload added no second handler
             Assert.Equal("P", Status(ipm, "po-1"));
+        }
+
+        [Fact]
+        public void ConfirmingAfterReturningToTheNotesAsksOnce()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone().Prefs(ipm).Run("tap authenticate_button", "tap ModuleApprover", "tap approvepomenubtn", "pick fastscrollalist 1",
+                "tap deny_button", "menu mm_preferences", "back", "tap confirm_button", "dialog No", "tap confirm_button", "dialog Yes", "dialog Ok");
+            Assert.StartsWith("back\n== POApprovalNotes", p.Screens[7]);
+            Assert.DoesNotContain("-- AlertDialog", p.Screens[9]);
+            Assert.Contains("message \"PO 2002 has been denied.\"", p.Screens[11]);
+            Assert.StartsWith("dialog Ok\n== POsList", p.Last);
+            Assert.Equal("D", Status(ipm, "po-2"));
+        }
+
+        [Fact]
+        public void InOAuthModeAReloadedPoAsksForTheNewerVersionOnce()
+        {
+            using var ipm = new Ipm(Data, version: 2);
+            var p = new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(new[] {
+                "tap ModuleApprover", "tap approvepomenubtn", "pick fastscrollalist 0", "menu notes_id", "back", "tap revise_button", "dialog Ok" }).ToArray());
+            Assert.StartsWith("back\n== POItemsList", p.Screens[^3]);
+            Assert.Contains("needs to be version 10.2.0 SU1 or higher", p.Screens[^2]);
+            Assert.StartsWith("dialog Ok\n== POItemsList", p.Last);
+            Assert.DoesNotContain("-- AlertDialog", p.Last);
+        }
+
+        [Fact]
+        public void InvoiceAuthorizationStaysClosedWhenItsSetupFails()
+        {
+            var data = WithFails(("GET InvoiceApi", 500, "boom"));
+            using var ipm = new Ipm(data);
+            var p = new Phone().Prefs(ipm).Run(SignInAndAuthorize.Concat(new[] { "dialog Ok", "tap approveauthbtn" }).ToArray());
+            Assert.Contains("(500) Internal Server Error", p.Screens[3]);
+            Assert.StartsWith("dialog Ok\n== ApprovalMenu", p.Screens[4]);
+            Assert.DoesNotContain("-- AlertDialog", p.Screens[4]);
+            Assert.StartsWith("tap approveauthbtn\n== InvoiceAuthActivity", p.Last);
+            Assert.Contains("[lvInvoices] ListView 3 rows", p.Last);
+            File.Delete(data);
+        }
+
+        [Fact]
+        public void OnADayFirstPhoneTheInvoiceDatesShow()
+        {
+            using var ipm = new Ipm(Data);
+            var p = new Phone { Locale = "en-GB" }.Prefs(ipm).Run(SignInAndAuthorize.Concat(new[] { "pick lvInvoices 0" }).ToArray());
+            Assert.Contains("0: \"Sink repair\" \"A-1001\" \"Vendor: AAAPLUMB - AAA Plumbing\" \"Mar 31 2024\"", p.Screens[3]);
+            Assert.StartsWith("pick lvInvoices 0\n== InvoiceAuthDetailActivity", p.Last);
+            Assert.Contains("[txtInvDate] TextView \"03/01/2024\"", p.Last);
+            Assert.Contains("[txtInvDueDate] TextView \"03/31/2024\"", p.Last);
+        }
+
+        [Fact]
+        public void AFailedPoListReloadKeepsItsRowsTappable()
+        {
+            var data = WithFails(("GET PO", 200, "[{\"POId\":\"2001\",\"PODesc\":\"Spring landscaping\",\"POAmount\":1250.0,\"KeyGUID\":\"po-1\"}]"), ("GET PO", 500, "boom"));
+            using var ipm = new Ipm(data);
+            var p = new Phone().Prefs(ipm).Run("tap authenticate_button", "tap ModuleApprover", "tap approvepomenubtn", "menu mm_preferences", "back",
+                "dialog Ok", "pick fastscrollalist 0");
+            Assert.Contains("[fastscrollalist] ListView 1 rows", p.Screens[3]);
+            Assert.Contains("(500) Internal Server Error", p.Screens[5]);
+            Assert.Contains("[fastscrollalist] ListView 1 rows", p.Screens[6]);
+            Assert.StartsWith("pick fastscrollalist 0\n== POItemsList", p.Last);
+            Assert.Contains("[tvVendor] TextView \"Green Thumb LLC\"", p.Last);
+            File.Delete(data);
         }
     }
 }
