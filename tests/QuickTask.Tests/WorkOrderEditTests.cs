@@ -19,7 +19,7 @@ namespace QuickTask.Tests
         static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         static JsonObject Added(Ipm ipm, int n = 0) => ipm.Data("WO").Select(w => w.AsObject()).Where(w => (int)w["WONumber"] > 1001).ElementAt(n);
         /// <summary>A copy of a data file whose Fail rows (api calls answered with a chosen status and body) come first.</summary>
-        internal static string WithFail(string data, string rows)
+        static string WithFail(string data, string rows)
         {
             var f = Path.Combine(Directory.CreateTempSubdirectory("qt-fail-").FullName, data);
             File.WriteAllText(f, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, data)).Replace("\"version\": 5,", "\"version\": 5, \"Fail\": [" + rows + "],"));
@@ -203,6 +203,20 @@ namespace QuickTask.Tests
             Assert.Contains("message \"Please specify resident.\"", p.Last);
             Assert.Equal(2, ipm.Data("WO").Count);
             Assert.Equal(2, ipm.Data("Image").Count);
+        }
+
+        [Fact]
+        public void AResidentKeySentAsTextIsSavedAsTheKey()
+        {
+            var d = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)));
+            d["Lease"][0]["ResiId"] = "5001";
+            var file = Path.Combine(Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
+            File.WriteAllText(file, d.ToJsonString());
+            using var ipm = new Ipm(file);
+            var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "type wotitle Sink again", "tap workordersave"));
+            Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
+            var wo = Added(ipm);
+            Assert.Equal(("OAK", "A", "101", "5001"), ((string)wo["PropertyId"], (string)wo["BldgId"], (string)wo["UnitId"], (string)wo["ResiId"]));
         }
 
         [Fact]
