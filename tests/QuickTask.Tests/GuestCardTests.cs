@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace QuickTask.Tests
@@ -8,11 +10,23 @@ namespace QuickTask.Tests
     public class GuestCardTests
     {
         // signs in, taps Prospect and opens property N (0 Oak Gardens, 1 Elm Court), then the commands
-        static Phone Run(Ipm ipm, int property, params string[] more) =>
-            new Phone().Prefs(ipm).Run(new[] { "tap authenticate_button", "tap ModuleProspector", "pick fastscrollalist " + property }.Concat(more).ToArray());
+        static Phone Run(Ipm ipm, int property, params string[] more) => Run(new Phone(), ipm, property, more);
+        static Phone Run(Phone phone, Ipm ipm, int property, params string[] more) =>
+            phone.Prefs(ipm).Run(new[] { "tap authenticate_button", "tap ModuleProspector", "pick fastscrollalist " + property }.Concat(more).ToArray());
+        // the server with data-guests.json changed, e.g. given Fail rows
+        static Ipm Changed(Action<JsonNode> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
+            change(data);
+            var file = Path.Combine(Path.GetTempPath(), $"qt-guests-{Guid.NewGuid():N}.json");
+            File.WriteAllText(file, data.ToJsonString());
+            return new Ipm(file);
+        }
+        static Ipm Failing(string call, int status, string body) =>
+            Changed(d => d["Fail"] = new JsonArray(new JsonObject { ["Call"] = call, ["Times"] = 1, ["Status"] = status, ["Body"] = body }));
         static string D(int y, int m, int d, int h = -1, int mi = 0) => h < 0 ? new DateTime(y, m, d).ToString("D", Us) : new DateTime(y, m, d, h, mi, 0).ToString("f", Us);
         static readonly System.Globalization.CultureInfo Us = new("en-US") { DateTimeFormat = { ShortTimePattern = "h:mm tt" } };
-        static string Keys(System.Text.Json.Nodes.JsonNode n, string keys) => string.Join(" ", keys.Split(' ').Select(k => (string)n[k]));
+        static string Keys(JsonNode n, string keys) => string.Join(" ", keys.Split(' ').Select(k => (string)n[k]));
         static readonly string[] NewContact = { "tap llNewContact", "tap llcontacttype", "pick LookUpView 0", "tap llcontactactiontaken", "pick LookUpView 0" };
         static readonly string[] Memos = { "pick guestcardslist 0", "menu action_settings", "menu nav_memos", "menu action_add", "pick LookUpView 0" };
 
@@ -151,6 +165,86 @@ namespace QuickTask.Tests
             Assert.Contains("message \"Value for People is not numeric. Please adjust value.\"", p.Screens[19]);
             Assert.Contains("message \"Memo expiration date must be after the memo effective date. Please adjust dates.\"", p.Last);
             Assert.Single(ipm.Data("Memos"));
+        }
+
+        [Fact]
+        public void SearchTypedWhenTheListFailedToLoadLeavesTheScreen()
+        {
+            using var ipm = Failing("GET Guest/GetGuestCards", 500, "{\"Message\":\"List down\"}");
+            var p = Run(ipm, 0, "dialog Ok", "type action_guestcardssearch bro");
+            Assert.Contains("message \"List down\"", p.Screens[3]);
+            Assert.DoesNotContain("FATAL", p.Last);
+            Assert.Contains("== GuestCardsList", p.Last);
+        }
+
+        [Fact]
+        public void AccentedTextOfContactsCommentsAndRoommatesIsKept()
+        {
+            using var ipm = Changed(d => d["LeasingAgents"][0]["AgentName"] = "José Ruiz");
+            var p = Run(ipm, 0, new[] { "pick guestcardslist 0" }.Concat(NewContact).Concat(new[] { "tap llcontactagent", "pick LookUpView 0", "tap btnsavecontact",
+                "pick lvContacts 1", "tap btnsavecontact", "tap llNewComment", "type etcommentdesc Crème brûlée", "tap btnsavecomment", "pick lvComments 2",
+                "tap btnsavecomment", "tap llNewRoommate", "type txtFirstName Zoë", "type txtLastName Noël", "tap saverm", "tap btnSaveGuestCard" }).ToArray());
+            Assert.Contains("[tvcontactagent] TextView \"José Ruiz", p.Screens[13]);
+            Assert.Contains("[etcommentdesc] EditText \"Crème brûlée\"", p.Screens[18]);
+            var g = ipm.Data("Guest")[0];
+            Assert.Equal("José Ruiz (LA1)|Crème brûlée|Zoë Noël", $"{g["Contacts"][1]["LeasingAgentName"]}|{g["Comments"][2]["CommentDesc"]}|{g["Roommates"][2]["OccuFirstName"]} {g["Roommates"][2]["OccuLastName"]}");
+        }
+
+        [Fact]
+        public void DayFirstPhoneShowsThePickedDatesOfCardAndComment()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var gb = new System.Globalization.CultureInfo("en-GB");
+            var p = Run(new Phone { Locale = "en-GB" }, ipm, 0, "menu action_logout", "tap llDateNeeded", "date 2024 5 20", "tap llNewComment", "tap lldate", "date 2024 6 1");
+            Assert.Contains("[txtDateNeeded] TextView \"" + new DateTime(2024, 5, 20).ToString("D", gb) + "\"", p.Screens[6]);
+            Assert.Contains("[tvcommentdate] TextView \"" + new DateTime(2024, 6, 1).ToString("D", gb) + "\"", p.Last);
+        }
+
+        [Fact]
+        public void CommentWithoutADateOpensForEditing()
+        {
+            using var ipm = Changed(d => d["Guest"][0]["Comments"][1]["CommentDate"] = null);
+            var p = Run(ipm, 0, "pick guestcardslist 0", "pick lvComments 1");
+            Assert.Contains("[etcommentdesc] EditText \"Has a cat\"", p.Last);
+            Assert.Contains("[tvcommentdate] TextView \"" + DateTime.Now.ToString("D", Us) + "\"", p.Last);
+        }
+
+        [Fact]
+        public void SaveReplyThatIsNotASuccessKeepsTheCardToSaveAgain()
+        {
+            using var ipm = Failing("POST Guest", 200, "saved?");
+            var p = Run(ipm, 0, "pick guestcardslist 0", "type txtPhoneNo2 555-0199", "tap btnSaveGuestCard", "dialog Ok", "tap btnSaveGuestCard");
+            Assert.Contains("== GuestCardActivity", p.Screens[6]);
+            Assert.Contains("0: \"Brown, Alice\"", p.Last);
+            Assert.Equal("555-0199", (string)ipm.Data("Guest")[0]["Address"]["Phone2No"]);
+        }
+
+        [Fact]
+        public void PolicyListWithoutThePropertysEntriesStillChecksTheCard()
+        {
+            using var ipm = Failing("GET Policies", 200, "[]");
+            var p = Run(ipm, 0, "menu action_logout", "tap btnSaveGuestCard");
+            Assert.Contains("message \"Please specify prospect's last name.\\nPlease add new contact and specify the required data.\\n", p.Last);
+            Assert.Equal(2, ipm.Data("Guest").Count);
+        }
+
+        [Fact]
+        public void MemosListFailedOnceLoadsOnTheNextStart()
+        {
+            using var ipm = Failing("GET Memos", 500, "{\"Message\":\"Memos down\"}");
+            var p = Run(ipm, 0, Memos.Take(3).Concat(new[] { "dialog Ok", "menu action_add", "pick LookUpView 0", "back" }).ToArray());
+            Assert.Contains("message \"Memos down\"", p.Screens[6]);
+            Assert.Contains("[guestmemoslistview] ListView 1 rows\n    0: \"Interview (INT)\"", p.Last);
+        }
+
+        [Fact]
+        public void FailedMemoSaveShowsItsMessageAndCanBeSavedAgain()
+        {
+            using var ipm = Failing("POST Memos", 500, "{\"Message\":\"Memo store down\"}");
+            var p = Run(ipm, 0, Memos.Concat(new[] { "type fieldValue Cook", "type fieldValue#1 2", "tap MemoSaveButton", "dialog Ok", "tap MemoSaveButton" }).ToArray());
+            Assert.Contains("message \"Memo store down\"", p.Screens[11]);
+            Assert.Contains("[guestmemoslistview] ListView 2 rows", p.Last);
+            Assert.Equal(2, ipm.Data("Memos").Count);
         }
 
         // OAuth mode: the same jobs through the ION forms of the calls (screens 1-7 sign in, 8-9 open Oak Gardens)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization.Json;
@@ -606,9 +607,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             CommonFunctions.SetFieldValue(this, Resource.Id.lblhomezipcode, GCC.ApplyPolicy(PropertyPolicies, "P16.262") + "Home Zip Code:", "textview");
             LinearLayout llqualified = FindViewById<LinearLayout>(Resource.Id.llQualified);
             // The Qualified switch is shown only for property type "3". The type is taken from the
-            // last policy entry for this property. If no entry has this PropertyId, FindLast
-            // returns null and reading PropertyType throws.
-            if (PropertyPolicies.FindLast(x => x.PropertyId == PID).PropertyType != "3")
+            // last policy entry for this property. With no policy list, or no entry with this
+            // PropertyId, the switch is hidden.
+            if (PropertyPolicies?.FindLast(x => x.PropertyId == PID)?.PropertyType != "3")
             {
                 llqualified.Visibility = ViewStates.Gone;
             }
@@ -709,9 +710,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestcontactobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCContact));
-                            // The returned JSON is read back as ASCII bytes. Characters outside
-                            // ASCII become '?' in the rebuilt record.
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCContact gcContactRecord = (GCContact)ser.ReadObject(ms);
                             // A card loaded without contacts may have a null list. It is created
                             // on the first add.
@@ -727,7 +726,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestcontactobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCContact));
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCContact gcContactRecord = (GCContact)ser.ReadObject(ms);
                             // An edit is copied field by field into the existing row, so the same
                             // object stays in the list and keeps its place. An index of -1 changes
@@ -752,7 +751,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestcommentobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCComment));
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCComment gcCommentRecord = (GCComment)ser.ReadObject(ms);
                             if (CurrentData.Comments == null)
                             {
@@ -766,7 +765,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestcommentobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCComment));
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCComment gcCommentRecord = (GCComment)ser.ReadObject(ms);
                             int indx = data.GetIntExtra("currentcommentindex", -1);
                             if (indx != -1)
@@ -786,7 +785,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestroommateobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCRoommate));
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCRoommate gcRoommateRecord = (GCRoommate)ser.ReadObject(ms);
                             if (CurrentData.Roommates == null)
                             {
@@ -803,7 +802,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         {
                             returnedData = data.GetStringExtra("guestroommateobject");
                             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(GCRoommate));
-                            MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(returnedData));
+                            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(returnedData));
                             GCRoommate gcRoommateRecord = (GCRoommate)ser.ReadObject(ms);
                             int indx = data.GetIntExtra("currentroommateindex", -1);
                             if (indx != -1)
@@ -849,9 +848,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                     int itemHeight = CommonFunctions.DIPs_in_IntValue((ContactsData.Count * 43), this);
                                     devicelp.Height = itemHeight;
                                     contactsListView.Adapter = new ContactsListAdapter(this, ContactsData);
-                                    // Each call of CreateListViewAdapter adds this handler again
-                                    // to the same ListView. It runs after every add, edit and
-                                    // delete.
+                                    contactsListView.ItemClick -= ContactEdit;
                                     contactsListView.ItemClick += ContactEdit;
                                     RegisterForContextMenu(contactsListView);
                                     if (ContactsData.Count > 0)
@@ -880,6 +877,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                     int itemHeight = CommonFunctions.DIPs_in_IntValue((CommentsData.Count * 43), this);
                                     devicelp.Height = itemHeight;
                                     commentsListView.Adapter = new CommentsListAdapter(this, CommentsData);
+                                    commentsListView.ItemClick -= CommentEdit;
                                     commentsListView.ItemClick += CommentEdit;
                                     RegisterForContextMenu(commentsListView);
                                     if (CommentsData.Count > 0)
@@ -916,6 +914,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                                         int itemHeight = CommonFunctions.DIPs_in_IntValue(((RoommatesData.Count - 1) * 43), this);
                                         devicelp.Height = itemHeight;
                                         roommatesListView.Adapter = new RoommatesListAdapter(this, RoommatesData);
+                                        roommatesListView.ItemClick -= RoommateEdit;
                                         roommatesListView.ItemClick += RoommateEdit;
                                         RegisterForContextMenu(roommatesListView);
                                         vMT.Visibility = ViewStates.Visible;
@@ -1197,13 +1196,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     CalendarDate = CurrentData.AppointmentDate;
                     break;
             }
-            // An empty or null stored date opens the picker on today. A stored date is parsed with
-            // the device culture, so it must be in a form DateTime.Parse accepts on that device.
-            CalendarDate = (CalendarDate ?? "") == "" ? string.Format("{0:MM/dd/yyyy}", DateTime.Now) : CalendarDate;
+            // An empty or null stored date opens the picker on today. A stored MM/dd/yyyy date is
+            // read month first; any other stored date with the device culture.
+            CalendarDate = (CalendarDate ?? "") == "" ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now) : CalendarDate;
             DatePickerDialog dpd = new DatePickerDialog(this, OnDateSet,
-                DateTime.Parse(CalendarDate).Year,
-                DateTime.Parse(CalendarDate).Month - 1,
-                DateTime.Parse(CalendarDate).Day);
+                GuestCardsCommon.ParseStoredDate(CalendarDate).Year,
+                GuestCardsCommon.ParseStoredDate(CalendarDate).Month - 1,
+                GuestCardsCommon.ParseStoredDate(CalendarDate).Day);
             // The dialog id is captured here, so one OnDateDialogDone can tell which date field
             // the picked value belongs to. OnDateSet is left empty, and the value is read from the
             // picker when Done is pressed.
@@ -1264,15 +1263,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 case DATE_NEEDED:
                     // Dates other than the appointment are stored as MM/dd/yyyy with no time part.
-                    // The format is fixed here so the stored text does not depend on the device
-                    // culture.
-                    CurrentData.DateNeeded = string.Format("{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
+                    // The format and its separator are fixed here so the stored text does not
+                    // depend on the device culture.
+                    CurrentData.DateNeeded = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
                     break;
                 case ACTION_TAKEN_DATE:
-                    CurrentData.GuestActionDate = string.Format("{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
+                    CurrentData.GuestActionDate = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
                     break;
                 case FOLLOW_UP_DATE:
-                    CurrentData.FollowupDate = string.Format("{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
+                    CurrentData.FollowupDate = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", sender.DatePicker.DateTime);
                     break;
                 case NEXTAPPT_DATE:
                     // The next appointment keeps its time of day when only the date changes. If
@@ -1315,15 +1314,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             switch (dialogId)
             {
                 case DATE_NEEDED:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.txtDateNeeded, DateTime.Parse(CurrentData.DateNeeded).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.txtDateNeeded, GuestCardsCommon.ParseStoredDate(CurrentData.DateNeeded).ToString("D"), "textview");
                     break;
                 case ACTION_TAKEN_DATE:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.lblguestactiondt, DateTime.Parse(CurrentData.GuestActionDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.lblguestactiondt, GuestCardsCommon.ParseStoredDate(CurrentData.GuestActionDate).ToString("D"), "textview");
                     break;
                 case FOLLOW_UP_DATE:
                     // Stored dates are shown in the long "D" pattern, such as "Tuesday, March 5,
                     // 2024" in en-US, while they are stored as MM/dd/yyyy.
-                    CommonFunctions.SetFieldValue(this, Resource.Id.txtFollowUpDate, DateTime.Parse(CurrentData.FollowupDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.txtFollowUpDate, GuestCardsCommon.ParseStoredDate(CurrentData.FollowupDate).ToString("D"), "textview");
                     break;
                 case NEXTAPPT_DATE:
                     CommonFunctions.SetFieldValue(this, Resource.Id.lblnextapptdate, DateTime.Parse(CurrentData.AppointmentDate).ToString("D"), "textview");
@@ -1366,6 +1365,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // save path must end there.
             pb.SetCancelable(false);
             pb.Show();
+            // A message left from an earlier failed save or load is not shown again.
+            sMessage = "";
             if (CommonFunctions.UseMingle(this))
             {
                 // A failed save, whether false or caught, stays on the screen through resetscreen
@@ -1391,7 +1392,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 pb.Dismiss();
             }
-            // sMessage is also set by failed loads. A text left from earlier is shown again here.
+            // sMessage is cleared when a save starts, so only this save's failure is shown here.
             if (sMessage != "")
             {
                 CommonFunctions.ShowMessage(sMessage, this, false);
@@ -1443,8 +1444,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     };
                     return false;
                 }
-                // The response is handled by ProcessResponse, which dismisses the progress dialog
-                // and leaves the screen itself.
+                // The response is handled by ProcessResponse, which on a save success dismisses
+                // the progress dialog and leaves the screen itself.
                 return ProcessResponse(httpRes);
             }
             catch (Exception ex)
@@ -1469,12 +1470,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
+                // A reply that is not a save success keeps the card on screen. The caller sees
+                // false and resetscreen shows this message.
                 sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
+                return false;
             }
-            finally
-            {
-                resetscreen(true);
-            }
+            resetscreen(true);
             return true;
         }
         public async Task<bool> SaveGCIONAPI()
@@ -1522,12 +1523,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (Exception ex)
             {
                 bool gotologin = false;
+                // A reply that is not a save success keeps the card on screen. The caller sees
+                // false and resetscreen shows this message.
                 sMessage = CommonFunctions.GetErrorMessage(ex, ref gotologin);
+                return false;
             }
-            finally
-            {
-                resetscreen(true);
-            }
+            resetscreen(true);
             return true;
         }
         private void GoBackToGuestCardsList()

@@ -79,6 +79,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         public bool OnQueryTextChange(string newText)
         {
+            // Text typed before the list has loaded filters nothing: there is no list yet.
+            if (CachedGuestCards == null)
+            {
+                return true;
+            }
             newText = newText.ToLower();
             // Lowercasing first makes the search case-insensitive. For example, "SMI" matches
             // "Smith".
@@ -92,8 +97,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 this.guestcardslistview.SetFilterText(newText);
 
-                // This needs CachedGuestCards to be loaded, so typing before the list arrives
-                // throws.
                 GuestCards = CachedGuestCards.FindAll(x => x.GuestLastName.ToLower().Contains(newText));
             }
             // The adapter is rebuilt on the filtered list so that HandleItemClick's positions

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -9,6 +10,7 @@ using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
+using Dorveren.PropMgmt.QuickTask.Shared;
 
 namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 {
@@ -51,9 +53,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string comment = Intent.GetStringExtra("guestcommentobject");
 
             var DCS = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Dorveren.PropMgmt.QuickTask.Model.GCComment));
-            // The JSON extra is encoded as ASCII, so any non-ASCII characters in the comment
-            // become '?' before deserializing.
-            var mstream = new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(comment));
+            var mstream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(comment));
             currComment = (Dorveren.PropMgmt.QuickTask.Model.GCComment)DCS.ReadObject(mstream);
             // Any mode other than "i" is forced to "e", so a returned comment is always marked
             // either as inserted or as edited.
@@ -98,9 +98,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             try
             {
-                // CommentDate must parse here; a failure falls into the catch, which hides the
+                // An empty CommentDate keeps today's date that SetupScreenControls put in the label.
+                // A stored date must parse here; a failure falls into the catch, which hides the
                 // busy view but leaves the form hidden.
-                CommonFunctions.SetFieldValue(this, Resource.Id.tvcommentdate, DateTime.Parse(currComment.CommentDate).ToString("D"), "textview");
+                if ((currComment.CommentDate ?? "") != "")
+                    CommonFunctions.SetFieldValue(this, Resource.Id.tvcommentdate, GuestCardsCommon.ParseStoredDate(currComment.CommentDate).ToString("D"), "textview");
                 CommonFunctions.SetFieldValue(this, Resource.Id.etcommentdesc, currComment.CommentDesc, "edittext");
 
                 guestcommentscreen.Visibility = ViewStates.Visible;
@@ -143,10 +145,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             };
             //If the GuestCommentDate is null, set the CommentDate to SysDate
             string assignDateTime = "";
-            if (currComment.CommentDate != null)
+            if ((currComment.CommentDate ?? "") != "")
             {
                 DateTime currdt;
-                currdt = DateTime.Parse(currComment.CommentDate.ToString());
+                currdt = GuestCardsCommon.ParseStoredDate(currComment.CommentDate.ToString());
                 assignDateTime = currdt.ToString("D");
             }
 
@@ -171,12 +173,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             string selDate = "";
             if (id == COMMENT_DATE) { selDate = currComment.CommentDate; }
-            // With no date set the picker opens on today, formatted MM/dd/yyyy so DateTime.Parse
-            // below can read it back.
-            selDate = (selDate ?? "") == "" ? string.Format("{0:MM/dd/yyyy}", System.DateTime.Now) : selDate;
+            // With no date set the picker opens on today, formatted MM/dd/yyyy so ParseStoredDate
+            // below reads it back month first.
+            selDate = (selDate ?? "") == "" ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", System.DateTime.Now) : selDate;
 
             //instantiate a new date dialog
-            DatePickerDialog dpdialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(selDate).Year, DateTime.Parse(selDate).Month - 1, DateTime.Parse(selDate).Day);
+            DatePickerDialog dpdialog = new DatePickerDialog(this, OnDateSet, GuestCardsCommon.ParseStoredDate(selDate).Year, GuestCardsCommon.ParseStoredDate(selDate).Month - 1, GuestCardsCommon.ParseStoredDate(selDate).Day);
             //set both done and cancel buttons implicitly
             dpdialog.SetButton("Done", (sender, e) => { OnDateDialogDone(sender, id); });
             // Android keeps the created dialog for this id, so Cancel removes it and the next
@@ -196,7 +198,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // Only Done writes the date back; OnDateSet is left empty, so changing the picker
                 // alone changes nothing.
-                currComment.CommentDate = string.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                currComment.CommentDate = string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
             }
 
             UpdateDate(dialogId);
@@ -212,7 +214,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             if (dialogId == GuestCommentActivity.COMMENT_DATE)
             {
-                CommonFunctions.SetFieldValue(this, Resource.Id.tvcommentdate, DateTime.Parse(currComment.CommentDate).ToString("D"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.tvcommentdate, GuestCardsCommon.ParseStoredDate(currComment.CommentDate).ToString("D"), "textview");
             }
         }
 

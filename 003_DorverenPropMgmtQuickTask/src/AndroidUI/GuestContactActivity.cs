@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Android.App;
 using Android.Content;
@@ -72,11 +73,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string proppolicies = Intent.GetStringExtra("proppolicies");
 
             var DCS = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Dorveren.PropMgmt.QuickTask.Model.GCContact));
-            var mstream = new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(contact));
+            var mstream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(contact));
             currContact = (Dorveren.PropMgmt.QuickTask.Model.GCContact)DCS.ReadObject(mstream);
 
             var DCSprop = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(List<Dorveren.PropMgmt.QuickTask.Model.PropertyPolicies>));
-            var mstreamprop = new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(proppolicies));
+            var mstreamprop = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(proppolicies));
             PropertyPolicies = (List<Dorveren.PropMgmt.QuickTask.Model.PropertyPolicies>)DCSprop.ReadObject(mstreamprop);
 
             // Any mode other than "i" is forced to "e", the same rule as for comments.
@@ -216,10 +217,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             string selDate = "";
             if (id == CONTACT_DATE) { selDate = currContact.ContactDate; }
-            selDate = (selDate ?? "") == "" ? string.Format("{0:MM/dd/yyyy}", System.DateTime.Now) : selDate;
+            selDate = (selDate ?? "") == "" ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", System.DateTime.Now) : selDate;
 
             //instantiate a new date dialog
-            DatePickerDialog dpdialog = new DatePickerDialog(this, OnDateSet, DateTime.Parse(selDate).Year, DateTime.Parse(selDate).Month - 1, DateTime.Parse(selDate).Day);
+            DatePickerDialog dpdialog = new DatePickerDialog(this, OnDateSet, GuestCardsCommon.ParseStoredDate(selDate).Year, GuestCardsCommon.ParseStoredDate(selDate).Month - 1, GuestCardsCommon.ParseStoredDate(selDate).Day);
             //set both done and cancel buttons implicitly
             dpdialog.SetButton("Done", (sender, e) => { OnDateDialogDone(sender, id); }); //Set done
             dpdialog.SetButton2("Cancel", OnDateDialogCancel);//Set cancel

@@ -327,17 +327,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                List<Memos> loaded;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    Memos = await GetGuestMemosListIONAPI();
+                    loaded = await GetGuestMemosListIONAPI();
                 }
                 else{
-                    Memos = await GetGuestMemosList();
+                    loaded = await GetGuestMemosList();
                 }
 
                 // A null list means the fetch failed or the session expired, and the screen stays
-                // as it was with no new binding.
-                if (Memos != null)
+                // as it was with no new binding. Memos keeps the last list, so a later reload and
+                // the rows still shown work on it.
+                if (loaded != null)
                 {
                     //Bind listview
                     guestmemoslistview = FindViewById(Resource.Id.guestmemoslistview) as ListView;

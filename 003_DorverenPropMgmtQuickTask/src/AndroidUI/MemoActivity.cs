@@ -62,12 +62,14 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             SetContentView(Resource.Layout.MemoDetails);
 
             ActionBar.SetIcon(Android.Resource.Color.Transparent);
+            // Loaded once: the rows and the save handler are added once, and coming back to the
+            // screen keeps the edits not yet saved.
+            InitializeScreen();
         }
 
         protected override void OnStart()
         {
             base.OnStart();
-            InitializeScreen();
         }
 
         private void InitializeScreen()
@@ -622,17 +624,21 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             pb.SetCancelable(false);
             pb.Show();
 
-            // The progress dialog is closed only in resetscreen. resetscreen runs only when the
-            // save returns true, so on false the spinner stays up.
+            // The progress dialog is closed only in resetscreen. When the save returns false,
+            // resetscreen shows the stored message and the screen stays open.
             if (CommonFunctions.UseMingle(this))
             {
                 if (await SaveGuestMemoIONAPI())
                     resetscreen();
+                else
+                    resetscreen(false);
             }
             else
             {
                 if (await SaveGuestMemo())
                     resetscreen();
+                else
+                    resetscreen(false);
             }
         }
 
@@ -695,19 +701,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
         }
 
-        public void resetscreen()
+        public void resetscreen(bool saved = true)
         {
             if (pb != null)
                 pb.Dismiss();
 
             // A saved error message is shown and the screen stays open. With no message the
-            // activity finishes.
+            // activity finishes, unless the save failed.
             if (sMessage != "")
             {
                 CommonFunctions.ShowMessage(sMessage, this);
                 sMessage = "";
             }
-            else
+            else if (saved)
             {
                 Finish();
             }

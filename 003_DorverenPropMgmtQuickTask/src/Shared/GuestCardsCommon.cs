@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dorveren.PropMgmt.QuickTask.Model;
 using System.Json;
 
@@ -13,6 +14,16 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
     {
         public GuestCardsCommon()
         {
+        }
+
+        /// <summary>
+        /// Reads a stored date. The MM/dd/yyyy text that the date pickers write is month first on
+        /// every device; any other text (the server's dates, the device's own long forms) is read
+        /// with the device culture.
+        /// </summary>
+        public static DateTime ParseStoredDate(string value)
+        {
+            return DateTime.TryParseExact(value, "MM/dd/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date) ? date : DateTime.Parse(value);
         }
 
         /// <summary>
@@ -88,10 +99,10 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
             if (PropertyPoliciesData != null)
             {
-                // Find returns null when no entry has this number, and reading PolicyValue then
-                // throws. If the list itself is null, policy stays "" and the cases below read it
-                // as not "N" and not "Y".
-                policy = PropertyPoliciesData.Find(x => x.PolicyNo == policyno).PolicyValue;
+                // Find returns null when no entry has this number, and policy is then null, as
+                // for an entry without a value. If the list itself is null, policy stays "". The
+                // cases below read both as not "N" and not "Y".
+                policy = PropertyPoliciesData.Find(x => x.PolicyNo == policyno)?.PolicyValue;
             }
             switch (policyno)
             {
@@ -378,10 +389,9 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                 if (CurrentData.Address.State == null || CurrentData.Address.State.Length == 0) { errmsg = errmsg + "Please specify state.\n"; }
                 if (CurrentData.Address.ZipCode == null || CurrentData.Address.ZipCode.Length == 0) { errmsg = errmsg + "Please specify zip code.\n"; }
             }
-            // FindLast throws when no policy belongs to PID, so the list must hold at least one
-            // entry for this property. Only property type "3" checks class, university and home
-            // zip.
-            if (PropertyPoliciesData.FindLast(x => x.PropertyId == PID).PropertyType == "3")
+            // With no policy list, or no entry for PID, the property type is unknown and these
+            // checks are skipped. Only property type "3" checks class, university and home zip.
+            if (PropertyPoliciesData?.FindLast(x => x.PropertyId == PID)?.PropertyType == "3")
             {
                 if (this.ApplyPolicy(PropertyPoliciesData, "P16.259") == "*")
                 {
