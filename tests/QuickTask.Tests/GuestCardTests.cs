@@ -201,6 +201,17 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void DayFirstPhoneAddsAMemoWithAPickedDate()
+        {
+            using var ipm = new Ipm("data-guests.json");
+            var p = Run(new Phone { Locale = "en-GB" }, ipm, 0, Memos.Concat(new[] { "type fieldValue Cook", "type fieldValue#1 2", "tap llLookUpRow#0", "date 2024 7 13",
+                "tap MemoSaveButton" }).ToArray());
+            Assert.Contains("[fieldValue] TextView \"" + new DateTime(2024, 7, 13).ToString("D", new System.Globalization.CultureInfo("en-GB")) + "\"", p.Screens[12]);
+            Assert.Contains("[guestmemoslistview] ListView 2 rows", p.Last);
+            Assert.Equal("07/13/2024", (string)ipm.Data("Memos")[1]["GCMemoDetails"][2]["PromptValue"]);
+        }
+
+        [Fact]
         public void CommentWithoutADateOpensForEditing()
         {
             using var ipm = Changed(d => d["Guest"][0]["Comments"][1]["CommentDate"] = null);

@@ -597,9 +597,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string ee = "";
             if ((item.EffectiveDate??"") != "")
             {
-                // Formats a date as, for example, "Tue, Mar 05, 2019"; DateTime.Parse uses the
-                // device culture and throws on text it cannot read.
-                ee = "Effective: " + string.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.EffectiveDate));
+                // Formats a date as, for example, "Tue, Mar 05, 2019"; ParseStoredDate reads
+                // MM/dd/yyyy month first, other text with the device culture, and throws on text
+                // it cannot read.
+                ee = "Effective: " + string.Format("{0:ddd, MMM dd, yyyy}", GuestCardsCommon.ParseStoredDate(item.EffectiveDate));
             }else{
                 ee = "Effective: - ";
             }
@@ -610,7 +611,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if ((item.ExpirationDate??"") != "")
             {
-                ee = ee + "Expiration: " + string.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.ExpirationDate));
+                ee = ee + "Expiration: " + string.Format("{0:ddd, MMM dd, yyyy}", GuestCardsCommon.ParseStoredDate(item.ExpirationDate));
             }else{
                 ee = ee + "Expiration: - ";
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Json;
 using System.Net;
@@ -264,11 +265,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             break;
                         case "d":
                             // An empty or null value leaves fval as "" so the hint shows. A
-                            // non-empty value must parse with DateTime.Parse, or rendering stops
+                            // non-empty value must parse with ParseStoredDate, or rendering stops
                             // with an exception.
                             if ((CurrentData.GCMemoDetails[i].PromptValue ?? "") != "")
                             {
-                                var thedate = DateTime.Parse(CurrentData.GCMemoDetails[i].PromptValue);
+                                var thedate = GuestCardsCommon.ParseStoredDate(CurrentData.GCMemoDetails[i].PromptValue);
                                 fval = thedate.ToString("D");
                             }
                             LL = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.LookUpRow, null);
@@ -437,17 +438,17 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 // In add mode, EffectiveDate is set to today and ExpirationDate to the month end
                 // of today, replacing any loaded dates.
-                CurrentData.EffectiveDate = DateTime.Parse(DateTime.Now.ToString()).ToString("MM/dd/yyyy");
+                CurrentData.EffectiveDate = DateTime.Parse(DateTime.Now.ToString()).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 CurrentData.ExpirationDate = XPlatCommon.GetMonthEnd(CurrentData.EffectiveDate);
             }
             if ((CurrentData.EffectiveDate ?? "") != "")
-                CommonFunctions.SetFieldValue(this, Resource.Id.MemoFirstDate, DateTime.Parse(CurrentData.EffectiveDate).ToString("D"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.MemoFirstDate, GuestCardsCommon.ParseStoredDate(CurrentData.EffectiveDate).ToString("D"), "textview");
             if ((CurrentData.ExpirationDate ?? "") != "")
-                CommonFunctions.SetFieldValue(this, Resource.Id.MemoSecondDate, DateTime.Parse(CurrentData.ExpirationDate).ToString("D"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.MemoSecondDate, GuestCardsCommon.ParseStoredDate(CurrentData.ExpirationDate).ToString("D"), "textview");
             if ((CurrentData.NotifyDate ?? "") != "")
-                CommonFunctions.SetFieldValue(this, Resource.Id.MemoThirdDate, DateTime.Parse(CurrentData.NotifyDate).ToString("D"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.MemoThirdDate, GuestCardsCommon.ParseStoredDate(CurrentData.NotifyDate).ToString("D"), "textview");
             if ((CurrentData.ActionDate ?? "") != "")
-                CommonFunctions.SetFieldValue(this, Resource.Id.MemoFourthDate, DateTime.Parse(CurrentData.ActionDate).ToString("D"), "textview");
+                CommonFunctions.SetFieldValue(this, Resource.Id.MemoFourthDate, GuestCardsCommon.ParseStoredDate(CurrentData.ActionDate).ToString("D"), "textview");
             // The header uses the server's description with the form code when one is present.
             // Otherwise it falls back to the description passed in the Intent.
             var _format = ((CurrentData.FormDescription ?? "") == "" ? MemoFormDescription : CurrentData.FormDescription + " (" + CurrentData.FormCode + ")");
@@ -512,12 +513,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     break;
             }
             // An empty or null stored date opens the picker on today. A non-empty value must parse
-            // with DateTime.Parse, or the dialog throws here.
-            forformat = (forformat ?? "") == "" ? String.Format("{0:MM/dd/yyyy}", DateTime.Now) : forformat;
+            // with ParseStoredDate, or the dialog throws here.
+            forformat = (forformat ?? "") == "" ? String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now) : forformat;
 
             // The DatePickerDialog month is zero-based, so a stored "03/15/2024" opens on month
             // index 2.
-            DatePickerDialog dpd = new DatePickerDialog(this, OnDateSet, DateTime.Parse(forformat).Year, (DateTime.Parse(forformat).Month - 1), DateTime.Parse(forformat).Day);
+            DatePickerDialog dpd = new DatePickerDialog(this, OnDateSet, GuestCardsCommon.ParseStoredDate(forformat).Year, (GuestCardsCommon.ParseStoredDate(forformat).Month - 1), GuestCardsCommon.ParseStoredDate(forformat).Day);
             // The stored value is written only from the Done button, through OnDateDialogDone.
             // OnDateSet is left empty, so picking a date without pressing Done changes nothing.
             dpd.SetButton("Done", (sender, e) =>
@@ -537,19 +538,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 case EFFECTIVE_DATE:
                     // Every stored date uses the MM/dd/yyyy text form. DefaultInFields and
                     // UpdateDate parse it back and show it with the long "D" format.
-                    CurrentData.EffectiveDate = String.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                    CurrentData.EffectiveDate = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
                     break;
                 case EXPIRATION_DATE:
-                    CurrentData.ExpirationDate = String.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                    CurrentData.ExpirationDate = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
                     break;
                 case NOTIFY_DATE:
-                    CurrentData.NotifyDate = String.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                    CurrentData.NotifyDate = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
                     break;
                 case ACTION_DATE:
-                    CurrentData.ActionDate = String.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                    CurrentData.ActionDate = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
                     break;
                 default:
-                    CurrentData.GCMemoDetails[dialogId - 4].PromptValue = String.Format("{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
+                    CurrentData.GCMemoDetails[dialogId - 4].PromptValue = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", ((DatePickerDialog)sender).DatePicker.DateTime);
                     break;
             }
             UpdateDate(dialogId);
@@ -568,16 +569,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             switch (dialogId)
             {
                 case EFFECTIVE_DATE:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoFirstDate, DateTime.Parse(CurrentData.EffectiveDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoFirstDate, GuestCardsCommon.ParseStoredDate(CurrentData.EffectiveDate).ToString("D"), "textview");
                     break;
                 case EXPIRATION_DATE:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoSecondDate, DateTime.Parse(CurrentData.ExpirationDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoSecondDate, GuestCardsCommon.ParseStoredDate(CurrentData.ExpirationDate).ToString("D"), "textview");
                     break;
                 case NOTIFY_DATE:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoThirdDate, DateTime.Parse(CurrentData.NotifyDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoThirdDate, GuestCardsCommon.ParseStoredDate(CurrentData.NotifyDate).ToString("D"), "textview");
                     break;
                 case ACTION_DATE:
-                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoFourthDate, DateTime.Parse(CurrentData.ActionDate).ToString("D"), "textview");
+                    CommonFunctions.SetFieldValue(this, Resource.Id.MemoFourthDate, GuestCardsCommon.ParseStoredDate(CurrentData.ActionDate).ToString("D"), "textview");
                     break;
                 default:
                     // InFocusLL is the row set by DynamicDateFieldClicked. It is cleared here, so
@@ -585,7 +586,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     if (InFocusLL != null)
                     {
                         var tvDynamicDateField = InFocusLL.FindViewById<TextView>(Resource.Id.fieldValue);
-                        tvDynamicDateField.SetText(DateTime.Parse(CurrentData.GCMemoDetails[dialogId - 4].PromptValue).ToString("D"), TextView.BufferType.Normal);
+                        tvDynamicDateField.SetText(GuestCardsCommon.ParseStoredDate(CurrentData.GCMemoDetails[dialogId - 4].PromptValue).ToString("D"), TextView.BufferType.Normal);
                     }
                     InFocusLL = null;
                     break;

@@ -780,11 +780,11 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             string tmpvalue = "";
 
             // Null dates pass the != "" test, and DateParse would then throw. Both dates must be
-            // parseable by the current culture. Equal dates are accepted.
+            // MM/dd/yyyy or parseable by the current culture. Equal dates are accepted.
             if ((CurrentData.EffectiveDate != "") && (CurrentData.ExpirationDate != ""))
             {
-                DateTime checkeffdate = DateTime.Parse(CurrentData.EffectiveDate);
-                DateTime checkexpdate = DateTime.Parse(CurrentData.ExpirationDate);
+                DateTime checkeffdate = ParseStoredDate(CurrentData.EffectiveDate);
+                DateTime checkexpdate = ParseStoredDate(CurrentData.ExpirationDate);
                 if (checkexpdate < checkeffdate)
                 {
                     errmsg = "Memo expiration date must be after the memo effective date. Please adjust dates.";

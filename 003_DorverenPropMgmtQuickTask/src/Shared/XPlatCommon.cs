@@ -427,11 +427,11 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
         /// <summary>
         /// Example: "02/10/2024" gives first of month 02/01, plus one month 03/01, minus one day
-        /// 02/29, formatted "02/29/2024". Parsing uses the current culture.
+        /// 02/29, formatted "02/29/2024". MM/dd/yyyy is read month first on every device.
         /// </summary>
         public static String GetMonthEnd(String ForDate)
         {
-            DateTime dDate = DateTime.Parse(ForDate);
+            DateTime dDate = GuestCardsCommon.ParseStoredDate(ForDate);
             DateTime dMonthStart = new DateTime(dDate.Year, dDate.Month, 1);
 
             dMonthStart = dMonthStart.AddMonths(1);
