@@ -327,17 +327,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                List<Memos> loaded;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    Memos = await GetGuestMemosListIONAPI();
+                    loaded = await GetGuestMemosListIONAPI();
                 }
                 else{
-                    Memos = await GetGuestMemosList();
+                    loaded = await GetGuestMemosList();
                 }
 
                 // A null list means the fetch failed or the session expired, and the screen stays
-                // as it was with no new binding.
-                if (Memos != null)
+                // as it was with no new binding. Memos keeps the last list, so a later reload and
+                // the rows still shown work on it.
+                if (loaded != null)
                 {
                     //Bind listview
                     guestmemoslistview = FindViewById(Resource.Id.guestmemoslistview) as ListView;
@@ -595,9 +597,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string ee = "";
             if ((item.EffectiveDate??"") != "")
             {
-                // Formats a date as, for example, "Tue, Mar 05, 2019"; DateTime.Parse uses the
-                // device culture and throws on text it cannot read.
-                ee = "Effective: " + string.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.EffectiveDate));
+                // Formats a date as, for example, "Tue, Mar 05, 2019"; ParseStoredDate reads
+                // MM/dd/yyyy month first, other text with the device culture, and throws on text
+                // it cannot read.
+                ee = "Effective: " + string.Format("{0:ddd, MMM dd, yyyy}", GuestCardsCommon.ParseStoredDate(item.EffectiveDate));
             }else{
                 ee = "Effective: - ";
             }
@@ -608,7 +611,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if ((item.ExpirationDate??"") != "")
             {
-                ee = ee + "Expiration: " + string.Format("{0:ddd, MMM dd, yyyy}", DateTime.Parse(item.ExpirationDate));
+                ee = ee + "Expiration: " + string.Format("{0:ddd, MMM dd, yyyy}", GuestCardsCommon.ParseStoredDate(item.ExpirationDate));
             }else{
                 ee = ee + "Expiration: - ";
             }
