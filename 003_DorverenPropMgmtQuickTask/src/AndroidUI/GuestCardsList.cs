@@ -132,13 +132,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
+                // A failed load returns null; the cards already shown are kept, so a tap on one of
+                // their rows, and the next reload, still find the list.
                 if (CommonFunctions.UseMingle(this))
                 {
-                    GuestCards = await this.GetGuestCardsListIONAPI();
+                    GuestCards = await this.GetGuestCardsListIONAPI() ?? GuestCards;
                 }
                 else
                 {
-                    GuestCards = await this.GetGuestCardsList();
+                    GuestCards = await this.GetGuestCardsList() ?? GuestCards;
                 }
 
                 // A null result means the loader already reported the error. The busy view is only

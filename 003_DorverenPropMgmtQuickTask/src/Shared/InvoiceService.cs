@@ -35,7 +35,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                         InvoiceDate = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)IR["InvoiceDate"])),
                         VendorID = (string)IR["VendorID"],
                         VendorShortName = (string)IR["VendorShortName"],
-                        DueDate = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)IR["DueDate"])),
+                        DueDate = (string)IR["DueDate"] == null ? null : string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)IR["DueDate"])),
                         InvoiceAmount = (float)IR["InvoiceAmount"],
                     });
                 }
@@ -61,7 +61,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                     InvoiceDate = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)json["InvoiceDate"])),
                     VendorID = (string)json["VendorID"],
                     VendorShortName = (string)json["VendorShortName"],
-                    DueDate = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)json["DueDate"])),
+                    DueDate = (string)json["DueDate"] == null ? null : string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Parse((string)json["DueDate"])),
                     InvoiceAmount = (float)json["InvoiceAmount"],
                     Type = (string)json["Type"],
                     VendorAddress1 = (string)json["VendorAddress1"],
