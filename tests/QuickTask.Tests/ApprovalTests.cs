@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -15,16 +13,6 @@ namespace QuickTask.Tests
 
         static string Status(Ipm ipm, string key) => (string)ipm.Data("PO").Single(p => (string)p["KeyGUID"] == key)["Status"] ?? "P";
         static bool Authorized(Ipm ipm, string key) => (bool?)ipm.Data("InvoiceApi").Single(i => (string)i["InvoiceGUID"] == key)["Authorized"] == true;
-
-        /// <summary>A copy of the data whose "Fail" rows answer the next calls of their kind once each, in order.</summary>
-        static string WithFails(params (string Call, int Status, string Body)[] fails)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)));
-            data["Fail"] = new JsonArray(fails.Select(f => (JsonNode)new JsonObject { ["Call"] = f.Call, ["Times"] = 1, ["Status"] = f.Status, ["Body"] = f.Body }).ToArray());
-            var file = Path.Combine(Path.GetTempPath(), $"qt-approvals-{Guid.NewGuid():N}.json");
-            File.WriteAllText(file, data.ToJsonString());
-            return file;
-        }
 
         [Fact]
         public void ApprovingAPoRecordsTheDecisionAndTheListDropsIt()
@@ -196,15 +184,13 @@ namespace QuickTask.Tests
         [Fact]
         public void InvoiceAuthorizationStaysClosedWhenItsSetupFails()
         {
-            var data = WithFails(("GET InvoiceApi", 500, "boom"));
-            using var ipm = new Ipm(data);
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(Ipm.Fail("GET InvoiceApi")));
             var p = new Phone().Prefs(ipm).Run(SignInAndAuthorize.Concat(new[] { "dialog Ok", "tap approveauthbtn" }).ToArray());
             Assert.Contains("(500) Internal Server Error", p.Screens[3]);
             Assert.StartsWith("dialog Ok\n== ApprovalMenu", p.Screens[4]);
             Assert.DoesNotContain("-- AlertDialog", p.Screens[4]);
             Assert.StartsWith("tap approveauthbtn\n== InvoiceAuthActivity", p.Last);
             Assert.Contains("[lvInvoices] ListView 3 rows", p.Last);
-            File.Delete(data);
         }
 
         [Fact]
@@ -221,8 +207,8 @@ namespace QuickTask.Tests
         [Fact]
         public void AFailedPoListReloadKeepsItsRowsTappable()
         {
-            var data = WithFails(("GET PO", 200, "[{\"POId\":\"2001\",\"PODesc\":\"Spring landscaping\",\"POAmount\":1250.0,\"KeyGUID\":\"po-1\"}]"), ("GET PO", 500, "boom"));
-            using var ipm = new Ipm(data);
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(
+                Ipm.Fail("GET PO", 200, "[{\"POId\":\"2001\",\"PODesc\":\"Spring landscaping\",\"POAmount\":1250.0,\"KeyGUID\":\"po-1\"}]"), Ipm.Fail("GET PO")));
             var p = new Phone().Prefs(ipm).Run("tap authenticate_button", "tap ModuleApprover", "tap approvepomenubtn", "menu mm_preferences", "back",
                 "dialog Ok", "pick fastscrollalist 0");
             Assert.Contains("[fastscrollalist] ListView 1 rows", p.Screens[3]);
@@ -230,7 +216,6 @@ namespace QuickTask.Tests
             Assert.Contains("[fastscrollalist] ListView 1 rows", p.Screens[6]);
             Assert.StartsWith("pick fastscrollalist 0\n== POItemsList", p.Last);
             Assert.Contains("[tvVendor] TextView \"Green Thumb LLC\"", p.Last);
-            File.Delete(data);
         }
     }
 }

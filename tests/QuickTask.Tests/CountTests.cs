@@ -1,6 +1,5 @@
-using System;
-using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace QuickTask.Tests
@@ -10,13 +9,6 @@ namespace QuickTask.Tests
     {
         static readonly string[] Open = { "tap authenticate_button", "tap ModuleCounter" };
         static string[] Run(params string[] commands) => Open.Concat(commands).ToArray();
-        /// <summary>A copy of the counts' data with these Fail rows.</summary>
-        static string WithFail(string rows)
-        {
-            var f = Path.Combine(Path.GetTempPath(), $"qt-counts-{Guid.NewGuid():N}.json");
-            File.WriteAllText(f, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-counts.json")).Replace("\"version\": 5,", "\"version\": 5, \"Fail\": [" + rows + "],"));
-            return f;
-        }
 
         [Fact]
         public void CountTileListsWarehousesAndStartsACountAfterConfirming()
@@ -123,7 +115,7 @@ namespace QuickTask.Tests
         [Fact]
         public void OAuthSaveThatTheServerRefusesKeepsTheScreenAndItsEdits()
         {
-            using var ipm = new Ipm(WithFail("""{"Call":"POST WarehousePC","Times":1,"Status":401},{"Call":"POST WarehousePC","Times":1,"Status":400}"""));
+            using var ipm = new Ipm("data-counts.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST WarehousePC", 401, body: null), Ipm.Fail("POST WarehousePC", 400, body: null)));
             var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
             var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 1", "type documentid PC7B",
                 "tap cmdSave", "dialog OK", "tap cmdSave", "dialog OK", "tap cmdSave" }).ToArray());
@@ -139,7 +131,7 @@ namespace QuickTask.Tests
         [Fact]
         public void OAuthCountTheServerRefusesIsNotOpened()
         {
-            using var ipm = new Ipm(WithFail("""{"Call":"POST WarehousePC","Times":1,"Status":400}"""));
+            using var ipm = new Ipm("data-counts.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST WarehousePC", 400, body: null)));
             var signIn = Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret");
             var p = new Phone().Prefs(ipm, mingle: true).Run(signIn.Concat(new[] { "tap ModuleCounter", "pick lv 0", "dialog Yes", "dialog OK",
                 "pick lv 0", "dialog Yes", "back" }).ToArray());

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -13,17 +12,6 @@ namespace QuickTask.Tests
         static Phone Run(Ipm ipm, int property, params string[] more) => Run(new Phone(), ipm, property, more);
         static Phone Run(Phone phone, Ipm ipm, int property, params string[] more) =>
             phone.Prefs(ipm).Run(new[] { "tap authenticate_button", "tap ModuleProspector", "pick fastscrollalist " + property }.Concat(more).ToArray());
-        // the server with data-guests.json changed, e.g. given Fail rows
-        static Ipm Changed(Action<JsonNode> change)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
-            change(data);
-            var file = Path.Combine(Path.GetTempPath(), $"qt-guests-{Guid.NewGuid():N}.json");
-            File.WriteAllText(file, data.ToJsonString());
-            return new Ipm(file);
-        }
-        static Ipm Failing(string call, int status, string body) =>
-            Changed(d => d["Fail"] = new JsonArray(new JsonObject { ["Call"] = call, ["Times"] = 1, ["Status"] = status, ["Body"] = body }));
         static string D(int y, int m, int d, int h = -1, int mi = 0) => h < 0 ? new DateTime(y, m, d).ToString("D", Us) : new DateTime(y, m, d, h, mi, 0).ToString("f", Us);
         static readonly System.Globalization.CultureInfo Us = new("en-US") { DateTimeFormat = { ShortTimePattern = "h:mm tt" } };
         static string Keys(JsonNode n, string keys) => string.Join(" ", keys.Split(' ').Select(k => (string)n[k]));
@@ -170,7 +158,7 @@ namespace QuickTask.Tests
         [Fact]
         public void SearchTypedWhenTheListFailedToLoadLeavesTheScreen()
         {
-            using var ipm = Failing("GET Guest/GetGuestCards", 500, "{\"Message\":\"List down\"}");
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("GET Guest/GetGuestCards", 500, "{\"Message\":\"List down\"}")));
             var p = Run(ipm, 0, "dialog Ok", "type action_guestcardssearch bro");
             Assert.Contains("message \"List down\"", p.Screens[3]);
             Assert.DoesNotContain("FATAL", p.Last);
@@ -180,7 +168,7 @@ namespace QuickTask.Tests
         [Fact]
         public void AccentedTextOfContactsCommentsAndRoommatesIsKept()
         {
-            using var ipm = Changed(d => d["LeasingAgents"][0]["AgentName"] = "José Ruiz");
+            using var ipm = new Ipm("data-guests.json", d => d["LeasingAgents"][0]["AgentName"] = "José Ruiz");
             var p = Run(ipm, 0, new[] { "pick guestcardslist 0" }.Concat(NewContact).Concat(new[] { "tap llcontactagent", "pick LookUpView 0", "tap btnsavecontact",
                 "pick lvContacts 1", "tap btnsavecontact", "tap llNewComment", "type etcommentdesc Crème brûlée", "tap btnsavecomment", "pick lvComments 2",
                 "tap btnsavecomment", "tap llNewRoommate", "type txtFirstName Zoë", "type txtLastName Noël", "tap saverm", "tap btnSaveGuestCard" }).ToArray());
@@ -214,7 +202,7 @@ namespace QuickTask.Tests
         [Fact]
         public void CommentWithoutADateOpensForEditing()
         {
-            using var ipm = Changed(d => d["Guest"][0]["Comments"][1]["CommentDate"] = null);
+            using var ipm = new Ipm("data-guests.json", d => d["Guest"][0]["Comments"][1]["CommentDate"] = null);
             var p = Run(ipm, 0, "pick guestcardslist 0", "pick lvComments 1");
             Assert.Contains("[etcommentdesc] EditText \"Has a cat\"", p.Last);
             Assert.Contains("[tvcommentdate] TextView \"" + DateTime.Now.ToString("D", Us) + "\"", p.Last);
@@ -223,7 +211,7 @@ namespace QuickTask.Tests
         [Fact]
         public void SaveReplyThatIsNotASuccessKeepsTheCardToSaveAgain()
         {
-            using var ipm = Failing("POST Guest", 200, "saved?");
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST Guest", 200, "saved?")));
             var p = Run(ipm, 0, "pick guestcardslist 0", "type txtPhoneNo2 555-0199", "tap btnSaveGuestCard", "dialog Ok", "tap btnSaveGuestCard");
             Assert.Contains("== GuestCardActivity", p.Screens[6]);
             Assert.Contains("0: \"Brown, Alice\"", p.Last);
@@ -233,7 +221,7 @@ namespace QuickTask.Tests
         [Fact]
         public void PolicyListWithoutThePropertysEntriesStillChecksTheCard()
         {
-            using var ipm = Failing("GET Policies", 200, "[]");
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("GET Policies", 200, "[]")));
             var p = Run(ipm, 0, "menu action_logout", "tap btnSaveGuestCard");
             Assert.Contains("message \"Please specify prospect's last name.\\nPlease add new contact and specify the required data.\\n", p.Last);
             Assert.Equal(2, ipm.Data("Guest").Count);
@@ -242,7 +230,7 @@ namespace QuickTask.Tests
         [Fact]
         public void MemosListFailedOnceLoadsOnTheNextStart()
         {
-            using var ipm = Failing("GET Memos", 500, "{\"Message\":\"Memos down\"}");
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("GET Memos", 500, "{\"Message\":\"Memos down\"}")));
             var p = Run(ipm, 0, Memos.Take(3).Concat(new[] { "dialog Ok", "menu action_add", "pick LookUpView 0", "back" }).ToArray());
             Assert.Contains("message \"Memos down\"", p.Screens[6]);
             Assert.Contains("[guestmemoslistview] ListView 1 rows\n    0: \"Interview (INT)\"", p.Last);
@@ -251,7 +239,7 @@ namespace QuickTask.Tests
         [Fact]
         public void FailedMemoSaveShowsItsMessageAndCanBeSavedAgain()
         {
-            using var ipm = Failing("POST Memos", 500, "{\"Message\":\"Memo store down\"}");
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST Memos", 500, "{\"Message\":\"Memo store down\"}")));
             var p = Run(ipm, 0, Memos.Concat(new[] { "type fieldValue Cook", "type fieldValue#1 2", "tap MemoSaveButton", "dialog Ok", "tap MemoSaveButton" }).ToArray());
             Assert.Contains("message \"Memo store down\"", p.Screens[11]);
             Assert.Contains("[guestmemoslistview] ListView 2 rows", p.Last);
@@ -302,12 +290,11 @@ namespace QuickTask.Tests
         [Fact]
         public void PriceRangesWithCentsLargeEndsOrTextEndsAreAllListed()
         {
-            var d = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
-            d["PriceRange"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("{\"Code\":\"R2\",\"RangeLowEnd\":1199.5,\"RangeHighEnd\":40000}"));
-            d["PriceRange"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("{\"Code\":\"R3\",\"RangeLowEnd\":\"700\",\"RangeHighEnd\":\"800\"}"));
-            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
-            System.IO.File.WriteAllText(file, d.ToJsonString());
-            using var ipm = new Ipm(file);
+            using var ipm = new Ipm("data-guests.json", d =>
+            {
+                d["PriceRange"].AsArray().Add(JsonNode.Parse("{\"Code\":\"R2\",\"RangeLowEnd\":1199.5,\"RangeHighEnd\":40000}"));
+                d["PriceRange"].AsArray().Add(JsonNode.Parse("{\"Code\":\"R3\",\"RangeLowEnd\":\"700\",\"RangeHighEnd\":\"800\"}"));
+            });
             var p = Run(ipm, 0, "menu action_logout", "tap llPriceRange", "pick LookUpView 1");
             Assert.Contains("[LookUpView] ListView 3 rows\n    0: \"$500.00 - $900.00\"\n    1: \"$1,199.50 - $40,000.00\"\n    2: \"$700.00 - $800.00\"", p.Screens[5]);
             Assert.Contains("[lblpricerange] TextView \"$1,199.50 - $40,000.00\"", p.Last);
@@ -316,11 +303,7 @@ namespace QuickTask.Tests
         [Fact]
         public void AFailedLookupLeavesTheNextLookupsWorking()
         {
-            var d = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data-guests.json")));
-            d["Fail"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"Call\":\"GET PriceRange\",\"Times\":1,\"Status\":500,\"Body\":\"boom\"}]");
-            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
-            System.IO.File.WriteAllText(file, d.ToJsonString());
-            using var ipm = new Ipm(file);
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("GET PriceRange")));
             var p = Run(ipm, 0, "menu action_logout", "tap llPriceRange", "dialog Ok", "back", "tap llCommunity", "pick LookUpView 0", "tap llPriceRange");
             Assert.Contains("(500) Internal Server Error", p.Screens[5]);
             Assert.Contains("[LookUpView] ListView 1 rows\n    0: \"Downtown (DT)\"", p.Screens[8]);

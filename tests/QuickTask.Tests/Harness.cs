@@ -29,13 +29,17 @@ namespace QuickTask.Tests
         static readonly HttpClient http = new();
         public string Url { get; }
         /// <summary>The server with a data file of the tests; with a version, the same data served as that API version.</summary>
-        public Ipm(string dataFile = "testdata.json", int version = 0)
+        public Ipm(string dataFile = "testdata.json", int version = 0) : this(dataFile, version > 0 ? data => data["version"] = version : null) { }
+        /// <summary>The server with a data file of the tests changed by the test, e.g. given Fail rows; it serves a copy, deleted on Dispose.</summary>
+        public Ipm(string dataFile, Action<JsonObject> change)
         {
             var data = Path.Combine(AppContext.BaseDirectory, dataFile);
-            if (version > 0)
+            if (change != null)
             {
-                copy = Path.Combine(Path.GetTempPath(), $"qt-v{version}-{Guid.NewGuid():N}-{dataFile}");
-                File.WriteAllText(copy, File.ReadAllText(data).Replace("\"version\": 5", $"\"version\": {version}"));
+                var changed = JsonNode.Parse(File.ReadAllText(data)).AsObject();
+                change(changed);
+                copy = Path.Combine(Path.GetTempPath(), $"qt-{Guid.NewGuid():N}-{dataFile}");
+                File.WriteAllText(copy, changed.ToJsonString());
                 data = copy;
             }
             var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
@@ -50,6 +54,9 @@ namespace QuickTask.Tests
             }
             throw new Exception("IpmServer did not start");
         }
+        /// <summary>A "Fail" row of the data: the next calls of its kind (e.g. "POST WO"), as many as times, are answered with this status and body.</summary>
+        public static JsonObject Fail(string call, int status = 500, string body = "boom", int times = 1) =>
+            new() { ["Call"] = call, ["Times"] = times, ["Status"] = status, ["Body"] = body };
         public JsonArray Data(string collection) => JsonNode.Parse(http.GetStringAsync(Url + "/_data/" + collection).Result).AsArray();
         public void Dispose() { try { process.Kill(true); } catch { } process.Dispose(); if (copy != null) File.Delete(copy); }
     }

@@ -20,16 +20,6 @@ namespace QuickTask.Tests
             return png;
         }
 
-        /// <summary>The server with the receipts' data changed by the test, e.g. given Fail rows.</summary>
-        static Ipm Changed(Action<JsonNode> change)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data-receipts.json")));
-            change(data);
-            var file = Path.Combine(Directory.CreateTempSubdirectory("qt-").FullName, "data-receipts.json");
-            File.WriteAllText(file, data.ToJsonString());
-            return new Ipm(file);
-        }
-
         [Fact]
         public void ReceiveTileListsTheReceipts()
         {
@@ -199,10 +189,9 @@ namespace QuickTask.Tests
         [Fact]
         public void AFailedReloadKeepsTheShownReceiptsTappable()
         {
-            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""
-                [{"Call":"GET InvReceipt","Times":1,"Status":200,"Body":"[{\"Key\":\"ir-1\",\"InventoryID\":1,\"DocumentID\":\"R-1\",\"AccountingDate\":\"2024-03-02T00:00:00\",\"VendorID\":\"AAA\",\"TotalAmount\":45,\"POID\":\"\",\"AllowDelete\":\"Y\"}]"},
-                 {"Call":"GET InvReceipt","Times":1,"Status":500,"Body":"boom"}]
-                """));
+            using var ipm = new Ipm("data-receipts.json", d => d["Fail"] = new JsonArray(
+                Ipm.Fail("GET InvReceipt", 200, """[{"Key":"ir-1","InventoryID":1,"DocumentID":"R-1","AccountingDate":"2024-03-02T00:00:00","VendorID":"AAA","TotalAmount":45,"POID":"","AllowDelete":"Y"}]"""),
+                Ipm.Fail("GET InvReceipt")));
             var p = new Phone().Prefs(ipm).Run(Run("menu menu_qtright", "back", "dialog 0", "pick invreceiptslistview 0"));
             Assert.Contains("(500) Internal Server Error", After(p, "back"));
             Assert.StartsWith("pick invreceiptslistview 0\n== InvReceiptDetailActivity", p.Last);
@@ -228,7 +217,7 @@ namespace QuickTask.Tests
         [Fact]
         public void AnUnreadableSaveReplyIsShownAndTheSaveCanBeRepeated()
         {
-            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""[{"Call":"POST InvReceipt","Times":1,"Status":200,"Body":"saved"}]"""));
+            using var ipm = new Ipm("data-receipts.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST InvReceipt", 200, "saved")));
             var p = new Phone().Prefs(ipm).Run(Run("pick invreceiptslistview 0", "type InvReceiptDocIDValue R-1B", "tap InvReceiptSaveButton", "dialog 0", "tap InvReceiptSaveButton"));
             Assert.StartsWith("tap InvReceiptSaveButton\n== InvReceiptDetailActivity", p.Screens[^3]);
             Assert.DoesNotContain("ProgressDialog", p.Screens[^3]);
@@ -239,7 +228,7 @@ namespace QuickTask.Tests
         [Fact]
         public void OAuthModeShowsAnUnreadableSaveReply()
         {
-            using var ipm = Changed(d => d["Fail"] = JsonNode.Parse("""[{"Call":"POST InvReceipt","Times":1,"Status":200,"Body":"{}"}]"""));
+            using var ipm = new Ipm("data-receipts.json", d => d["Fail"] = new JsonArray(Ipm.Fail("POST InvReceipt", 200, "{}")));
             var p = new Phone().Prefs(ipm, mingle: true).Run(OAuth(ipm, "pick invreceiptslistview 0", "type InvReceiptDocIDValue R-1B", "tap InvReceiptSaveButton", "dialog 0", "tap InvReceiptSaveButton"));
             Assert.StartsWith("tap InvReceiptSaveButton\n== InvReceiptDetailActivity", p.Screens[^3]);
             Assert.DoesNotContain("ProgressDialog", p.Screens[^3]);
@@ -250,7 +239,7 @@ namespace QuickTask.Tests
         [Fact]
         public void ATaxCodesCapHoldsWhenQuantityOrCostChanges()
         {
-            using var ipm = Changed(d => d["TaxCodeApi"][0]["MoreInfo"] = "ST|x|6.25|3.00");
+            using var ipm = new Ipm("data-receipts.json", d => d["TaxCodeApi"][0]["MoreInfo"] = "ST|x|6.25|3.00");
             var p = new Phone().Prefs(ipm).Run(Run(new[] { "menu menu_qtright", "type InvReceiptDocIDValue R-9" })
                 .Concat(Pick("InvReceiptVendorLayout", 0)).Concat(Pick("InvReceiptBatchLayout", 0)).Concat(new[] { "tap AddNewWHItemLayout" })
                 .Concat(Pick("ir_item_warehouse_section", 0)).Concat(Pick("ir_item_itemid_section", 0)).Concat(new[] { "type IRItem_QuantityRecd 4" })

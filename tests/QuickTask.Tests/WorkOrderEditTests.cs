@@ -18,13 +18,6 @@ namespace QuickTask.Tests
 
         static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         static JsonObject Added(Ipm ipm, int n = 0) => ipm.Data("WO").Select(w => w.AsObject()).Where(w => (int)w["WONumber"] > 1001).ElementAt(n);
-        /// <summary>A copy of a data file whose Fail rows (api calls answered with a chosen status and body) come first.</summary>
-        static string WithFail(string data, string rows)
-        {
-            var f = Path.Combine(Directory.CreateTempSubdirectory("qt-fail-").FullName, data);
-            File.WriteAllText(f, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, data)).Replace("\"version\": 5,", "\"version\": 5, \"Fail\": [" + rows + "],"));
-            return f;
-        }
         static string Picture()
         {
             var f = Path.Combine(Directory.CreateTempSubdirectory("qt-pic-").FullName, "p.png");
@@ -208,11 +201,7 @@ namespace QuickTask.Tests
         [Fact]
         public void AResidentKeySentAsTextIsSavedAsTheKey()
         {
-            var d = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data)));
-            d["Lease"][0]["ResiId"] = "5001";
-            var file = Path.Combine(Path.GetTempPath(), $"qt-{Guid.NewGuid():N}.json");
-            File.WriteAllText(file, d.ToJsonString());
-            using var ipm = new Ipm(file);
+            using var ipm = new Ipm(Data, d => d["Lease"][0]["ResiId"] = "5001");
             var p = new Phone().Prefs(ipm).Run(Cmds(Unit101, "menu menuActionRefresh", "tap llWOResident", "pick LookUpView 0", Plumbing, "type wotitle Sink again", "tap workordersave"));
             Assert.StartsWith("tap workordersave\n== WorkOrdersList", p.Last);
             var wo = Added(ipm);
@@ -236,7 +225,7 @@ namespace QuickTask.Tests
         [InlineData(true)]
         public void ASaveReplyThatCannotBeReadShowsAnErrorAndTheSaveCanBeRetried(bool mingle)
         {
-            using var ipm = new Ipm(WithFail(Data, "{\"Call\":\"POST WO\",\"Times\":1,\"Status\":200,\"Body\":\"saved?\"}"));
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(Ipm.Fail("POST WO", 200, "saved?")));
             var signIn = mingle ? Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(Unit101.Skip(1)).ToArray() : Unit101;
             var p = new Phone().Prefs(ipm, mingle: mingle).Run(Cmds(signIn, "pick woslistview 0", "type wotitle Leaking sink, kitchen", "tap workordersave", "dialog Ok", "tap workordersave"));
             var failed = p.Screens[p.Screens.Count - 3];

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -13,17 +11,6 @@ namespace QuickTask.Tests
         static Phone Run(Ipm ipm, params string[] commands) => new Phone().Prefs(ipm).Run(new[] { "tap authenticate_button" }.Concat(commands).ToArray());
         static void NoCrash(Phone p) => Assert.DoesNotContain("!!", string.Join("\n", p.Screens));
 
-        /// <summary>The server with the work-order data and more rows, e.g. Fail rows: the next call of each fails, or gets the body given.</summary>
-        static Ipm Server(params (string collection, string row)[] rows)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, Data))).AsObject();
-            foreach (var (c, r) in rows) ((JsonArray)(data[c] ??= new JsonArray())).Add(JsonNode.Parse(r));
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, data.ToJsonString());
-            try { return new Ipm(file); } finally { File.Delete(file); }
-        }
-        static (string, string) Fail(string call, int status = 500, string body = "boom") =>
-            ("Fail", new JsonObject { ["Call"] = call, ["Times"] = 1, ["Status"] = status, ["Body"] = body }.ToJsonString());
 
         [Fact]
         public void MyTasksListsTheEmployeesOpenTasksAndTheUnassignedOnes()
@@ -63,7 +50,7 @@ namespace QuickTask.Tests
         [Fact]
         public void AFailedCloseShowsTheErrorAndCanBeRetriedAndTheCommentsKeepQuotesAndBackslashes()
         {
-            using var ipm = Server(Fail("POST WO"));
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(Ipm.Fail("POST WO")));
             var p = Run(ipm, "tap ModuleManager", "pick woListView 1", "type txtCloseComments Flapper \"new\"", "type txtWOClosingComments C:\\ done", "tap btnsaveclose", "dialog Ok", "tap btnsaveclose");
             Assert.Contains("message \"The remote server returned an error: (500)", p.Screens[6]);
             Assert.StartsWith("tap btnsaveclose\n== ManageTasks", p.Last);
@@ -169,7 +156,8 @@ namespace QuickTask.Tests
         [Fact]
         public void ABrowseListThatFailedToLoadLoadsWhenItsScreenIsShownAgain()
         {
-            using var ipm = Server(Fail("GET WO", 200, "[]"), Fail("GET WO"), Fail("GET WOProperty"), Fail("GET Building"), Fail("GET Location"), Fail("GET Unit"));
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(Ipm.Fail("GET WO", 200, "[]"), Ipm.Fail("GET WO"), Ipm.Fail("GET WOProperty"), Ipm.Fail("GET Building"),
+                Ipm.Fail("GET Location"), Ipm.Fail("GET Unit")));
             var p = Run(ipm, "tap ModuleManager", "tap btnWOSegment", "dialog Ok", "menu mm_preferences", "back", "pick fastscrollalist 0", "dialog Ok",
                 "tap btnLocation", "dialog Ok", "tap popup_WorkOrders", "dialog Ok", "menu mm_preferences", "back", "back", "back",
                 "pick list 0", "dialog Ok", "type search 10", "menu mm_preferences", "back");
@@ -186,9 +174,9 @@ namespace QuickTask.Tests
         [Fact]
         public void ARowStaysTappableWhenItsListFailsToReload()
         {
-            using var ipm = Server(
-                Fail("GET WOProperty", 200, """[{"PropertyId":"OAK","PropertyName":"Oak Gardens","KeyGUID":"p-oak","UnitLongName":"Unit","UseBldgNumber":"N","_permitGCAdd":"Y","TrackAmenities":"N"}]"""),
-                Fail("GET WOProperty"), Fail("GET Building", 200, """[{"PropertyId":"OAK","BldgId":"A","BldgDesc":"Building A"}]"""), Fail("GET Building"));
+            using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(
+                Ipm.Fail("GET WOProperty", 200, """[{"PropertyId":"OAK","PropertyName":"Oak Gardens","KeyGUID":"p-oak","UnitLongName":"Unit","UseBldgNumber":"N","_permitGCAdd":"Y","TrackAmenities":"N"}]"""),
+                Ipm.Fail("GET WOProperty"), Ipm.Fail("GET Building", 200, """[{"PropertyId":"OAK","BldgId":"A","BldgDesc":"Building A"}]"""), Ipm.Fail("GET Building")));
             var p = Run(ipm, "tap ModuleManager", "tap btnWOSegment", "pick fastscrollalist 0", "menu mm_preferences", "back", "dialog Ok", "pick list 0",
                 "back", "back", "dialog Ok", "pick fastscrollalist 0");
             Assert.Contains("[list] ListView 1 rows", p.Screens[7]);
@@ -203,9 +191,12 @@ namespace QuickTask.Tests
         [Fact]
         public void BuildingAndUnitIdsWithAnAmpersandFindTheirUnitsAndWorkOrders()
         {
-            using var ipm = Server(("Building", """{"PropertyId":"OAK","BldgId":"C&D","BldgDesc":"Building C&D"}"""),
-                ("Unit", """{"PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","UnitType":"1BR","UnitAddress":"3 Oak St"}"""),
-                ("WO", """{"KeyGUID":"wo-9","WONumber":1009,"WOTitle":"Broken window","Priority":"M","SubmittedOn":"2024-03-04T10:00:00","PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","Tasks":[{"DetailGUID":"t-9a","TaskTitle":"Glaze"}]}"""));
+            using var ipm = new Ipm(Data, d =>
+            {
+                d["Building"].AsArray().Add(JsonNode.Parse("""{"PropertyId":"OAK","BldgId":"C&D","BldgDesc":"Building C&D"}"""));
+                d["Unit"].AsArray().Add(JsonNode.Parse("""{"PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","UnitType":"1BR","UnitAddress":"3 Oak St"}"""));
+                d["WO"].AsArray().Add(JsonNode.Parse("""{"KeyGUID":"wo-9","WONumber":1009,"WOTitle":"Broken window","Priority":"M","SubmittedOn":"2024-03-04T10:00:00","PropertyId":"OAK","BldgId":"C&D","UnitId":"1&2","Tasks":[{"DetailGUID":"t-9a","TaskTitle":"Glaze"}]}"""));
+            });
             var job = new[] { "tap ModuleInspector", "pick fastscrollalist 0", "pick list 2", "pick list 0" };
             foreach (var p in new[] { Run(ipm, job), new Phone().Prefs(ipm, mingle: true).Run(Phone.OAuthSignIn(ipm, "T1", "qt-app", "qt-secret").Concat(job).ToArray()) })
             {
