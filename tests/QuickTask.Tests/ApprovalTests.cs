@@ -205,6 +205,16 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void AnInvoiceWithoutADueDateIsListedAndOpensWithAnEmptyOne()
+        {
+            using var ipm = new Ipm(Data, d => d["InvoiceApi"][0]["DueDate"] = null);
+            var p = new Phone().Prefs(ipm).Run(SignInAndAuthorize.Concat(new[] { "pick lvInvoices 0" }).ToArray());
+            Assert.Contains("0: \"Sink repair\" \"A-1001\" \"Vendor: AAAPLUMB - AAA Plumbing\" \"$212.50\"", p.Screens[3]);
+            Assert.StartsWith("pick lvInvoices 0\n== InvoiceAuthDetailActivity", p.Last);
+            Assert.Contains("[txtInvDueDate] TextView \"\"", p.Last);
+        }
+
+        [Fact]
         public void AFailedPoListReloadKeepsItsRowsTappable()
         {
             using var ipm = new Ipm(Data, d => d["Fail"] = new JsonArray(

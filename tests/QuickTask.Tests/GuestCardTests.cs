@@ -166,6 +166,19 @@ namespace QuickTask.Tests
         }
 
         [Fact]
+        public void AFailedListReloadKeepsItsCardsTappable()
+        {
+            using var ipm = new Ipm("data-guests.json", d => d["Fail"] = new JsonArray(Ipm.Fail("GET Guest/GetGuestCards", 200,
+                "[{\"PropertyId\":\"OAK\",\"GuestCardNo\":1,\"GuestStatus\":\"V\",\"GuestFirstName\":\"Alice\",\"GuestLastName\":\"Brown\",\"_permitAdd\":\"Y\",\"_permitDelete\":\"Y\",\"_permitEdit\":\"Y\",\"_permitView\":\"Y\",\"_permitMemos\":\"Y\",\"_permitAddMemo\":\"Y\"}]"),
+                Ipm.Fail("GET Guest/GetGuestCards")));
+            var p = Run(ipm, 0, "menu mm_preferences", "back", "dialog Ok", "pick guestcardslist 0");
+            Assert.Contains("(500) Internal Server Error", p.Screens[5]);
+            Assert.Contains("[guestcardslist] ListView 1 rows", p.Screens[6]);
+            Assert.StartsWith("pick guestcardslist 0\n== GuestCardActivity", p.Last);
+            Assert.Contains("[txtroommate1lastname] EditText \"Brown\"", p.Last);
+        }
+
+        [Fact]
         public void AccentedTextOfContactsCommentsAndRoommatesIsKept()
         {
             using var ipm = new Ipm("data-guests.json", d => d["LeasingAgents"][0]["AgentName"] = "José Ruiz");
