@@ -19,8 +19,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         public RoommatesListAdapter(Activity context, List<GCRoommate> alldata)
         {
             this.context = context;
-            // The loop starts at index 1, so the first entry of the incoming list is never shown;
-            // a list of three yields two rows.
+            // The loop starts at index 1: entry 0 is the inquirer, edited in the fields above the
+            // list, so a list of three yields two rows.
             for (int i = 1; i <= alldata.Count - 1; ++i)
             {
                 // The list is created only once there is something to add, so it stays null for an
