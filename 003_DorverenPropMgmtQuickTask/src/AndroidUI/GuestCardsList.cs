@@ -132,21 +132,22 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                // A failed load returns null; the cards already shown are kept, so a tap on one of
-                // their rows, and the next reload, still find the list.
+                List<Guestcards> guestCards;
                 if (CommonFunctions.UseMingle(this))
                 {
-                    GuestCards = await this.GetGuestCardsListIONAPI() ?? GuestCards;
+                    guestCards = await this.GetGuestCardsListIONAPI();
                 }
                 else
                 {
-                    GuestCards = await this.GetGuestCardsList() ?? GuestCards;
+                    guestCards = await this.GetGuestCardsList();
                 }
 
-                // A null result means the loader already reported the error. The busy view is only
-                // hidden on success or on an exception here.
-                if (GuestCards != null)
+                // A null result means the loader already reported the error, and GuestCards keeps
+                // the cards still shown, so a tap on one of their rows finds it. The busy view is
+                // only hidden on success or on an exception here.
+                if (guestCards != null)
                 {
+                    GuestCards = guestCards;
                     this.guestcardslistview = FindViewById(Resource.Id.guestcardslist) as ListView;
 
                     this.guestcardslistview.Adapter = new GuestCardListAdapter(this, GuestCards);
