@@ -12,13 +12,7 @@ namespace Dorveren.PropMgmt.QuickTask.Model
         TypePlusExpectReadyDate,
         TypePlusMarketRent,
         TypePlusID,
-        ID,
-        VacDays = TypePlusDaysVacant,
-        ExpMkrdy = TypePlusExpectReadyDate,
-        MktRent = TypePlusMarketRent,
-        TypeUnit = TypePlusID,
-        Unit = ID,
-        UnitNumOrder = ID
+        ID
     }
     /// <summary>
     /// Profile settings held as short-named strings.

@@ -94,7 +94,7 @@ namespace QuickTask.Tests
             using var ipm = new Ipm(Data);
             var cmds = new[] { "check noticeAvailableUnitsSwitch" }.Concat(Enumerable.Range(0, 5).SelectMany(i => new[] { "tap sortorderlookupbtn", "pick LookUpView " + i }));
             var p = Run(ipm, cmds.ToArray());
-            Assert.Equal("A - 101,A - 103,A - 104,B - 105,B - 201", Units(p.Screens[5]));   // the default is ID (UnitNumOrder)
+            Assert.Equal("A - 101,A - 103,A - 104,B - 105,B - 201", Units(p.Screens[5]));   // the default is ID
             var expected = new[]
             {
                 ("Apartment Type + Days Vacant", "A - 101,B - 105,A - 103,B - 201,A - 104"),

@@ -113,19 +113,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string ss = "";
             switch (availabilityparams.SortOrder)
             {
-                case UnitListSortOrder.VacDays:
+                case UnitListSortOrder.TypePlusDaysVacant:
                     ss = "1";
                     break;
-                case UnitListSortOrder.ExpMkrdy:
+                case UnitListSortOrder.TypePlusExpectReadyDate:
                     ss = "2";
                     break;
-                case UnitListSortOrder.MktRent:
+                case UnitListSortOrder.TypePlusMarketRent:
                     ss = "3";
                     break;
-                case UnitListSortOrder.TypeUnit:
+                case UnitListSortOrder.TypePlusID:
                     ss = "4";
                     break;
-                case UnitListSortOrder.Unit:
+                case UnitListSortOrder.ID:
                     ss = "5";
                     break;
                 default:
@@ -207,19 +207,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         switch (newid)
                         {
                             case "1":
-                                availabilityparams.SortOrder = UnitListSortOrder.VacDays;
+                                availabilityparams.SortOrder = UnitListSortOrder.TypePlusDaysVacant;
                                 break;
                             case "2":
-                                availabilityparams.SortOrder = UnitListSortOrder.ExpMkrdy;
+                                availabilityparams.SortOrder = UnitListSortOrder.TypePlusExpectReadyDate;
                                 break;
                             case "3":
-                                availabilityparams.SortOrder = UnitListSortOrder.MktRent;
+                                availabilityparams.SortOrder = UnitListSortOrder.TypePlusMarketRent;
                                 break;
                             case "4":
-                                availabilityparams.SortOrder = UnitListSortOrder.TypeUnit;
+                                availabilityparams.SortOrder = UnitListSortOrder.TypePlusID;
                                 break;
                             case "5":
-                                availabilityparams.SortOrder = UnitListSortOrder.Unit;
+                                availabilityparams.SortOrder = UnitListSortOrder.ID;
                                 break;
                             default:
                                 break;
@@ -248,7 +248,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
   
         /// <summary>
         /// Builds the label shown beside the sort button from the unit name. For example, with
-        /// UnitLongName "Unit" the MktRent order shows "Unit Type + Market Rent". An unmapped order
+        /// UnitLongName "Unit" the TypePlusMarketRent order shows "Unit Type + Market Rent". An unmapped order
         /// shows an empty label.
         /// </summary>
         private string GetSortOrderDisplayValue()
@@ -256,19 +256,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             string returnstring = "";
             switch (availabilityparams.SortOrder)
             {
-                case UnitListSortOrder.VacDays:
+                case UnitListSortOrder.TypePlusDaysVacant:
                     returnstring = availabilityparams.UnitLongName + " Type + Days Vacant";
                     break;
-                case UnitListSortOrder.ExpMkrdy:
+                case UnitListSortOrder.TypePlusExpectReadyDate:
                     returnstring = availabilityparams.UnitLongName + " Type + Expect Make Ready";
                     break;
-                case UnitListSortOrder.MktRent:
+                case UnitListSortOrder.TypePlusMarketRent:
                     returnstring = availabilityparams.UnitLongName + " Type + Market Rent";
                     break;
-                case UnitListSortOrder.TypeUnit:
+                case UnitListSortOrder.TypePlusID:
                     returnstring = availabilityparams.UnitLongName + " Type " + availabilityparams.UnitLongName + " ID";
                     break;
-                case UnitListSortOrder.Unit:
+                case UnitListSortOrder.ID:
                     returnstring = availabilityparams.UnitLongName + " ID";
                     break;
                 default:
@@ -414,19 +414,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 switch (availabilityparams.SortOrder)
                 {
-                    case UnitListSortOrder.VacDays:
+                    case UnitListSortOrder.TypePlusDaysVacant:
                         jsonstring += "&SortOrder=1";
                         break;
-                    case UnitListSortOrder.ExpMkrdy:                        
+                    case UnitListSortOrder.TypePlusExpectReadyDate:                        
                         jsonstring += "&SortOrder=2";
                         break;
-                    case UnitListSortOrder.MktRent:
+                    case UnitListSortOrder.TypePlusMarketRent:
                         jsonstring += "&SortOrder=3";
                         break;
-                    case UnitListSortOrder.TypeUnit:
+                    case UnitListSortOrder.TypePlusID:
                         jsonstring += "&SortOrder=4";
                         break;
-                    case UnitListSortOrder.Unit:
+                    case UnitListSortOrder.ID:
                         jsonstring += "&SortOrder=5";
                         break;
                     default:
@@ -501,19 +501,19 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 switch (availabilityparams.SortOrder)
                 {
-                    case UnitListSortOrder.VacDays:
+                    case UnitListSortOrder.TypePlusDaysVacant:
                         jsonstring += "&SortOrder=1";
                         break;
-                    case UnitListSortOrder.ExpMkrdy:                        
+                    case UnitListSortOrder.TypePlusExpectReadyDate:                        
                         jsonstring += "&SortOrder=2";
                         break;
-                    case UnitListSortOrder.MktRent:
+                    case UnitListSortOrder.TypePlusMarketRent:
                         jsonstring += "&SortOrder=3";
                         break;
-                    case UnitListSortOrder.TypeUnit:
+                    case UnitListSortOrder.TypePlusID:
                         jsonstring += "&SortOrder=4";
                         break;
-                    case UnitListSortOrder.Unit:
+                    case UnitListSortOrder.ID:
                         jsonstring += "&SortOrder=5";
                         break;
                     default:

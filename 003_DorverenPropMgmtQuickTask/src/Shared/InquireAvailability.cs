@@ -30,7 +30,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
             AvailabilityParams.UnitSubType = "";
             AvailabilityParams.UnitType = "";
-            AvailabilityParams.SortOrder = UnitListSortOrder.UnitNumOrder;
+            AvailabilityParams.SortOrder = UnitListSortOrder.ID;
         }
     }
 }
