@@ -20,7 +20,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
         {
             JsonValue json = JsonValue.Parse(sResponseMessage);
             List<PO> POlist = new List<PO>();
-            foreach (JsonValue jsonItem in (System.Collections.IEnumerable)json)
+            foreach (JsonValue jsonItem in json)
             {
                 if (POlist != null)
                 {
@@ -80,7 +80,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             // top level.
             var poLineItems = json["POItems"];
 
-            foreach (JsonValue jsonItem in (System.Collections.IEnumerable)poLineItems)
+            foreach (JsonValue jsonItem in poLineItems)
             {
                 if (POlist != null)
                 {

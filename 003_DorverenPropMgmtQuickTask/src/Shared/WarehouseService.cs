@@ -111,7 +111,7 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
                     // example old 10 and new 7.5 give -2.5, otherwise the server's adjustment
                     // stands.
                     if (item.NewQuantitySet)
-                        item.AdjustmentQuantity = (float)item.NewQuantity.Value - item.OldQuantity;
+                        item.AdjustmentQuantity = item.NewQuantity.Value - item.OldQuantity;
 
                     CurrentData.Items.Add(item);
                     item = null;
