@@ -91,12 +91,12 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
               {
                 unit.AmenityList = new List<UnitAmenityList>();
               }
-              for (int tasks = 0; tasks < item["AmenityList"].Count; tasks++)
+              for (int i = 0; i < item["AmenityList"].Count; i++)
               {
                 UnitAmenityList amenity = new UnitAmenityList()
                 {
-                  AmenityCode = (String)item["AmenityList"][tasks]["AmenityCode"],
-                  AmenityDesc = (String)item["AmenityList"][tasks]["AmenityDesc"],
+                  AmenityCode = (String)item["AmenityList"][i]["AmenityCode"],
+                  AmenityDesc = (String)item["AmenityList"][i]["AmenityDesc"],
                 };
                 unit.AmenityList.Add(amenity);
                 amenity = null;
