@@ -85,11 +85,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private bool HandleResponse(string responsemessage)
         {
-            string valuetoParse = responsemessage;
-
             try
             {
-                switch (valuetoParse)
+                switch (responsemessage)
                 {
                     case "unauthorized":
                         CommonFunctions.ShowMessage("Invalid session.", this).DismissEvent += new EventHandler((sender, e) =>
@@ -110,7 +108,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         // Any body other than the two keywords above is parsed as JSON and read
                         // for "sessionId". Text that is not valid JSON, or a missing key, throws
                         // and lands in the catch, so the method returns false.
-                        var json = System.Json.JsonValue.Parse(valuetoParse);
+                        var json = System.Json.JsonValue.Parse(responsemessage);
                         if (json != null)
                         {
                             // The session id is stored in shared static state. Every later
@@ -674,11 +672,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 // though callers test for null.
                 if (result != null)
                 {
-                    string csres = result;
-                    bResult = csres == "true";
+                    bResult = result == "true";
                     // GetAuthorizedData hands an HTTP 401 back as the text "unauthorized" instead
                     // of throwing, so it is shown here as the WebException catch below would.
-                    if (csres == "unauthorized")
+                    if (result == "unauthorized")
                     {
                         CommonFunctions.ShowMessage("Invalid session", this).DismissEvent += new EventHandler((sender, e) =>
                         {
@@ -1200,10 +1197,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             if (regid != null)
             {
-                string GCMAppID = regid;
                 // The JSON is built by string concatenation, so the token goes in unescaped. FCM
                 // tokens are used here as they arrive.
-                string postData = "{\"AppId\":\"" + FCM_APP_ID + "\",\"DeviceToken\":\"" + GCMAppID + "\",\"DeviceType\":\"android\"}";
+                string postData = "{\"AppId\":\"" + FCM_APP_ID + "\",\"DeviceToken\":\"" + regid + "\",\"DeviceType\":\"android\"}";
 
                 try
                 {
@@ -1226,13 +1222,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 if (regid != null)
                 {
-                    string GCMAppID = regid;
                     var request = Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.PELDEVIOWebRequest("PUT", "device", "", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(ctx));
                     // The body must be written and the stream closed before GetResponseAsync, or
                     // the request is never sent.
                     using (var writer = new StreamWriter(request.GetRequestStream()))
                     {
-                        string postData = "{\"AppId\":\"" + FCM_APP_ID + "\",\"DeviceToken\":\"" + GCMAppID + "\",\"DeviceType\":\"android\"}";
+                        string postData = "{\"AppId\":\"" + FCM_APP_ID + "\",\"DeviceToken\":\"" + regid + "\",\"DeviceType\":\"android\"}";
                         writer.Write(postData);
                         writer.Close();
                     }

@@ -333,8 +333,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         string returnstring = await XPlatCommon.GetAuthorizedData("/Session?" + role);
             if (returnstring != null)
             {
-                var returnbool = returnstring;
-                bResult = (returnbool == "true");
+                bResult = (returnstring == "true");
             }
 
 
