@@ -1098,7 +1098,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     // The reader and the response are not disposed here. The whole body is read
                     // into memory as one string.
-                    string csres = new StreamReader(((HttpWebResponse)response).GetResponseStream()).ReadToEnd();
+                    string csres = new StreamReader(response.GetResponseStream()).ReadToEnd();
 
                     // The server answers with an "object moved" page instead of true or false,
                     // here treated as an invalid session. DoNotNotify is set first so that the

@@ -463,7 +463,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             WebResponse response;
             try
             {
-                response = (HttpWebResponse)oReq.GetResponse();
+                response = oReq.GetResponse();
             }
             catch (Exception ex)
             {
@@ -477,7 +477,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
             if (response != null)
             {
-                StreamReader readStream = new StreamReader(((HttpWebResponse)response).GetResponseStream());
+                StreamReader readStream = new StreamReader(response.GetResponseStream());
                 string jsonResult = readStream.ReadToEnd();
 
                 if (jsonResult.ToLower().Contains("object moved"))
