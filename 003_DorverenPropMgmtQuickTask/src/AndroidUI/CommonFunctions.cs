@@ -582,10 +582,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// <summary>
         /// The argument is treated as dp and truncated. For example, 16 at density 2.625 gives 42.
         /// </summary>
-        public static int DIPs_in_IntValue(int pixels, Activity thisact)
+        public static int DIPs_in_IntValue(int DIPs, Activity thisact)
         {
 
-            return (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, pixels, thisact.Resources.DisplayMetrics);
+            return (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, DIPs, thisact.Resources.DisplayMetrics);
         }
 
         /// <summary>

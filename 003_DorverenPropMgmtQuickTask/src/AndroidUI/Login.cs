@@ -457,9 +457,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
             catch (Exception x)
             {
-                bool connectionact = false;
+                bool gotologin = false;
                 sMessage = "Please verify Settings. Long click on the QuickTask label to access Settings.";
-                sMessage = sMessage + "\n\nInternal Error Details: \n" + CommonFunctions.GetErrorMessage(x, ref connectionact);
+                sMessage = sMessage + "\n\nInternal Error Details: \n" + CommonFunctions.GetErrorMessage(x, ref gotologin);
                 return false;
             }
 
@@ -622,8 +622,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
             catch (Exception x)
             {
-                bool connectionact = false;
-                sMessage = CommonFunctions.GetErrorMessage(x, ref connectionact);
+                bool gotologin = false;
+                sMessage = CommonFunctions.GetErrorMessage(x, ref gotologin);
                 return false;
             }
             return true;

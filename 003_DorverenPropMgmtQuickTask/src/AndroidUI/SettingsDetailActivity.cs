@@ -314,12 +314,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                var qtreceiptdata = Dorveren.IPM.QuickTask.DataAccess.DataAccess.Get(tenantID);
-                if (qtreceiptdata!=null)
+                var qtprofiledata = Dorveren.IPM.QuickTask.DataAccess.DataAccess.Get(tenantID);
+                if (qtprofiledata!=null)
                 {
-                    CurrentQTProfileData = qtreceiptdata;
+                    CurrentQTProfileData = qtprofiledata;
                     CurrentProfileSetting = null;
-                    CurrentProfileSetting = JsonConvert.DeserializeObject<ProfileSetting>(qtreceiptdata.AuthJSONData);
+                    CurrentProfileSetting = JsonConvert.DeserializeObject<ProfileSetting>(qtprofiledata.AuthJSONData);
                     CurrentProfileSetting.ti = tenantID;
                 }
             } catch (Exception ex)
