@@ -235,7 +235,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		{
 			try
 			{
-				var responsedata = (string)resString;
+				var responsedata = resString;
 				sMessage = responsedata;
 				if (pb != null)
 					pb.Dismiss();
@@ -391,8 +391,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		/// Subscribes with +=, so every call adds one more handler per view.
 		/// </summary>
 		private void SetupScreenCommon() {
-			View viewclosedate = (View)FindViewById(Resource.Id.llDateSelectClose);
-			View viewclosetime = (View)FindViewById(Resource.Id.llTimeSelectClose);
+			View viewclosedate = FindViewById(Resource.Id.llDateSelectClose);
+			View viewclosetime = FindViewById(Resource.Id.llTimeSelectClose);
 			viewclosedate.SetBackgroundResource(Resource.Drawable.background_border_blue);
 			viewclosedate.Click += new EventHandler(CloseDateClicked);
 			viewclosetime.SetBackgroundResource(Resource.Drawable.background_border_blue);
