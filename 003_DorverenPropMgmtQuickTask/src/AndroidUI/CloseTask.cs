@@ -235,8 +235,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		{
 			try
 			{
-				var responsedata = resString;
-				sMessage = responsedata;
+				sMessage = resString;
 				if (pb != null)
 					pb.Dismiss();
 				GoBackManageTasks();

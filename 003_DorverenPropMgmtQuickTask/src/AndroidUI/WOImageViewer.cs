@@ -98,8 +98,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			try
 			{
 				ViewPager pager = FindViewById<ViewPager>(Resource.Id.wo_images_pager);
-				FragmentManager fragmanager = FragmentManager;
-				ImageFragmentPagerAdapter pageradapter = new ImageFragmentPagerAdapter(fragmanager);
+				ImageFragmentPagerAdapter pageradapter = new ImageFragmentPagerAdapter(FragmentManager);
 
 				HttpWebResponse httpRes1 = (HttpWebResponse)await XPlatCommon.PELDEVIOWebRequest("GET", "Image", "KeyGUID=" + HeaderKey + "&images=y&entitytype=ESV", "application/json", CommonFunctions.GetCookies(), CommonFunctions.AMSIURL(this)).GetResponseAsync();
 				if (CommonFunctions.SessionIsNotValid(httpRes1))
