@@ -1667,7 +1667,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 // Request codes 7 and 6 are the additional-task add and edit, which return a
                 // serialized task instead of an id and value pair.
-                if (requestCode != 7 && requestCode != 6)
+                if (requestCode != ADDITIONALTASK_ADD_REQUEST && requestCode != ADDITIONALTASK_EDIT_REQUEST)
                 {
                     if (data != null)
                     {
