@@ -1080,13 +1080,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 CurrentData.Permission = FindViewById<Switch>(Resource.Id.swpermission).Checked;
                 sPermission = CurrentData.Permission == true ? "Y" : "N";
 
-                string reqvfmurl = null;
+                string reqpath = null;
                 HttpWebRequest req = null;
 
                 string sAddEditView = "";
 
                 // AddEditView is "A" for a new work order and "E" for an edit; any other value
-                // leaves req and reqvfmurl null and the send below fails.
+                // leaves req and reqpath null and the send below fails.
                 switch (AddEditView)
                 {
                     case "A":
@@ -1098,7 +1098,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                         if (CommonFunctions.UseMingle(this))
                         {
-                            reqvfmurl = "/WO?AddEdit=add";
+                            reqpath = "/WO?AddEdit=add";
                         }
                         else
                         {
@@ -1115,7 +1115,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                         if (CommonFunctions.UseMingle(this))
                         {
-                            reqvfmurl = "/WO?AddEdit=edit";
+                            reqpath = "/WO?AddEdit=edit";
                         }
                         else
                         {
@@ -1216,7 +1216,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 // relative path, false writes to the HttpWebRequest built above.
                 if (CommonFunctions.UseMingle(this))
                 {
-                    var result = await PostAuthorizedData(reqvfmurl, XPlatCommon.HttpContentTypes.JSON, json, "POST");
+                    var result = await PostAuthorizedData(reqpath, XPlatCommon.HttpContentTypes.JSON, json, "POST");
                     if (result != null)
                     {
                         return ProcessResponseIONAPI(result.ToString());
