@@ -43,7 +43,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            Dorveren.PropMgmt.QuickTask.Model.WOAdditionalTask am = AdditionalTasksData[position];
+            Dorveren.PropMgmt.QuickTask.Model.WOAdditionalTask task = AdditionalTasksData[position];
 
             View view = convertView; // re-use an existing view, if one is available
            
@@ -54,7 +54,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
            
             // set the task title
             TextView tasktitle = view.FindViewById(Resource.Id.txttasktitle) as TextView;
-            tasktitle.SetText(am.TaskTitle, TextView.BufferType.Normal);
+            tasktitle.SetText(task.TaskTitle, TextView.BufferType.Normal);
            
             return view;
         }
