@@ -137,7 +137,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             };
 
 
-            var btncommentdate = (View)FindViewById<LinearLayout>(Resource.Id.lldate);
+            var btncommentdate = FindViewById<LinearLayout>(Resource.Id.lldate);
             btncommentdate.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btncommentdate.Click += (sender, e) =>
             {
@@ -165,7 +165,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 
 
-            var btnsave = (View)FindViewById<Button>(Resource.Id.btnsavecomment);
+            var btnsave = FindViewById<Button>(Resource.Id.btnsavecomment);
             btnsave.Click += new EventHandler(saveGuestComment);
 
         }

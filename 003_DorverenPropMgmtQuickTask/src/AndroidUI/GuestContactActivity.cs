@@ -161,14 +161,14 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         private void SetupScreenControls()
         {
             
-            var btncontacttype = (View)FindViewById<LinearLayout>(Resource.Id.llcontacttype);
+            var btncontacttype = FindViewById<LinearLayout>(Resource.Id.llcontacttype);
             btncontacttype.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btncontacttype.Click += (sender, e) =>
             {
                 ShowLookUp("typeofcontact");
             };
 
-            var btnactiontaken = (View)FindViewById<LinearLayout>(Resource.Id.llcontactactiontaken);
+            var btnactiontaken = FindViewById<LinearLayout>(Resource.Id.llcontactactiontaken);
             btnactiontaken.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btnactiontaken.Click += (sender, e) =>
             {
@@ -185,7 +185,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // action required in ValidateData.
             CommonFunctions.SetFieldValue(this, Resource.Id.tvlblcontactactiontaken, GCC.ApplyPolicy(PropertyPolicies, "P16.25") + "Action Taken:", "textview");
 
-            var btncontactoragent = (View)FindViewById<LinearLayout>(Resource.Id.llcontactagent);
+            var btncontactoragent = FindViewById<LinearLayout>(Resource.Id.llcontactagent);
             btncontactoragent.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btncontactoragent.Click += (sender, e) =>
             {
@@ -194,7 +194,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // Same pattern for the leasing agent, using policy P17.1.
             CommonFunctions.SetFieldValue(this, Resource.Id.tvlblcontactagent, GCC.ApplyPolicy(PropertyPolicies, "P17.1") + "Leasing Agent:", "textview");
 
-            var btncontactdate = (View)FindViewById<LinearLayout>(Resource.Id.lllblcontactdate);
+            var btncontactdate = FindViewById<LinearLayout>(Resource.Id.lllblcontactdate);
             btncontactdate.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btncontactdate.Click += (sender, e) =>
             {
@@ -204,12 +204,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // because this call is not guarded.
             CommonFunctions.SetFieldValue(this, Resource.Id.tvcontactdate, DateTime.Parse(currContact.ContactDate).ToString("D"), "textview");
 
-            var btncontacttime = (View)FindViewById<LinearLayout>(Resource.Id.llcontacttime);
+            var btncontacttime = FindViewById<LinearLayout>(Resource.Id.llcontacttime);
             btncontacttime.SetBackgroundResource(Resource.Drawable.LLBorderBottom);
             btncontacttime.Click += new EventHandler(ContactTimeClicked);
             CommonFunctions.SetFieldValue(this, Resource.Id.tvcontacttime, DateTime.Parse(currContact.ContactDate).ToString("hh:mm tt"), "textview");
             
-            var btnsave = (View)FindViewById<Button>(Resource.Id.btnsavecontact);
+            var btnsave = FindViewById<Button>(Resource.Id.btnsavecontact);
             btnsave.Click += new EventHandler(saveGuestContact);
         }
 

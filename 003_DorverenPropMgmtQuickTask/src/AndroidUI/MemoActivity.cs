@@ -256,7 +256,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         case "t":
                             fval = CurrentData.GCMemoDetails[i].PromptValue ?? "";
                             LL = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.LookUpRow, null);
-                            LinearLayout lbl = (LinearLayout)LL.FindViewById<LinearLayout>(Resource.Id.lookuplinearlayout);
+                            LinearLayout lbl = LL.FindViewById<LinearLayout>(Resource.Id.lookuplinearlayout);
                             lbl.SetBackgroundResource(Resource.Drawable.EditTextTransparentGray);
                             lbl.Click += new System.EventHandler(ShowLookUp);
 
