@@ -176,13 +176,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private bool HandleResponseIONAPI(string responsemessage)
         {
-            string returnedresponsemessage = responsemessage;
             try
             {
                 // The authorized-data call returns the literal text "unauthorized" when the
                 // session has ended. That case sends the user back to login instead of parsing it
                 // as policies.
-                if (returnedresponsemessage != null && returnedresponsemessage == "unauthorized")
+                if (responsemessage != null && responsemessage == "unauthorized")
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += (sender, e) =>
                     {
@@ -191,7 +190,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     return false;
                 }
                 Dorveren.PropMgmt.QuickTask.Shared.Property p = new Dorveren.PropMgmt.QuickTask.Shared.Property(GlobalDataStorage.PeldevioWebAPIVersion);
-                PropertyPolicies = p.GetPropertyPolicies(returnedresponsemessage, PropertyPolicies);
+                PropertyPolicies = p.GetPropertyPolicies(responsemessage, PropertyPolicies);
                 return true;
             }
             catch (Exception ex)
@@ -331,10 +330,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private void HandleResponseGuest(string responsemessage)
         {
-            string returnedresponsemessage = responsemessage;
             try
             {
-                if (returnedresponsemessage != null && returnedresponsemessage == "unauthorized")
+                if (responsemessage != null && responsemessage == "unauthorized")
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += (sender, e) =>
                     {
@@ -346,7 +344,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     // Any text other than "unauthorized" is parsed as the card's JSON. A parse
                     // error goes to the catch below, which hides the busy view and shows the
                     // message.
-                    JsonValue json = JsonValue.Parse(returnedresponsemessage);
+                    JsonValue json = JsonValue.Parse(responsemessage);
 
                     if (json != null)
                     {
@@ -1515,10 +1513,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                string responsedata = httpRes;
                 // The authorized-data reply is already text and is parsed the same way as the
                 // web-request reply.
-                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, responsedata);
+                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, httpRes);
             }
             catch (Exception ex)
             {

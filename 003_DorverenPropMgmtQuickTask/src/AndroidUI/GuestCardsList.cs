@@ -190,10 +190,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private List<Guestcards> HandleResponseIONAPI(string responsemessage)
         {
-            string response = responsemessage;
             try
             {
-                if (response == "unauthorized")
+                if (responsemessage == "unauthorized")
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += (sender, e) =>
                     {
@@ -208,7 +207,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     // same object.
                     GuestCards.RemoveAll(i => true);
                 }
-                GuestCards = new GuestCardsCommon().GetGuestCardsList(response, GuestCards);
+                GuestCards = new GuestCardsCommon().GetGuestCardsList(responsemessage, GuestCards);
 
                 CachedGuestCards = GuestCards;
                 return GuestCards;

@@ -394,12 +394,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private List<Memos> HandleResponseIONAPI(string responsemessage)
         {
-            string JsonString = responsemessage;
             try
             {
                 // The gateway reports an expired session as the literal text "unauthorized"
                 // instead of an error status.
-                if (JsonString != null && JsonString == "unauthorized")
+                if (responsemessage != null && responsemessage == "unauthorized")
                 {
                     CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += (sender, e) =>
                     {
@@ -416,7 +415,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 }
 
                 GuestCardsCommon gcc = new GuestCardsCommon();
-                Memos = gcc.GetMemosList(JsonString, Memos);
+                Memos = gcc.GetMemosList(responsemessage, Memos);
                 return Memos;
             }
             catch (Exception ex)
