@@ -1509,13 +1509,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 return false;
             }
         }
-        public bool ProcessResponseIONAPI(string httpRes)
+        public bool ProcessResponseIONAPI(string responsemessage)
         {
             try
             {
                 // The authorized-data reply is already text and is parsed the same way as the
                 // web-request reply.
-                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, httpRes);
+                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, responsemessage);
             }
             catch (Exception ex)
             {
@@ -1663,8 +1663,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     // UnitSubType "A". An id without '|' leaves subStrings with one element, and
                     // reading [1] throws.
                     CurrentData.TypeSubType = Id;
-                    char[] StringCommaDelimiter = new char[] { '|' };
-                    string[] subStrings = Id.Split(StringCommaDelimiter);
+                    char[] PipeDelimiter = new char[] { '|' };
+                    string[] subStrings = Id.Split(PipeDelimiter);
                     CurrentData.UnitType = subStrings[0];
                     CurrentData.UnitSubType = subStrings[1];
                     CommonFunctions.SetFieldValue(this, Resource.Id.lblguestptype, CurrentData.UnitType, "textview");

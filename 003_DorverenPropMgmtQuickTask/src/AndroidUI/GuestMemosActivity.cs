@@ -194,7 +194,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 serializer.WriteObject(ms1, thisMemo);
                 ms1.Position = 0;
                 StreamReader sr = new StreamReader(ms1);
-                string CustomerJsonString = sr.ReadToEnd();
+                string MemoJsonString = sr.ReadToEnd();
 
                 System.Net.HttpWebRequest httpWebRequest = null;
 
@@ -204,7 +204,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    streamWriter.Write(CustomerJsonString);
+                    streamWriter.Write(MemoJsonString);
                     // The body stream must be closed before the response is requested so the
                     // request is sent in full.
                     streamWriter.Close();
@@ -274,9 +274,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 serializer.WriteObject(ms1, thisMemo);
                 ms1.Position = 0;
                 StreamReader sr = new StreamReader(ms1);
-                string CustomerJsonString = sr.ReadToEnd();
+                string MemoJsonString = sr.ReadToEnd();
                 
-                var result = await XPlatCommon.PostAuthorizedData("/Memos?AddEdit=delete", XPlatCommon.HttpContentTypes.JSON, CustomerJsonString, "POST");
+                var result = await XPlatCommon.PostAuthorizedData("/Memos?AddEdit=delete", XPlatCommon.HttpContentTypes.JSON, MemoJsonString, "POST");
 
                 // A null result from the gateway counts as a failed delete, and the list is left
                 // as it was.
@@ -300,7 +300,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// The response text is not inspected; this exists so the gateway path refreshes the list
         /// the same way as the direct path.
         /// </summary>
-        public bool ProcessResponseIONAPI(string httpRes)
+        public bool ProcessResponseIONAPI(string responsemessage)
         {
             try
             {

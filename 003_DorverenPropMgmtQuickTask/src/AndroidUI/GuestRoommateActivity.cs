@@ -145,7 +145,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // The result is set and the activity finished only when validation passes; otherwise
             // the screen stays open with the entered values.
             if (ValidateData()){
-                Intent call_detail_view = new Intent();
+                Intent returnIntent = new Intent();
 
                 DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(GCRoommate));
                 MemoryStream ms1 = new MemoryStream();
@@ -156,10 +156,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 StreamReader sr = new StreamReader(ms1);
                 String jsonString = sr.ReadToEnd();
 
-                call_detail_view.PutExtra("guestroommateobject", jsonString);
-                call_detail_view.PutExtra("currentroommateindex", CurrentRoommateIndex);
+                returnIntent.PutExtra("guestroommateobject", jsonString);
+                returnIntent.PutExtra("currentroommateindex", CurrentRoommateIndex);
 
-                SetResult(Result.Ok, call_detail_view);
+                SetResult(Result.Ok, returnIntent);
                 Finish();
             }
         }

@@ -484,8 +484,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             };
 
             // Save button
-            Button btnSignin = FindViewById<Button>(Resource.Id.MemoSaveButton);
-            btnSignin.Click += saveMemo;
+            Button btnSave = FindViewById<Button>(Resource.Id.MemoSaveButton);
+            btnSave.Click += saveMemo;
         }
 
         protected override Dialog OnCreateDialog(int id)
