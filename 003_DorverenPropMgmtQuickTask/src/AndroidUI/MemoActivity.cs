@@ -256,7 +256,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         case "t":
                             fval = CurrentData.GCMemoDetails[i].PromptValue ?? "";
                             LL = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.LookUpRow, null);
-                            LinearLayout lbl = (LinearLayout)LL.FindViewById<LinearLayout>(Resource.Id.lookuplinearlayout);
+                            LinearLayout lbl = LL.FindViewById<LinearLayout>(Resource.Id.lookuplinearlayout);
                             lbl.SetBackgroundResource(Resource.Drawable.EditTextTransparentGray);
                             lbl.Click += new System.EventHandler(ShowLookUp);
 
@@ -484,8 +484,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             };
 
             // Save button
-            Button btnSignin = FindViewById<Button>(Resource.Id.MemoSaveButton);
-            btnSignin.Click += saveMemo;
+            Button btnSave = FindViewById<Button>(Resource.Id.MemoSaveButton);
+            btnSave.Click += saveMemo;
         }
 
         protected override Dialog OnCreateDialog(int id)
