@@ -121,11 +121,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         
         private void SetupScreenControlBindings()
         {
-            var vendorLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
+            var vendorLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
             vendorLayout.SetBackgroundResource(Resource.Drawable.btnbg);
             vendorLayout.Click += IRVendorLookUp;
 
-            var newWHItemLayout = (View)FindViewById<LinearLayout>(Resource.Id.AddNewWHItemLayout);
+            var newWHItemLayout = FindViewById<LinearLayout>(Resource.Id.AddNewWHItemLayout);
             newWHItemLayout.SetBackgroundResource(Resource.Drawable.btnbg);
             newWHItemLayout.Click += AddNewWHItem;
 
@@ -133,26 +133,26 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // handler.
             if (AddEditView == "A")
             {
-                var batchLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptBatchLayout);
+                var batchLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptBatchLayout);
                 batchLayout.SetBackgroundResource(Resource.Drawable.btnbg);
                 batchLayout.Click += IRBatchLookUp;
             }
 
-            var docIDBinder = (TextView)FindViewById<EditText>(Resource.Id.InvReceiptDocIDValue);
+            var docIDBinder = FindViewById<EditText>(Resource.Id.InvReceiptDocIDValue);
             docIDBinder.TextChanged += IRDocumentIDChanged;
 
-            var prorateAmtBinder = (TextView)FindViewById<EditText>(Resource.Id.InvReceiptProrateAmtValue);
+            var prorateAmtBinder = FindViewById<EditText>(Resource.Id.InvReceiptProrateAmtValue);
             prorateAmtBinder.TextChanged += IRProrateAmountChanged;
 
-            var acctDateLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptAccountingDateLayout);
+            var acctDateLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptAccountingDateLayout);
             acctDateLayout.SetBackgroundResource(Resource.Drawable.btnbg);
             // Calls ShowDialog with the id, which leads to OnCreateDialog below.
             acctDateLayout.Click += (sender, e) => ShowDialog(ACCOUNTING_DATE);
 
-            var creditToggle = (CompoundButton)FindViewById<Switch>(Resource.Id.InvReceiptToggleButton);
+            var creditToggle = FindViewById<Switch>(Resource.Id.InvReceiptToggleButton);
             creditToggle.CheckedChange += HandleToggle;
 
-            var saveButton = (View)FindViewById<Button>(Resource.Id.InvReceiptSaveButton);
+            var saveButton = FindViewById<Button>(Resource.Id.InvReceiptSaveButton);
             saveButton.Click += SaveInventoryReceipt;
         }
 
@@ -322,13 +322,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             if (CurrentData.ViewOnly)
             {
-                var creditLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptCreditLayout);
+                var creditLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptCreditLayout);
                 creditLayout.Enabled = false;
 
-                var acctDateLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptAccountingDateLayout);
+                var acctDateLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptAccountingDateLayout);
                 acctDateLayout.Enabled = false;
 
-                var prorateAmtLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptProrateAmtLayout);
+                var prorateAmtLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptProrateAmtLayout);
                 prorateAmtLayout.Enabled = false;
 
                 mnucamera.SetVisible(false);
@@ -376,7 +376,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         // lookup result gets the same treatment.
                         CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptBatchValue, CurrentData.BatchID == "0" ? "AUTOGENERATE" : CurrentData.BatchID, "textview");
 
-                        var vendorLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
+                        var vendorLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
                         // Vendor and credit/purchase type are fixed once a receipt is saved, so
                         // both are disabled after a load.
                         vendorLayout.Enabled = false;
@@ -396,8 +396,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptDocIDValue, CurrentData.DocumentID, "textview");
                             CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptProrateAmtValue, CurrentData.ProrateAmount.ToString(), "textview");
 
-                            ((View)FindViewById<TextView>(Resource.Id.InvReceiptDocIDValue)).Enabled = false;
-                            ((View)FindViewById<TextView>(Resource.Id.InvReceiptProrateAmtValue)).Enabled = false;
+                            FindViewById<TextView>(Resource.Id.InvReceiptDocIDValue).Enabled = false;
+                            FindViewById<TextView>(Resource.Id.InvReceiptProrateAmtValue).Enabled = false;
                         }
                         else
                         {
@@ -447,7 +447,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 if (result != null)
                 {
-                    HandleResponse(((System.String)result).ToString());
+                    HandleResponse(result.ToString());
                 }
                 llBusyView.Visibility = ViewStates.Gone;
             }
@@ -639,7 +639,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private void SetupScreenControls()
         {
-            var addWHitemLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.AddNewWHItemLayout);
+            var addWHitemLayout = FindViewById<LinearLayout>(Resource.Id.AddNewWHItemLayout);
 
             if (CurrentData.ViewOnly)
             {
@@ -652,11 +652,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         
             if (CurrentData.ViewOnly)
             {
-                var deleteLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.InvReceiptDeleteLayout);
+                var deleteLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptDeleteLayout);
                 deleteLayout.Visibility = ViewStates.Gone;
-                var imagelistLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.InvReceiptImagelistLayout);
+                var imagelistLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptImagelistLayout);
                 imagelistLayout.Visibility = ViewStates.Gone;
-                var vendorLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.vendorlayout);
+                var vendorLayout = FindViewById<LinearLayout>(Resource.Id.vendorlayout);
                 vendorLayout.Visibility = ViewStates.Gone;
 
                 FindViewById(Resource.Id.ircreditbreakspace).Visibility = ViewStates.Gone;
@@ -667,12 +667,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             // Value Inventory Hide/Show processing
             if (false == CurrentData.ValueInventory)
             {
-                var batchLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.InvReceiptBatchLayout);
+                var batchLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptBatchLayout);
                 batchLayout.Visibility = ViewStates.Gone;
 
                 FindViewById(Resource.Id.irbatchbreakspace).Visibility = ViewStates.Gone;
 
-                var prorateAmtLayout = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.InvReceiptProrateAmtLayout);
+                var prorateAmtLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptProrateAmtLayout);
                 prorateAmtLayout.Visibility = ViewStates.Gone;
 
                 FindViewById(Resource.Id.ircreditbreakspace2).Visibility = ViewStates.Gone;
@@ -1071,7 +1071,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 string result = await XPlatCommon.PostAuthorizedData(endpointmuthod, Dorveren.PropMgmt.QuickTask.Shared.XPlatCommon.HttpContentTypes.JSON, strContent, "POST");
 
                 // A null reply counts as failure, so the caller resets the screen and stays here.
-                return result != null && ProcessResponseIONAPI(((System.String)result).ToString());
+                return result != null && ProcessResponseIONAPI(result.ToString());
 
             }
             catch (Exception exc)
@@ -1484,7 +1484,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             bmimage.SetImageBitmap(imageBitmap);
 
-            ((ViewGroup)FindViewById<LinearLayout>(Resource.Id.InvReceiptImagelistLayout)).AddView(bmimage);
+            FindViewById<LinearLayout>(Resource.Id.InvReceiptImagelistLayout).AddView(bmimage);
         }
 
         /// <summary>
@@ -1527,7 +1527,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptVendorValue, CurrentData.VendorName, "textview");
                     CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptBatchValue, CurrentData.BatchID == "0" ? "AUTOGENERATE" : CurrentData.BatchID, "textview");
 
-                    var vendorLayout = (View)FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
+                    var vendorLayout = FindViewById<LinearLayout>(Resource.Id.InvReceiptVendorLayout);
                     vendorLayout.Enabled = false;
 
                     var switcher = FindViewById<Switch>(Resource.Id.InvReceiptToggleButton);
@@ -1541,8 +1541,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptDocIDValue, CurrentData.DocumentID, "textview");
                         CommonFunctions.SetFieldValue(this, Resource.Id.InvReceiptProrateAmtValue, CurrentData.ProrateAmount.ToString(), "textview");
 
-                        ((View)FindViewById<TextView>(Resource.Id.InvReceiptDocIDValue)).Enabled = false;
-                        ((View)FindViewById<TextView>(Resource.Id.InvReceiptProrateAmtValue)).Enabled = false;
+                        FindViewById<TextView>(Resource.Id.InvReceiptDocIDValue).Enabled = false;
+                        FindViewById<TextView>(Resource.Id.InvReceiptProrateAmtValue).Enabled = false;
                     }
                     else
                     {

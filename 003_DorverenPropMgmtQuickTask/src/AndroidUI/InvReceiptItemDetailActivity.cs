@@ -297,11 +297,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private void SetupScreenControls()
         {
-            var IRItem_WarehouseEditButton = (View)this.FindViewById<LinearLayout>(Resource.Id.ir_item_warehouse_section);
+            var IRItem_WarehouseEditButton = this.FindViewById<LinearLayout>(Resource.Id.ir_item_warehouse_section);
             IRItem_WarehouseEditButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_WarehouseEditButton.Click += IRIWarehouseLookUp;
 
-            var IRItem_ItemLookupButton = (View)this.FindViewById<LinearLayout>(Resource.Id.ir_item_itemid_section);
+            var IRItem_ItemLookupButton = this.FindViewById<LinearLayout>(Resource.Id.ir_item_itemid_section);
             IRItem_ItemLookupButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_ItemLookupButton.Click += IRIItemLookUp;
 
@@ -318,11 +318,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             IRItem_ExpenseCodeLookupButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_ExpenseCodeLookupButton.Click += IRIExpenseCodeLookUp;
 
-            var IRItem_UOMButton = (View)this.FindViewById<LinearLayout>(Resource.Id.ir_item_uom_section);
+            var IRItem_UOMButton = this.FindViewById<LinearLayout>(Resource.Id.ir_item_uom_section);
             IRItem_UOMButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_UOMButton.Click += IRIUOMLookUp;
 
-            var IRItem_SalesTaxButton = (View)this.FindViewById<LinearLayout>(Resource.Id.ir_item_taxcode_section);
+            var IRItem_SalesTaxButton = this.FindViewById<LinearLayout>(Resource.Id.ir_item_taxcode_section);
             IRItem_SalesTaxButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_SalesTaxButton.Click += IRITaxCodeLookUp;
 
@@ -330,7 +330,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             this.FindViewById<EditText>(Resource.Id.IRItem_QuantityRecd).TextChanged += IRItemQtyRecd_TextChanged;
 
-            var IRItem_ReservedDateButton = (View)this.FindViewById<LinearLayout>(Resource.Id.ir_item_reserveneededdate_section);
+            var IRItem_ReservedDateButton = this.FindViewById<LinearLayout>(Resource.Id.ir_item_reserveneededdate_section);
             IRItem_ReservedDateButton.SetBackgroundResource(Resource.Drawable.ListItemBackgroundDrawable);
             IRItem_ReservedDateButton.Click += (sender, e) =>
             {
