@@ -253,7 +253,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		private void SetupScreenControls()
 		{
-			var btnphyCountDate = (View)this.FindViewById<LinearLayout>(Resource.Id.whc_accdatebtn);
+			var btnphyCountDate = this.FindViewById<LinearLayout>(Resource.Id.whc_accdatebtn);
 			btnphyCountDate.SetBackgroundResource(Resource.Drawable.selector);
 
 			btnphyCountDate.Click += (sender, e) =>
@@ -261,13 +261,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 				ShowDialog(ACCOUNTING_DATE);
 			};
 
-			var whcntdoc = (TextView)this.FindViewById<EditText>(Resource.Id.documentid);
+			var whcntdoc = this.FindViewById<EditText>(Resource.Id.documentid);
 			whcntdoc.TextChanged += (sender, e) =>
 			{
 				this.FieldTextChanged("whcount_documentid", ((EditText)sender).Text);
 			};
 
-			View btnWhenDone = (View)this.FindViewById<Button>(Resource.Id.cmdSave);
+			View btnWhenDone = this.FindViewById<Button>(Resource.Id.cmdSave);
 			btnWhenDone.Click += this.SaveWarehouseCountingData;
 		}
 
@@ -325,7 +325,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 					var llstatus = FindViewById(Resource.Id.whccouitempdetail) as ListView;
 					var param = (LinearLayout.LayoutParams)llstatus.LayoutParameters;
 
-					contextualmenuanchor = (View)this.FindViewById<View>(Resource.Id.contextmenuanchor);
+					contextualmenuanchor = this.FindViewById<View>(Resource.Id.contextmenuanchor);
 
 					ItemsData = this.CurrentData.Items;
 

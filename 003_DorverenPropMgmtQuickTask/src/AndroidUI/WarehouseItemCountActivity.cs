@@ -157,7 +157,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         void SetupScreenControls()
         {
             FindViewById<EditText>(Resource.Id.txtunitcost).TextChanged += WHItemUnitCostChanged;
-            View caculatecount = (View)FindViewById<LinearLayout>(Resource.Id.layshowcalculator);
+            View caculatecount = FindViewById<LinearLayout>(Resource.Id.layshowcalculator);
             caculatecount.SetBackgroundResource(Resource.Drawable.custom_card_section_selector);
             caculatecount.Click += CountsCalulator;
             // The button with id btncancel is wired to save, so it returns the edited item as an
