@@ -343,10 +343,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private void HandleResponse(String responsemessage)
         {
-            String txtResponse = responsemessage;
             try
             {
-                if (txtResponse != null && txtResponse == "unauthorized")
+                if (responsemessage != null && responsemessage == "unauthorized")
                 {
                     Dialog d = CommonFunctions.ShowMessage("Invalid session.", this, false);
                     d.DismissEvent += (sender, e) =>
@@ -358,7 +357,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     // Text that is not JSON throws here, and the catch below shows the error
                     // message.
-                    JsonValue txtJSON = JsonValue.Parse(txtResponse);
+                    JsonValue txtJSON = JsonValue.Parse(responsemessage);
 
                     if (txtJSON != null)
                     {

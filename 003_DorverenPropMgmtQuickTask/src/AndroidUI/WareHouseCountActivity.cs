@@ -144,13 +144,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		private void HandleResponse(string responsemessage)
 		{
-			string responsetext = responsemessage;
-
 			try
 			{
 				// The API helper passes an expired session on as the literal text "unauthorized"
 				// instead of JSON.
-				if (responsetext != null && responsetext == "unauthorized")
+				if (responsemessage != null && responsemessage == "unauthorized")
 				{
 					CommonFunctions.ShowMessage("Invalid session.", this, false).DismissEvent += (sender, e) =>
 					{
@@ -159,7 +157,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 				}
 				else
 				{
-					JsonValue json = JsonValue.Parse(responsetext);
+					JsonValue json = JsonValue.Parse(responsemessage);
 
 					if (json != null)
 					{

@@ -466,10 +466,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private List<Model.Warehouse> HandleResponseIONAPI(string responsemessage)
         {
-            string strWebResp = responsemessage;
             try
             {
-                if (strWebResp == "unauthorized")
+                if (responsemessage == "unauthorized")
                 {
                     var builder2 = CommonFunctions.ShowMessage("Invalid session.", this, false);
                     builder2.DismissEvent += delegate
@@ -486,7 +485,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 WarehouseService myService = new WarehouseService();
 
-                return myService.GetWarehousesList(strWebResp, Warehouses);
+                return myService.GetWarehousesList(responsemessage, Warehouses);
             }
             catch (Exception gwlex)
             {
