@@ -928,11 +928,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             string[] bigDelimValues = sValue.Split(bigdelimiters, StringSplitOptions.None);
 
                             char[] delimiters = new char[] { '|' };
-                            string[] sUOMValues = bigDelimValues[1].Split(delimiters, StringSplitOptions.None);
+                            string[] sExpenseCodeValues = bigDelimValues[1].Split(delimiters, StringSplitOptions.None);
 
                             // A new expense code clears the tax selection, so that a tax code
                             // chosen for the previous expense code cannot stay on the line.
-                            CurrentReceiptWHItem.ExpenseCode = sUOMValues[0];
+                            CurrentReceiptWHItem.ExpenseCode = sExpenseCodeValues[0];
                             CurrentReceiptWHItem.SalesTaxCode = null;
                             CurrentReceiptWHItem.TaxPct = null;
                             CurrentReceiptWHItem.SalesTaxKey = null;
@@ -963,21 +963,21 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                             string[] bigDelimValues = sValue.Split(bigdelimiters, StringSplitOptions.None);
 
                             char[] delimiters = new char[] { '|' };
-                            string[] sUOMValues = bigDelimValues[1].Split(delimiters, StringSplitOptions.None);
+                            string[] sTaxCodeValues = bigDelimValues[1].Split(delimiters, StringSplitOptions.None);
 
-                            CurrentReceiptWHItem.SalesTaxCode = sUOMValues[0];
-                            CurrentReceiptWHItem.TaxPct = Decimal.Parse(sUOMValues[2]);
+                            CurrentReceiptWHItem.SalesTaxCode = sTaxCodeValues[0];
+                            CurrentReceiptWHItem.TaxPct = Decimal.Parse(sTaxCodeValues[2]);
                             CurrentReceiptWHItem.SalesTaxKey = bigDelimValues[0];
-                            TaxCodeLimit = Decimal.Parse(sUOMValues[3]);
+                            TaxCodeLimit = Decimal.Parse(sTaxCodeValues[3]);
 
                             // The tax is the extended cost times TaxPct/100, and it is capped at
                             // the limit in field 3 of the lookup. For example, 10 × 5.00 at 8
                             // gives 4.00, and with a cap of 3.50 it becomes 3.50. This amount is
                             // not rounded here, which is unlike RecalcCostInfo.
                             CurrentReceiptWHItem.TaxAmtValue = (CurrentReceiptWHItem.UnitCost * CurrentReceiptWHItem.QuantityEntered) * (CurrentReceiptWHItem.TaxPct / (decimal)taxcodepcntto100factor);
-                            if (CurrentReceiptWHItem.TaxAmtValue > Decimal.Parse(sUOMValues[3]))
+                            if (CurrentReceiptWHItem.TaxAmtValue > Decimal.Parse(sTaxCodeValues[3]))
                             {
-                                CurrentReceiptWHItem.TaxAmtValue = Decimal.Parse(sUOMValues[3]);
+                                CurrentReceiptWHItem.TaxAmtValue = Decimal.Parse(sTaxCodeValues[3]);
                             }
                             // The line total never includes the tax amount. It is always unit cost
                             // times quantity.

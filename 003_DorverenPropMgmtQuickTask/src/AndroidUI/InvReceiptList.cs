@@ -309,8 +309,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         void HandleItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var invreceiptitem = InvReceipts[e.Position].Key;
-            AddEditReceipt(invreceiptitem.ToString());
+            var invreceiptkey = InvReceipts[e.Position].Key;
+            AddEditReceipt(invreceiptkey.ToString());
         }
 
         public void resetscreen()
