@@ -287,7 +287,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 					// The item editor returns the item as JSON text, decoded as UTF-8 so that
 					// non-ASCII characters survive the round trip.
 					var stream = new MemoryStream(Encoding.UTF8.GetBytes(response));
-					PCWarehouseItem obj = (PCWarehouseItem)ser.ReadObject(stream);
+					PCWarehouseItem editeditem = (PCWarehouseItem)ser.ReadObject(stream);
 
 					// Index the editor was opened with. Only the four count fields are copied back
 					// onto that entry; every other field of the stored item stays as loaded. -1
@@ -296,10 +296,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 					if (itemidx != -1)
 					{
-						this.CurrentData.Items[itemidx].PhysicalCountUnitCost = obj.PhysicalCountUnitCost;
-						this.CurrentData.Items[itemidx].NewQuantitySet = obj.NewQuantitySet;
-						this.CurrentData.Items[itemidx].NewQuantity = obj.NewQuantity;
-						this.CurrentData.Items[itemidx].AdjustmentQuantity = obj.AdjustmentQuantity;
+						this.CurrentData.Items[itemidx].PhysicalCountUnitCost = editeditem.PhysicalCountUnitCost;
+						this.CurrentData.Items[itemidx].NewQuantitySet = editeditem.NewQuantitySet;
+						this.CurrentData.Items[itemidx].NewQuantity = editeditem.NewQuantity;
+						this.CurrentData.Items[itemidx].AdjustmentQuantity = editeditem.AdjustmentQuantity;
 
 						// The list is rebuilt rather than refreshed because the adapter holds its
 						// own copy of the item list, taken when it is constructed.
@@ -320,8 +320,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 				if (focusarea != null && focusarea == "items")
 				{
-					var llstatus = FindViewById(Resource.Id.whccouitempdetail) as ListView;
-					var param = (LinearLayout.LayoutParams)llstatus.LayoutParameters;
+					var itemslistview = FindViewById(Resource.Id.whccouitempdetail) as ListView;
+					var param = (LinearLayout.LayoutParams)itemslistview.LayoutParameters;
 
 					contextualmenuanchor = this.FindViewById<View>(Resource.Id.contextmenuanchor);
 
@@ -335,13 +335,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 						int listsize = CommonFunctions.DIPs_in_IntValue((ItemsData.Count * 43), this);
 						param.Height = listsize;
 
-						llstatus.Adapter = new PCWarehouseItemListAdapter(this, ItemsData);
+						itemslistview.Adapter = new PCWarehouseItemListAdapter(this, ItemsData);
 						// The handler is removed before it is added, so a rebuilt list keeps one
 						// ItemClick handler and one tap starts the item editor once.
-						llstatus.ItemClick -= new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
-						llstatus.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
+						itemslistview.ItemClick -= new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
+						itemslistview.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>(this.WH_ItemEdit);
 
-						this.RegisterForContextMenu(llstatus);
+						this.RegisterForContextMenu(itemslistview);
 
 						if (ItemsData.Count > 0)
 							contextualmenuanchor.Visibility = ViewStates.Visible;
@@ -414,11 +414,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			// culture, whatever the device culture.
 			date = ((date ?? "") == "") ? string.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now) : date;
 
-			var today = DateTime.Parse(date, CultureInfo.InvariantCulture);
+			var pickerdate = DateTime.Parse(date, CultureInfo.InvariantCulture);
 
 			// DatePickerDialog takes a zero-based month (January is 0), but DateTime.Month is
 			// one-based.
-			DatePickerDialog piker = new DatePickerDialog(this, OnDateSet, today.Year, today.Month - 1, today.Day);
+			DatePickerDialog piker = new DatePickerDialog(this, OnDateSet, pickerdate.Year, pickerdate.Month - 1, pickerdate.Day);
 
 			// The selected date is read in the Done handler, so OnDateSet is left empty.
 			piker.SetButton("Done", (sender, e) => OnDateDialogDone(sender, id));
