@@ -82,15 +82,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private void SetupScreenControls()
         {
-            View UnitTypeLookupBtn = (View)FindViewById<LinearLayout>(Resource.Id.unittypelookupbtn);
+            View UnitTypeLookupBtn = FindViewById<LinearLayout>(Resource.Id.unittypelookupbtn);
             UnitTypeLookupBtn.SetBackgroundResource(Resource.Drawable.formframerounded);
             UnitTypeLookupBtn.Click += new EventHandler(UnitTypeLookUp);
 
-            View BedroomsLookupBtn = (View)FindViewById<LinearLayout>(Resource.Id.bedroomslookupbtn);
+            View BedroomsLookupBtn = FindViewById<LinearLayout>(Resource.Id.bedroomslookupbtn);
             BedroomsLookupBtn.SetBackgroundResource(Resource.Drawable.formframerounded);
             BedroomsLookupBtn.Click += new EventHandler(BedroomsLookUp);
 
-            View SortOrderLookupBtn = (View)FindViewById<LinearLayout>(Resource.Id.sortorderlookupbtn);
+            View SortOrderLookupBtn = FindViewById<LinearLayout>(Resource.Id.sortorderlookupbtn);
             SortOrderLookupBtn.SetBackgroundResource(Resource.Drawable.formframerounded);
             SortOrderLookupBtn.Click += new EventHandler(SortOrderLookUp);
         }
@@ -281,8 +281,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             // Registering these buttons for context menus lets a long press open the
             // clear-bedrooms and clear-unit-type menus handled in OnContextItemSelected.
-            RegisterForContextMenu((View)FindViewById<LinearLayout>(Resource.Id.unittypelookupbtn));
-            RegisterForContextMenu((View)FindViewById<LinearLayout>(Resource.Id.bedroomslookupbtn));
+            RegisterForContextMenu(FindViewById<LinearLayout>(Resource.Id.unittypelookupbtn));
+            RegisterForContextMenu(FindViewById<LinearLayout>(Resource.Id.bedroomslookupbtn));
 
             CommonFunctions.SetFieldValue(this, Resource.Id.unittypelabel, availabilityparams.UnitLongName + " Type:", "textview");
             CommonFunctions.SetFieldValue(this, Resource.Id.unittypetxt, availabilityparams.UnitType ?? "", "textview");

@@ -68,15 +68,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         void SetupScreenControls()
         {
-            var vwPropID = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthProp);
+            var vwPropID = FindViewById<LinearLayout>(Resource.Id.llInvAuthProp);
             vwPropID.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwPropID.Click += PropertyLookUp;
 
-            var vwExpenseCode = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthExpenseCode);
+            var vwExpenseCode = FindViewById<LinearLayout>(Resource.Id.llInvAuthExpenseCode);
             vwExpenseCode.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwExpenseCode.Click += ExpenseCodeLookUp;
 
-            var vwVendor = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthVendor);
+            var vwVendor = FindViewById<LinearLayout>(Resource.Id.llInvAuthVendor);
             vwVendor.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwVendor.Click += VendorLookUp;
 

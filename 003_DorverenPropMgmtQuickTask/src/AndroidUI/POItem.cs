@@ -277,16 +277,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             switch (graphtype.ToLower())
             {
                 case "mtdactual":
-                    barhandle = (Android.Views.View)FindViewById(Resource.Id.barMTDActuals);
+                    barhandle = FindViewById(Resource.Id.barMTDActuals);
                     break;
                 case "mtdbudget":
-                    barhandle = (Android.Views.View)FindViewById(Resource.Id.barMTDBudget);
+                    barhandle = FindViewById(Resource.Id.barMTDBudget);
                     break;
                 case "ytdactual":    
-                    barhandle = (Android.Views.View)FindViewById(Resource.Id.barYTDActuals);
+                    barhandle = FindViewById(Resource.Id.barYTDActuals);
                     break;
                 case "ytdbudget":
-                    barhandle = (Android.Views.View)FindViewById(Resource.Id.barYTDBudget);
+                    barhandle = FindViewById(Resource.Id.barYTDBudget);
                     break;
             }
 
