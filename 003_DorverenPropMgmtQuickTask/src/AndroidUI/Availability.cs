@@ -156,7 +156,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             // Only an OK result changes anything. If the user cancels, the filters and the list
             // stay as they were.
-            if ((int)resultCode == (int)Result.Ok)
+            if (resultCode == Result.Ok)
             {
                 string newid = "";
                 if (data != null)

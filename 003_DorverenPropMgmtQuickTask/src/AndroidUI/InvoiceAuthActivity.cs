@@ -154,7 +154,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
-            if ((int)resultCode == (int)Result.Ok)
+            if (resultCode == Result.Ok)
             {
                 // These stay empty when data is null, and "".Split('|') gives a single element. So
                 // the [1] index in the property and vendor branches throws if the lookup returns
