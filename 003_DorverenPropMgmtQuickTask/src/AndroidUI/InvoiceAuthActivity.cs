@@ -68,15 +68,15 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         void SetupScreenControls()
         {
-            var vwPropID = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthProp);
+            var vwPropID = FindViewById<LinearLayout>(Resource.Id.llInvAuthProp);
             vwPropID.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwPropID.Click += PropertyLookUp;
 
-            var vwExpenseCode = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthExpenseCode);
+            var vwExpenseCode = FindViewById<LinearLayout>(Resource.Id.llInvAuthExpenseCode);
             vwExpenseCode.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwExpenseCode.Click += ExpenseCodeLookUp;
 
-            var vwVendor = (View)FindViewById<LinearLayout>(Resource.Id.llInvAuthVendor);
+            var vwVendor = FindViewById<LinearLayout>(Resource.Id.llInvAuthVendor);
             vwVendor.SetBackgroundResource(Resource.Drawable.listselectbackground);
             vwVendor.Click += VendorLookUp;
 
@@ -154,7 +154,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
-            if ((int)resultCode == (int)Result.Ok)
+            if (resultCode == Result.Ok)
             {
                 // These stay empty when data is null, and "".Split('|') gives a single element. So
                 // the [1] index in the property and vendor branches throws if the lookup returns
