@@ -67,7 +67,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
             CommonFunctions.CustomizeActionBar(this, "Select " + sTitle, false);
 
-            TextView txtSearch = (TextView)FindViewById<EditText>(Resource.Id.srch);
+            TextView txtSearch = FindViewById<EditText>(Resource.Id.srch);
             txtSearch.SetHint(Resource.String.lookup_SearchCriteria);
             txtSearch.SetHintTextColor(this.Resources.GetColor(Resource.Color.splash_screen_hyperlink));
             
