@@ -90,10 +90,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		void Spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var position = ((Spinner)sender).SelectedItem.ToString();
+			var selectedFilter = ((Spinner)sender).SelectedItem.ToString();
 			if (LookupTableData != null && LookupTableData.Count > 0)
 			{
-				switch (position.ToLower())
+				switch (selectedFilter.ToLower())
 				{
 					case "employee":
 						// Ids carry a source marker after a pipe. For example, an id ending in
