@@ -440,13 +440,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             if (view == null || !(view is LinearLayout)) // otherwise create a new one
                 view = context.LayoutInflater.Inflate(Resource.Layout.WorkOrdersListItem, parent, false);
 
-             var txtTaskQty = view.FindViewById<TextView>(Resource.Id.txtDue);
+             var txtDue = view.FindViewById<TextView>(Resource.Id.txtDue);
              var txtDesc = (view.FindViewById(Resource.Id.txtDesc) as TextView);
 
 
             // SubmittedOn is parsed with the device's current culture, so a format that culture
             // cannot read throws here. Only "C" shows Closed; every other status shows Open.
-            txtTaskQty.SetText("Submitted: " + string.Format("{0:ddd, MMM dd, yyyy hh:mm tt}", DateTime.Parse(woitem.SubmittedOn)) + 
+            txtDue.SetText("Submitted: " + string.Format("{0:ddd, MMM dd, yyyy hh:mm tt}", DateTime.Parse(woitem.SubmittedOn)) + 
                 "\nStatus:" +
                 (woitem.Status == "C" ? " Closed" : " Open")
                 , TextView.BufferType.Normal);
