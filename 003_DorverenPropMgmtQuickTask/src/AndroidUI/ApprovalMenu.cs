@@ -169,12 +169,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private string HandleResponse(string responsemessage)
         {
-            string sResponse = responsemessage;
             try
             {
-                if (sResponse != null)
+                if (responsemessage != null)
                 {
-                    if (sResponse == "unauthorized")
+                    if (responsemessage == "unauthorized")
                     {
                         var alert = CommonFunctions.ShowMessage("Invalid session.", this, false);
                         alert.DismissEvent += (object sender, System.EventArgs e) =>
@@ -186,7 +185,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     }
                 }
 
-                var json = JsonValue.Parse(sResponse);
+                var json = JsonValue.Parse(responsemessage);
                 // The reply must be the JSON string "Y"; any other string gives "n", and a
                 // non-string JSON value throws and is reported.
                 simpleSetup = (string)json == "Y" ? "y" : "n";

@@ -348,10 +348,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         void HandleResponseIONAPI(string responsemessage)
         {
-            string responsestring = responsemessage;
             try
             {
-                if (responsestring != "unauthorized")
+                if (responsemessage != "unauthorized")
                 {
                     AvailableUnits = null;
                     AvailableUnits = new List<Unit>();
@@ -360,7 +359,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                     // GetUnitsList appends into the fresh list it is given, so the previous
                     // results are replaced, not merged.
-                    AvailableUnits = units.GetUnitsList(responsestring, AvailableUnits, true);
+                    AvailableUnits = units.GetUnitsList(responsemessage, AvailableUnits, true);
 
                     // AdjustAmenityFilters must run before the list and the tabs are built,
                     // because both read AmenityCodeFilters.
@@ -386,7 +385,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             catch (System.Exception e)
             {
                 llBusyView.Visibility = ViewStates.Gone;
-                CommonFunctions.ShowMessage("Error! " + e.Message + "\n\nWeb request responded with: " + responsestring, this, false);
+                CommonFunctions.ShowMessage("Error! " + e.Message + "\n\nWeb request responded with: " + responsemessage, this, false);
             }
             // This runs after the success, unauthorized and error branches alike, so the busy view
             // is always hidden once a response has been handled.

@@ -266,7 +266,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// <returns>List<Building></returns>
         List<Model.Building> HandleResponseIONAPI(string responsemessage)
         {
-            var ResponseMessage = responsemessage;
             try
             {
                 // The authorized-data call returns the literal "unauthorized" for a rejected
@@ -287,7 +286,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     Bldgs.RemoveAll(x => { return true; });
                 }
-                return new Shared.Building().GetBuildingsList(ResponseMessage, Bldgs);
+                return new Shared.Building().GetBuildingsList(responsemessage, Bldgs);
             }
             catch (Exception ex)
             {

@@ -305,17 +305,16 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		void HandleResponseIONAPI(string responsemessage)
 		{
-			string jsonstring = responsemessage;
 			LinearLayout llFullScreen = FindViewById<LinearLayout>(Resource.Id.llClosetask);
 			try
 			{
-				if (jsonstring != null && jsonstring == "unauthorized")
+				if (responsemessage != null && responsemessage == "unauthorized")
 				{
 					CommonFunctions.ShowMessage("Invalid session.", this).DismissEvent += (object sender, EventArgs e) => { CommonFunctions.RedirectToLogin(this); };
 				}
 				else
 				{
-					JsonValue obj = JsonValue.Parse(jsonstring);
+					JsonValue obj = JsonValue.Parse(responsemessage);
 					if (obj != null)
 						HandleCommonResponse(obj);
 					llFullScreen.Visibility = ViewStates.Visible;

@@ -1509,13 +1509,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 return false;
             }
         }
-        public bool ProcessResponseIONAPI(string responsemessage)
+        public bool ProcessResponseIONAPI(string httpRes)
         {
             try
             {
                 // The authorized-data reply is already text and is parsed the same way as the
                 // web-request reply.
-                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, responsemessage);
+                GCC.ParseGuestCardSaveSuccess(ref showmemos, ref memotypeneeded, ref GuestCardNo, httpRes);
             }
             catch (Exception ex)
             {

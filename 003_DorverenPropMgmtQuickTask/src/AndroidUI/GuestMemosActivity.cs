@@ -300,7 +300,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// The response text is not inspected; this exists so the gateway path refreshes the list
         /// the same way as the direct path.
         /// </summary>
-        public bool ProcessResponseIONAPI(string responsemessage)
+        public bool ProcessResponseIONAPI(string httpRes)
         {
             try
             {

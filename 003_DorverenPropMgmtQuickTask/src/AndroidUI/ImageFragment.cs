@@ -54,7 +54,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 		{
 
 
-			string jsonstring = responsemessage;
 			llBusyView = null;
 			llBusyView = (v.FindViewById(Resource.Id.llBusydimmer) as LinearLayout);
 			LinearLayout llscreen = (v.FindViewById(Resource.Id.llscreen) as LinearLayout);
@@ -66,13 +65,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			{ 
 				// The gateway reports an expired authorization as the literal string
 				// "unauthorized" instead of JSON.
-				if (jsonstring != null && jsonstring == "unauthorized")
+				if (responsemessage != null && responsemessage == "unauthorized")
 				{
 					CommonFunctions.ShowMessage("Invalid session.", Activity).DismissEvent += (object sender, EventArgs e) => { CommonFunctions.RedirectToLogin(Activity); };
 				}
 				else
 				{
-					byte[] imgbytes = new EntityImagesService().GetImageFromJson(jsonstring);
+					byte[] imgbytes = new EntityImagesService().GetImageFromJson(responsemessage);
 					// A null byte array still shows the page with an empty image view.
 					if (imgbytes != null)
 						CommonFunctions.SetImageViewWithByteArray(img, imgbytes);

@@ -196,10 +196,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private List<Model.Location> HandleResponseIONAPI(string responsemessage)
         {
-            string strWebResp = responsemessage;
             try
             {
-                if (strWebResp == "unauthorized")
+                if (responsemessage == "unauthorized")
                 {
                     var builder2 = CommonFunctions.ShowMessage("Invalid session.", this, false);
                     // Login redirect waits until the message is dismissed so the user can read it
@@ -220,7 +219,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                 Shared.Location myLocation = new Shared.Location();
 
-                return myLocation.GetLocationsList(strWebResp, Locations);
+                return myLocation.GetLocationsList(responsemessage, Locations);
             }
             catch (Exception gwlex)
             {

@@ -617,12 +617,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		List<LookupData> HandleResponse(string responsemessage)
 		{
-			string responseText = responsemessage;
 			try
 			{
 				// The mingle helper returns the literal string "unauthorized" instead of throwing,
 				// so that case is treated as an expired session.
-				if (responseText == "unauthorized")
+				if (responsemessage == "unauthorized")
 				{
 					CommonFunctions.ShowMessage("Invalid session.", Activity, false).DismissEvent += (sender, e) => { CommonFunctions.RedirectToLogin(Activity, ""); };
 					return null;
@@ -631,7 +630,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 				{
 					if (LookupTableData.Count > 0)
 						LookupTableData.RemoveAll(i => true);
-					LookupTableData = new Lookup().GetLookupDataList(@responseText, LookupTableData, LookupCode);
+					LookupTableData = new Lookup().GetLookupDataList(@responsemessage, LookupTableData, LookupCode);
 					return LookupTableData;
 				}
 			}
@@ -639,7 +638,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 			{
 				// The raw response is shown alongside the parse error so a malformed payload can
 				// be seen on the device.
-				CommonFunctions.ShowMessage("Error! " + ex.Message + "\n\nWeb request responded with: " + responseText, Activity, false);
+				CommonFunctions.ShowMessage("Error! " + ex.Message + "\n\nWeb request responded with: " + responsemessage, Activity, false);
 				return null;
 			}
 		}

@@ -181,8 +181,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             try
             {
-                string responsemessage = httpRes;
-                sMessage = responsemessage;
+                sMessage = httpRes;
                 if (pb != null)
                 {
                     pb.Dismiss();

@@ -46,13 +46,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private void HandleResponseIONAPI(string responsemessage)
         {
-            string output = responsemessage;
-
             try
             {
                 // The gateway helper reports a rejected session as this literal string instead of
                 // throwing.
-                if (output == "unauthorized")
+                if (responsemessage == "unauthorized")
                 {
                     Dialog Dialogview = CommonFunctions.ShowMessage("Invalid session.", this, false);
                     Dialogview.DismissEvent += (sender, e) => { CommonFunctions.RedirectToLogin(this, ""); };
@@ -60,7 +58,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 else
                 {
                     // want to get everything from the JSON array.
-                    POLineItem polineItem = new PurchaseOrders().GetPOItemDetail(output);
+                    POLineItem polineItem = new PurchaseOrders().GetPOItemDetail(responsemessage);
                     // The busy view is hidden only after the item was parsed, so a parse error
                     // leaves the catch block to hide it.
                     llBusyView.Visibility = ViewStates.Gone;

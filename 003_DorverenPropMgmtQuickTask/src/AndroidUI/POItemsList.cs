@@ -48,9 +48,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         public override void QTRightItemClicked()
         {
             // On clicking the notes button, we want to redirect to POnotes screen along with the POKeyGUID.
-            var nextscreen = SelectedPOKeyGUID;
             Intent mainActivityIntent = new Intent(this, typeof(PONotes));
-            mainActivityIntent.PutExtra("pokeyguid", nextscreen.ToString());
+            mainActivityIntent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
 
             //When back button is clicked, it reloads the screen -- the following two lines prevents that
             mainActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
@@ -73,11 +72,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private void HandleResponseIONAPI(string responsemessage)
         {
-            string output = responsemessage;
-
             try
             {
-                if (output == "unauthorized")
+                if (responsemessage == "unauthorized")
                 {
                     Dialog Dialogview = CommonFunctions.ShowMessage("Invalid session.", this, false);
                     Dialogview.DismissEvent += (sender, e) => { CommonFunctions.RedirectToLogin(this, ""); };
@@ -85,9 +82,9 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 else
                 {
                     // want to get everything from the JSON array.
-                    PO mypo = new PurchaseOrders().GetPODetail(output);
+                    PO mypo = new PurchaseOrders().GetPODetail(responsemessage);
                     // Header and line items are both parsed from the same response body.
-                    objMyPOLineItems = new PurchaseOrders().GetPOLineItems(output);
+                    objMyPOLineItems = new PurchaseOrders().GetPOLineItems(responsemessage);
                     ListView listView = this.FindViewById(Resource.Id.poitem_list) as ListView;
                     listView.Adapter = new POLineItemAdapter(this, objMyPOLineItems);
                     // Each reload removes the ItemClick and button Click handlers before adding
@@ -241,9 +238,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private void ActOnThePO(object sender, EventArgs e)
         {
-            var nextscreen = SelectedPOKeyGUID;
             Intent mainActivityIntent = new Intent(this, typeof(POApprovalNotes));
-            mainActivityIntent.PutExtra("pokeyguid", nextscreen.ToString());
+            mainActivityIntent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
             // Depends on the button labels being exactly "approve", "deny" or "revise" ignoring
             // case; any other label starts POApprovalNotes without an action.
             switch(((Button)sender).Text.ToLower())

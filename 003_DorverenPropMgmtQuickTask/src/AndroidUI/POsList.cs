@@ -141,15 +141,13 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private List<PO> HandleResponse(string responsemessage)
         {
-            string sResponse = responsemessage;
-
             try
             {
-                if (sResponse != null)
+                if (responsemessage != null)
                 {
                     // "unauthorized" is the gateway's way of signalling an expired session. Any
                     // other text, including an empty reply, is handed to the parser.
-                    if (sResponse == "unauthorized")
+                    if (responsemessage == "unauthorized")
                     {
                         var alert = CommonFunctions.ShowMessage("Invalid session.", this, false);
                         alert.DismissEvent += (sender, e) =>
@@ -161,7 +159,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 }
 
                 PurchaseOrders podata = new PurchaseOrders();
-                return podata.GetPOData(sResponse);
+                return podata.GetPOData(responsemessage);
             }
             catch (Exception ex)
             {

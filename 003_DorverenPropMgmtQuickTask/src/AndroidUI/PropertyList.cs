@@ -182,13 +182,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
         private List<WOProperty> HandleResponse(string responsemessage)
         {
-            string sResponse = responsemessage;
-
             try
             {
-                if (sResponse != null)
+                if (responsemessage != null)
                 {
-                    if (sResponse == "unauthorized")
+                    if (responsemessage == "unauthorized")
                     {
                         var alert = CommonFunctions.ShowMessage("Invalid session.", this, false);
                         alert.DismissEvent += (sender, e) =>
@@ -207,7 +205,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 }
                 
                 var amsiproperty = new Shared.Property(GlobalDataStorage.PeldevioWebAPIVersion);
-                return amsiproperty.GetPropertiesList(sResponse, WOProperties);
+                return amsiproperty.GetPropertiesList(responsemessage, WOProperties);
             }
             catch (Exception ex)
             {

@@ -126,12 +126,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private void HandleResponseIONAPI(string responsemessage)
         {
-            string sResponse = responsemessage;
             try
             {
-                if (sResponse != null)
+                if (responsemessage != null)
                 {
-                    if (sResponse == "unauthorized")
+                    if (responsemessage == "unauthorized")
                     {
                         var alert = CommonFunctions.ShowMessage("Invalid session.", this, false);
                         alert.DismissEvent += (object sender, System.EventArgs e) =>
@@ -144,7 +143,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 List<Unit> Unitslist = new List<Unit>();
                 // Only the first parsed unit is shown; an empty list throws here and is reported
                 // as an error rather than leaving a blank screen.
-                thisUnitDetail = new Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(sResponse, Unitslist, true)[0];
+                thisUnitDetail = new Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(responsemessage, Unitslist, true)[0];
                 SetupUnitFields();
 
                 if (TrackAmenities)

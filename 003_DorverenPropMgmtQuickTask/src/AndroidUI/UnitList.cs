@@ -190,7 +190,6 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// <returns>List<Unit></returns>
         List<Unit> HandleResponseIONAPI(string responsemessage)
         {
-            var ResponseMessage = responsemessage;
             try
             {
                 if (responsemessage == "unauthorized")
@@ -211,7 +210,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 {
                     Units.RemoveAll(x => { return true; });
                 }
-                Units =  new Shared.Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(ResponseMessage, Units, false);
+                Units =  new Shared.Units(GlobalDataStorage.PeldevioWebAPIVersion).GetUnitsList(responsemessage, Units, false);
                 // The cache and Units point to the same list after a fetch; filtering later builds
                 // new lists and leaves the cache whole.
                 CachedUnits = Units;

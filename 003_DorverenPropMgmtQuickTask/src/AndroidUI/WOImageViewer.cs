@@ -54,12 +54,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
 		void HandleResponseIONAPI(string responsemessage)
 		{
-			string jsonstring = responsemessage;
 			try
 			{
 				ViewPager pager = FindViewById<ViewPager>(Resource.Id.wo_images_pager);
 				ImageFragmentPagerAdapter pageradapter = new ImageFragmentPagerAdapter(FragmentManager);
-				if (jsonstring != null && jsonstring == "unauthorized")
+				if (responsemessage != null && responsemessage == "unauthorized")
 				{
 					CommonFunctions.ShowMessage("Invalid session.", this).DismissEvent += (object sender, EventArgs e) => { CommonFunctions.RedirectToLogin(this); };
 				}
@@ -67,7 +66,7 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 				{
 					// An empty list shows the "no images" text and leaves the pager without an
 					// adapter.
-					List<EntityImages> thisWOImages = new EntityImagesService().GetImagesMetaData(jsonstring);
+					List<EntityImages> thisWOImages = new EntityImagesService().GetImagesMetaData(responsemessage);
 					if (thisWOImages.Count == 0)
 					{
 						FindViewById<TextView>(Resource.Id.txtWONoImages).Visibility = ViewStates.Visible;

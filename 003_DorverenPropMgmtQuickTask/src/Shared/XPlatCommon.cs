@@ -404,12 +404,10 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
 
         public static string PeldevioURL(string baseurl)
         {
-            string workingURL = baseurl;
-
-            if (workingURL.LastIndexOf("/") == workingURL.Length - 1)
-                return workingURL.Substring(0, workingURL.Length - 1);
+            if (baseurl.LastIndexOf("/") == baseurl.Length - 1)
+                return baseurl.Substring(0, baseurl.Length - 1);
             else
-                return workingURL;
+                return baseurl;
         }
 
         /// <summary>
@@ -421,12 +419,10 @@ namespace Dorveren.PropMgmt.QuickTask.Shared
             baseurl = CurrentTenantProfileSetting.iu + "/" + CurrentTenantProfileSetting.ti + "/IPM/api";
             
 
-            string workingURL = baseurl;
-
-            if(workingURL.LastIndexOf("/") == workingURL.Length - 1)
-                return workingURL.Substring(0, workingURL.Length -1);
+            if(baseurl.LastIndexOf("/") == baseurl.Length - 1)
+                return baseurl.Substring(0, baseurl.Length -1);
             else
-                return workingURL;
+                return baseurl;
         }
 
         /// <summary>
