@@ -886,8 +886,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             {
                 view = context.LayoutInflater.Inflate(Resource.Layout.AvailableUnitListItem, parent, false);
             }
-            TextView EventName = view.FindViewById<TextView>(Resource.Id.availableunittype);
-            TextView BeginDate = view.FindViewById(Resource.Id.availableunitid) as TextView;
+            TextView tvUnitType = view.FindViewById<TextView>(Resource.Id.availableunittype);
+            TextView tvUnitId = view.FindViewById(Resource.Id.availableunitid) as TextView;
             string effstatus = "";
             // The status match ignores case. Only "va" and "na" get a label. Any other status
             // shows a blank second line.
@@ -902,10 +902,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                 default:
                     break;
             }
-            EventName.SetText("Type: " + item.UnitType + "\n" + effstatus, TextView.BufferType.Normal);
+            tvUnitType.SetText("Type: " + item.UnitType + "\n" + effstatus, TextView.BufferType.Normal);
             // When the property uses building numbers, the row shows "building - unit". Otherwise
             // it shows the unit id alone.
-            BeginDate.SetText((availabilityParams.UseBldgNumber ? item.BldgId + " - " : "") + item.UnitId, TextView.BufferType.Normal);
+            tvUnitId.SetText((availabilityParams.UseBldgNumber ? item.BldgId + " - " : "") + item.UnitId, TextView.BufferType.Normal);
 
             return view;
         }

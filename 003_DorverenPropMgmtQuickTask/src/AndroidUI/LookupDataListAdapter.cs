@@ -108,10 +108,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                         // cost, 2 is cost type, and 4 is the phase suffix. Field 3 is not used.
                         string[] str_morevalues = item.MoreInfo.Split('|');
                         title = view.FindViewById<TextView>(Resource.Id.FifthLine);
-                        var tasktype = (view.FindViewById(Resource.Id.fourthLine) as TextView);
+                        var phase = (view.FindViewById(Resource.Id.fourthLine) as TextView);
                         
                         title.SetText("Cost Type: " + str_morevalues[2] + "\nCost:" + str_morevalues[1], TextView.BufferType.Normal);
-                        tasktype.SetText("Phase: " + str_morevalues[0] + " - " + str_morevalues[4], TextView.BufferType.Normal);
+                        phase.SetText("Phase: " + str_morevalues[0] + " - " + str_morevalues[4], TextView.BufferType.Normal);
                         break;
                     default:
                         strdisplaytext = item.Value;

@@ -337,161 +337,161 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             ActionBar.SetIcon(Android.Resource.Color.Transparent);
          
-            ImageView IconApproveApprover;
-            LinearLayout ModuleApprover;
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconApprover);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleApprover);
+            ImageView icon;
+            LinearLayout module;
+            icon = FindViewById<ImageView>(Resource.Id.IconApprover);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleApprover);
 
             if (GlobalDataStorage.ApprovePO)
             {
                 // Click handlers are added with +=. Calling this setup again on the same views
                 // would stack a second handler on each tile.
-                ModuleApprover.Click += delegate { ApproveIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { ApproveIONAPI(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_approveapprover).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_approveapprover).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
             
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleInquirer);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconInquirer);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleInquirer);
+            icon = FindViewById<ImageView>(Resource.Id.IconInquirer);
             if (GlobalDataStorage.Inquire)
             {
-                ModuleApprover.Click += delegate { InquireIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { InquireIONAPI(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_inquireinquirer).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_inquireinquirer).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleInspector);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconInspector);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleInspector);
+            icon = FindViewById<ImageView>(Resource.Id.IconInspector);
             if (GlobalDataStorage.Inspect)
             {
-                ModuleApprover.Click += delegate { InspectIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { InspectIONAPI(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_inspectinspector).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_inspectinspector).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
 
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconManager);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleManager);
+            icon = FindViewById<ImageView>(Resource.Id.IconManager);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleManager);
             if (GlobalDataStorage.Manage)
             {
-                ModuleApprover.Click += delegate { ManageIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { ManageIONAPI(); };
+                AdjustIconLayout(icon);
                 FindViewById<Space>(Resource.Id.vspace_managemanager).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 FindViewById<Space>(Resource.Id.vspace_managemanager).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
 
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconProspector);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleProspector);
+            icon = FindViewById<ImageView>(Resource.Id.IconProspector);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleProspector);
             if (GlobalDataStorage.Prospect)
             {
-                ModuleApprover.Click += delegate { ProspectIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { ProspectIONAPI(); };
+                AdjustIconLayout(icon);
                 // DO PROSPECT SPACE LAST BECAUSE OF DECENDING ORDER
                 FindViewById<Space>(Resource.Id.vspace_prospectprospector).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 // DO PROSPECT SPACE LAST BECAUSE OF DECENDING ORDER
                 FindViewById<Space>(Resource.Id.vspace_prospectprospector).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleCounter);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconCounter);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleCounter);
+            icon = FindViewById<ImageView>(Resource.Id.IconCounter);
             if (GlobalDataStorage.Count)
             {
-                ModuleApprover.Click += delegate { CountIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { CountIONAPI(); };
+                AdjustIconLayout(icon);
                 FindViewById<Space>(Resource.Id.vspace_countcounter).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 FindViewById<Space>(Resource.Id.vspace_countcounter).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleReceiver);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconReceiver);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleReceiver);
+            icon = FindViewById<ImageView>(Resource.Id.IconReceiver);
             if (GlobalDataStorage.Receive)
             {
-                ModuleApprover.Click += delegate { ReceiveIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { ReceiveIONAPI(); };
+                AdjustIconLayout(icon);
                 FindViewById<Space>(Resource.Id.vspace_receivereceiver).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 FindViewById<Space>(Resource.Id.vspace_receivereceiver).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleShipper);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconShipper);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleShipper);
+            icon = FindViewById<ImageView>(Resource.Id.IconShipper);
             // The Ship flag is never set in this activity. It keeps whatever value
             // GlobalDataStorage already holds, and the Shipper tile has no spacer to toggle.
             if (GlobalDataStorage.Ship)
             {
-                ModuleApprover.Click += delegate { ShipIONAPI(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { ShipIONAPI(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
         }
         
         async private void ApproveIONAPI()
@@ -724,162 +724,162 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         {
             ActionBar.SetIcon(Android.Resource.Color.Transparent);
 
-            ImageView IconApproveApprover;
-            LinearLayout ModuleApprover;
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconApprover);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleApprover);
+            ImageView icon;
+            LinearLayout module;
+            icon = FindViewById<ImageView>(Resource.Id.IconApprover);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleApprover);
 
             if (GlobalDataStorage.ApprovePO)
             {
-                ModuleApprover.Click += delegate { Approve(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { Approve(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_approveapprover).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_approveapprover).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleInquirer);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconInquirer);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleInquirer);
+            icon = FindViewById<ImageView>(Resource.Id.IconInquirer);
             if (GlobalDataStorage.Inquire)
             {
-                ModuleApprover.Click += delegate { Inquire(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { Inquire(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_inquireinquirer).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_inquireinquirer).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleInspector);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconInspector);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleInspector);
+            icon = FindViewById<ImageView>(Resource.Id.IconInspector);
             if (GlobalDataStorage.Inspect)
             {
-                ModuleApprover.Click += delegate { Inspect(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { Inspect(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
                 FindViewById<Space>(Resource.Id.vspace_inspectinspector).Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
                 FindViewById<Space>(Resource.Id.vspace_inspectinspector).Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
 
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconManager);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleManager);
+            icon = FindViewById<ImageView>(Resource.Id.IconManager);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleManager);
             if (GlobalDataStorage.Manage)
             {
-                ModuleApprover.Click += delegate { Manage(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { Manage(); };
+                AdjustIconLayout(icon);
                 FindViewById<Space>(Resource.Id.vspace_managemanager).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 FindViewById<Space>(Resource.Id.vspace_managemanager).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
 
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconProspector);
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleProspector);
+            icon = FindViewById<ImageView>(Resource.Id.IconProspector);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleProspector);
             if (GlobalDataStorage.Prospect)
             {
-                ModuleApprover.Click += delegate { Prospect(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { Prospect(); };
+                AdjustIconLayout(icon);
                 // DO PROSPECT SPACE LAST BECAUSE OF DECENDING ORDER
                 FindViewById<Space>(Resource.Id.vspace_prospectprospector).Visibility = ViewStates.Visible;
                 
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 // DO PROSPECT SPACE LAST BECAUSE OF DECENDING ORDER
                 FindViewById<Space>(Resource.Id.vspace_prospectprospector).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleCounter);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconCounter);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleCounter);
+            icon = FindViewById<ImageView>(Resource.Id.IconCounter);
             if (GlobalDataStorage.Count)
             {
-                ModuleApprover.Click += delegate { Count(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { Count(); };
+                AdjustIconLayout(icon);
                 // GET THE SPACE DONE EARLIER IN CASE PROSPECT WAS FALSE
                 FindViewById<Space>(Resource.Id.vspace_countcounter).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 // GET THE SPACE DONE EARLIER IN CASE PROSPECT WAS FALSE
                 FindViewById<Space>(Resource.Id.vspace_countcounter).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleReceiver);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconReceiver);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleReceiver);
+            icon = FindViewById<ImageView>(Resource.Id.IconReceiver);
             if (GlobalDataStorage.Receive)
             {
-                ModuleApprover.Click += delegate { Receive(); };
-                AdjustIconLayout(IconApproveApprover);
+                module.Click += delegate { Receive(); };
+                AdjustIconLayout(icon);
                 // GET THE SPACE DONE EARLIER IN CASE PROSPECT WAS FALSE
                 FindViewById<Space>(Resource.Id.vspace_receivereceiver).Visibility = ViewStates.Visible;
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
                 // GET THE SPACE DONE EARLIER IN CASE PROSPECT WAS FALSE
                 FindViewById<Space>(Resource.Id.vspace_receivereceiver).Visibility = ViewStates.Gone;
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
-            ModuleApprover = null;
+            icon = null;
+            module = null;
 
-            ModuleApprover = FindViewById<LinearLayout>(Resource.Id.ModuleShipper);
-            IconApproveApprover = FindViewById<ImageView>(Resource.Id.IconShipper);
+            module = FindViewById<LinearLayout>(Resource.Id.ModuleShipper);
+            icon = FindViewById<ImageView>(Resource.Id.IconShipper);
             if (GlobalDataStorage.Ship)
             {
-                ModuleApprover.Click += delegate { Ship(); };
-                AdjustIconLayout(IconApproveApprover);
-                ModuleApprover.Visibility = ViewStates.Visible;
-                IconApproveApprover.Visibility = ViewStates.Visible;
+                module.Click += delegate { Ship(); };
+                AdjustIconLayout(icon);
+                module.Visibility = ViewStates.Visible;
+                icon.Visibility = ViewStates.Visible;
             }
             else
             {
-                ModuleApprover.Visibility = ViewStates.Gone;
-                IconApproveApprover.Visibility = ViewStates.Gone;
+                module.Visibility = ViewStates.Gone;
+                icon.Visibility = ViewStates.Gone;
             }
-            IconApproveApprover = null;
+            icon = null;
         }
 
         private void Approve()

@@ -277,10 +277,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         /// </summary>
         private void HandleDismissEvent(object sender, EventArgs e)
         {
-            Intent mainActivityIntent = new Intent(this, typeof(POsList));
+            Intent intent = new Intent(this, typeof(POsList));
             //When back button is clicked, it reloads the screen -- the following two lines prevents that
-            mainActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
-            this.StartActivity(mainActivityIntent);
+            intent.AddFlags(ActivityFlags.ReorderToFront);
+            this.StartActivity(intent);
         }
     }
 }

@@ -66,10 +66,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     LinearLayout mainview = FindViewById<LinearLayout>(Resource.Id.llmainview);
                     mainview.Visibility = ViewStates.Visible;
 
-                    TextView tvVendor = FindViewById<TextView>(Resource.Id.tvProperty);
-                    tvVendor.Text = polineItem.Property;
-                    TextView tvPODate = FindViewById<TextView>(Resource.Id.tvAmount);
-                    tvPODate.Text = string.Format("{0:C}", polineItem.LineItemAmt);
+                    TextView tvProperty = FindViewById<TextView>(Resource.Id.tvProperty);
+                    tvProperty.Text = polineItem.Property;
+                    TextView tvAmount = FindViewById<TextView>(Resource.Id.tvAmount);
+                    tvAmount.Text = string.Format("{0:C}", polineItem.LineItemAmt);
                     TextView tvDescription = FindViewById<TextView>(Resource.Id.tvExpenseCodeDesc);
                     tvDescription.Text = polineItem.ExpenseCodeDesc;
                     TextView tvGLAccount = FindViewById<TextView>(Resource.Id.tvExpenseCode);
@@ -133,10 +133,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
                     LinearLayout mainview = FindViewById<LinearLayout>(Resource.Id.llmainview);
                     mainview.Visibility = ViewStates.Visible;
 
-                    TextView tvVendor = FindViewById<TextView>(Resource.Id.tvProperty);
-                    tvVendor.Text = polineItem.Property;
-                    TextView tvPODate = FindViewById<TextView>(Resource.Id.tvAmount);
-                    tvPODate.Text = string.Format("{0:C}", polineItem.LineItemAmt);
+                    TextView tvProperty = FindViewById<TextView>(Resource.Id.tvProperty);
+                    tvProperty.Text = polineItem.Property;
+                    TextView tvAmount = FindViewById<TextView>(Resource.Id.tvAmount);
+                    tvAmount.Text = string.Format("{0:C}", polineItem.LineItemAmt);
                     TextView tvDescription = FindViewById<TextView>(Resource.Id.tvExpenseCodeDesc);
                     tvDescription.Text = polineItem.ExpenseCodeDesc;
                     TextView tvGLAccount = FindViewById<TextView>(Resource.Id.tvExpenseCode);
@@ -199,67 +199,66 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             double percentToStrech = 0.40; //We add a PercentToStrectch on the left and right side of the graph.
             // Removes 40% of the width, so the longest bar is 60% of the screen.
             int mPercentage = maxwidth - Convert.ToInt32(percentToStrech * maxwidth); //This becomes the maximum possible size of the bar.
-            int mTodayActivity = 0, mYesterdayActivity = 0;
+            int mBudgetActivity = 0, mActualActivity = 0;
 
-            // The "Today" names hold the budget and the "Yesterday" names hold the actual.
-            float mTodayCount = itembudget;
-            float mYesterdayCount = itemactual;
+            float mBudgetCount = itembudget;
+            float mActualCount = itemactual;
 
             //Going to cover zero amount scenarios first.
-            if (mTodayCount == 0)
+            if (mBudgetCount == 0)
             {
                 //No budget, make the actual bar the smallest size.
-                mYesterdayActivity = 1;
+                mActualActivity = 1;
             }
-            if (mYesterdayCount == 0)
+            if (mActualCount == 0)
             {
                 //No actual, make the budget bar the smallest size.
-                mTodayActivity = 1;
+                mBudgetActivity = 1;
             }
 
             //Now we move on to non-zero amounts.
-            if (mYesterdayCount > mTodayCount)
+            if (mActualCount > mBudgetCount)
             {
-                if (mYesterdayCount > 0)
+                if (mActualCount > 0)
                 {
-                    mYesterdayActivity = mPercentage;
+                    mActualActivity = mPercentage;
                 }
-                if (mTodayCount > 0)
+                if (mBudgetCount > 0)
                 {
                     // Cast truncates, so a tiny ratio can give a width of 0.
-                    mTodayActivity = (int)(mTodayCount * mYesterdayActivity / mYesterdayCount);
+                    mBudgetActivity = (int)(mBudgetCount * mActualActivity / mActualCount);
                 }
             }
             else
             {
                 // Negative amounts skip both checks and keep the 0 or 1 widths set above.
-                if (mTodayCount > 0)
+                if (mBudgetCount > 0)
                 {
-                    mTodayActivity = mPercentage;
+                    mBudgetActivity = mPercentage;
                 }
-                if (mYesterdayCount > 0)
+                if (mActualCount > 0)
                 {
-                    mYesterdayActivity = (int)(mYesterdayCount * mTodayActivity / mTodayCount);
+                    mActualActivity = (int)(mActualCount * mBudgetActivity / mBudgetCount);
                 }
             }
 
             // The type prefix must be "mtd" or "ytd" so SetupGraphs can match a bar view.
-            SetupGraphs(type + "actual", mYesterdayActivity);
-            SetupGraphs(type + "budget", mTodayActivity);
+            SetupGraphs(type + "actual", mActualActivity);
+            SetupGraphs(type + "budget", mBudgetActivity);
 
             switch (type.ToLower())
             {
                 case "mtd":
                     TextView tvmtdactual = FindViewById<TextView>(Resource.Id.tvMTDActuals);
-                    tvmtdactual.Text = string.Format("{0:C}", mYesterdayCount);
+                    tvmtdactual.Text = string.Format("{0:C}", mActualCount);
                     TextView tvmtdbudget = FindViewById<TextView>(Resource.Id.tvMTDBudget);
-                    tvmtdbudget.Text = string.Format("{0:C}", mTodayCount);
+                    tvmtdbudget.Text = string.Format("{0:C}", mBudgetCount);
                     break;
                 case "ytd":
                     TextView tvytdactual = FindViewById<TextView>(Resource.Id.tvYTDActuals);
-                    tvytdactual.Text = string.Format("{0:C}", mYesterdayCount);
+                    tvytdactual.Text = string.Format("{0:C}", mActualCount);
                     TextView tvytdbudget = FindViewById<TextView>(Resource.Id.tvYTDBudget);
-                    tvytdbudget.Text = string.Format("{0:C}", mTodayCount);
+                    tvytdbudget.Text = string.Format("{0:C}", mBudgetCount);
                     break;
             }
         }

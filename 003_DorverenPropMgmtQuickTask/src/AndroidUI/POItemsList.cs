@@ -48,12 +48,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         public override void QTRightItemClicked()
         {
             // On clicking the notes button, we want to redirect to POnotes screen along with the POKeyGUID.
-            Intent mainActivityIntent = new Intent(this, typeof(PONotes));
-            mainActivityIntent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
+            Intent intent = new Intent(this, typeof(PONotes));
+            intent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
 
             //When back button is clicked, it reloads the screen -- the following two lines prevents that
-            mainActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
-            this.StartActivity(mainActivityIntent);
+            intent.AddFlags(ActivityFlags.ReorderToFront);
+            this.StartActivity(intent);
         }
         /// <summary>
         /// Reloads the PO on every start, so data is current when returning from other screens.
@@ -96,14 +96,14 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                     TextView tvVendor = FindViewById<TextView>(Resource.Id.tvVendor);
                     tvVendor.Text = mypo.Vendor;
-                    TextView tvPODate = FindViewById<TextView>(Resource.Id.PODate);
-                    tvPODate.Text = string.Format("{0:C}", mypo.POAmount);
+                    TextView tvAmount = FindViewById<TextView>(Resource.Id.PODate);
+                    tvAmount.Text = string.Format("{0:C}", mypo.POAmount);
                     TextView tvDescription = FindViewById<TextView>(Resource.Id.tvPO);
                     tvDescription.Text = mypo.PODesc;
-                    TextView tvItemCount = FindViewById<TextView>(Resource.Id.tvDescription);
+                    TextView tvPODate = FindViewById<TextView>(Resource.Id.tvDescription);
                     // PODate is parsed with the device culture; a date string it cannot read
                     // throws and lands in the catch block.
-                    tvItemCount.Text = string.Format("{0:MMM dd, yyyy}", DateTime.Parse(mypo.PODate));
+                    tvPODate.Text = string.Format("{0:MMM dd, yyyy}", DateTime.Parse(mypo.PODate));
 
                     CommonFunctions.CustomizeActionBar(this, mypo.POId, true);
                     var btnnote = FindViewById<Button>(Resource.Id.approve_button);
@@ -174,12 +174,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
 
                     TextView tvVendor = FindViewById<TextView>(Resource.Id.tvVendor);
                     tvVendor.Text = mypo.Vendor;
-                    TextView tvPODate = FindViewById<TextView>(Resource.Id.PODate);
-                    tvPODate.Text = string.Format("{0:C}", mypo.POAmount);
+                    TextView tvAmount = FindViewById<TextView>(Resource.Id.PODate);
+                    tvAmount.Text = string.Format("{0:C}", mypo.POAmount);
                     TextView tvDescription = FindViewById<TextView>(Resource.Id.tvPO);
                     tvDescription.Text = mypo.PODesc;
-                    TextView tvItemCount = FindViewById<TextView>(Resource.Id.tvDescription);
-                    tvItemCount.Text = string.Format("{0:MMM dd, yyyy}", DateTime.Parse(mypo.PODate));
+                    TextView tvPODate = FindViewById<TextView>(Resource.Id.tvDescription);
+                    tvPODate.Text = string.Format("{0:MMM dd, yyyy}", DateTime.Parse(mypo.PODate));
 
                     CommonFunctions.CustomizeActionBar(this, mypo.POId, true);
                     var btnnote = FindViewById<Button>(Resource.Id.approve_button);
@@ -238,28 +238,28 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         }
         private void ActOnThePO(object sender, EventArgs e)
         {
-            Intent mainActivityIntent = new Intent(this, typeof(POApprovalNotes));
-            mainActivityIntent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
+            Intent intent = new Intent(this, typeof(POApprovalNotes));
+            intent.PutExtra("pokeyguid", SelectedPOKeyGUID.ToString());
             // Depends on the button labels being exactly "approve", "deny" or "revise" ignoring
             // case; any other label starts POApprovalNotes without an action.
             switch(((Button)sender).Text.ToLower())
             {
                 case "approve":
-                    mainActivityIntent.PutExtra("action", "a");
+                    intent.PutExtra("action", "a");
                     break;
                 case "deny":
-                    mainActivityIntent.PutExtra("action", "d");
+                    intent.PutExtra("action", "d");
                     break;
                 case "revise":
-                    mainActivityIntent.PutExtra("action", "r");
+                    intent.PutExtra("action", "r");
                     break;
             }
             //When back button is clicked, it reloads the screen -- the following two lines prevents that
-            mainActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
+            intent.AddFlags(ActivityFlags.ReorderToFront);
             //revise needs web API version 3 or higher.
             if ((GlobalDataStorage.PeldevioWebAPIVersion >= 3 || ((Button)sender).Text.ToLower() != "revise"))
             {
-                this.StartActivity(mainActivityIntent);
+                this.StartActivity(intent);
             }
             else
             {
@@ -273,12 +273,12 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             var poitemkeyguid = objMyPOLineItems[e.Position].ItemKeyGUID;
 
             // Let's drill down into that particular line item.
-            Intent mainActivityIntent = new Intent(this, typeof(POItem));
-            mainActivityIntent.PutExtra("poitemkeyguid", poitemkeyguid.ToString());
+            Intent intent = new Intent(this, typeof(POItem));
+            intent.PutExtra("poitemkeyguid", poitemkeyguid.ToString());
 
             //When back button is clicked, it reloads the screen -- the following two lines prevents that
-            mainActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
-            this.StartActivity(mainActivityIntent);
+            intent.AddFlags(ActivityFlags.ReorderToFront);
+            this.StartActivity(intent);
         }
         private void HandleClick(object sender, EventArgs e)
         {
@@ -321,11 +321,11 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
             }
 
             var tvPODesc = (TextView)view.FindViewById(Resource.Id.tvBUDesc);
-            var tvEmployee = (TextView)view.FindViewById(Resource.Id.tvAmount);
+            var tvAmount = (TextView)view.FindViewById(Resource.Id.tvAmount);
 
             // Set the data to actual screen fields.
             tvPODesc.SetText(po.LineItemDesc, Android.Widget.TextView.BufferType.Normal);
-            tvEmployee.SetText(String.Format("{0:C}", po.LineItemAmt), Android.Widget.TextView.BufferType.Normal);
+            tvAmount.SetText(String.Format("{0:C}", po.LineItemAmt), Android.Widget.TextView.BufferType.Normal);
 
             return view;
         }

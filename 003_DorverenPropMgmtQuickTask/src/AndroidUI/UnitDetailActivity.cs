@@ -410,10 +410,10 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
         Activity context;
         public List<UnitAmenityList> Amenitieslist;
 
-        public AmenityListAdapter(Activity context, List<UnitAmenityList> allunits)
+        public AmenityListAdapter(Activity context, List<UnitAmenityList> amenities)
         {
             this.context = context;
-            this.Amenitieslist = allunits;
+            this.Amenitieslist = amenities;
         }
 
         public override int Count
