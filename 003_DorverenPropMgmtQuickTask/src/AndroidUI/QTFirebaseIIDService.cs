@@ -9,8 +9,8 @@ namespace Dorveren.PropMgmt.QuickTask.AndroidUI
     [IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
     public class QTFirebaseIIDService : FirebaseInstanceIdService
     {
-        // The refreshed token is only written to the debug log, because SendRegistrationToServer
-        // has an empty body.
+        // The refreshed token is written to the debug log, and SendRegistrationToServer registers
+        // the device again through MainActivity.
         const string TAG = "QTFirebaseIIDService";
 
         public override void OnTokenRefresh()
